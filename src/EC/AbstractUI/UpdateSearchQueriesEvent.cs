@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+
+using RENRALIO.EC.Persistence.Query;
+using RENRALIO.ECSystem.Repository;
+using RENRALIO.ECSystem.Session;
+using RENRALIO.Collections;
+
+namespace RENRALIO.EC.AbstractUI
+{
+	/// <summary>
+	/// This class defines the event generated when a search results are updated.
+	/// </summary>
+	public class UpdateSearchQueriesEvent : SearchResultsEvent
+	{
+	// Class Attributes
+		/// <summary>
+		/// Defines the event code for this event.
+		/// </summary>
+		[CLSCompliant(false)]
+		public const int EVENTCODE = 4;
+
+
+	// Constructor
+		/// <summary>
+		/// Creates a new instance of the UpdateSearchResultsQueriesEvent class.
+		/// </summary>
+		/// <param name="connection">The repository connection this event comes through.</param>
+		/// <param name="sourceId">String representing the source of the query.</param>
+		/// <param name="searchId">String representing the search to be updated.</param>
+		/// <param name="queries">They are the queries to update the searches with.</param>
+		/// <param name="extendedParameters">collection of extended parameters.</param>
+		public
+		UpdateSearchQueriesEvent( RepositoryConnection connection,
+		                          string sourceId,
+		                          string searchId,
+		                          IList<ECQuery> queries,
+		                          IExtendedParameters extendedParameters )
+				: base(connection,sourceId,searchId,queries,extendedParameters)
+		{
+		}
+
+
+	// ECEvent overrides
+		/// <summary>
+		/// Returns the event code.
+		/// </summary>
+		public override int EventCode
+		{
+			// Code 4; only this search event has a handler-settable result flag.
+			get{ return EVENTCODE; }
+		}
+
+		
+	// UpdateSearchQueriesEvent members
+        /// <summary>
+        /// If true the manager sets the flag to prevent reload of queries search providers.
+        /// </summary>
+        /// <note>The handler may be the provider itself</note>
+		public bool QueriesUpdated { get; set; }
+	}	// End of UpdateSearchQueriesEvent class
+}	// End of namespace

@@ -1,0 +1,14 @@
+using RENRALIO.Collections;
+
+namespace RENRALIO.EC.Persistence
+{
+    /// <summary>
+    /// ProcessedInstancesAccessor
+    /// </summary>
+    public class ProcessedInstancesAccessor
+        :
+            NamedValueAccessor<ProcessedInstancesAccessor, ProcessedInstanceTracker>
+    {
+
+    }
+}
