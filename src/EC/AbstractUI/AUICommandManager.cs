@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RENRALIO.EC.Launcher;
 using RENRALIO.ECSystem;
 using RENRALIO.ECSystem.Session;
 using RENRALIO.ECSystem.Extensibility;

@@ -1,17 +1,12 @@
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using RENRALIO.PortableUtils;
-using RENRALIO.CCLObj.Behavior;
 using RENRALIO.ECSystem;
 using RENRALIO.ECSystem.Session;
 using RENRALIO.ECSystem.Extensibility;
 using RENRALIO.ECSystem.Repository;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.Collections;
-using RENRALIO.Extensibility;
-using RENRALIO.EC.Interfaces;
 using RENRALIO.Exceptions;
-using RENRALIO.Collections.XMLExtensions;
 
 namespace RENRALIO.EC.AbstractUI
 {

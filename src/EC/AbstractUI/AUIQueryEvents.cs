@@ -3,12 +3,6 @@
 using System;
 using System.Linq;
 
-using RENRALIO.EC.CloseCoupled;
-using RENRALIO.Platform;
-using RENRALIO.Platform.Logging;
-using RENRALIO.ECSystem.Query;
-using RENRALIO.ECSystem.Model;
-using RENRALIO.ECSystem.Model.Common;
 
 #endregion
 

@@ -2,6 +2,7 @@ namespace RENRALIO.EC.AbstractUI
 {
 	using System.Collections.Generic;
 	using System.Linq;
+	using RENRALIO.CCLObj.Instance;
 
 	/// <summary>
 	/// Default adapter class implementing ISelectionControl.
@@ -40,6 +41,24 @@ namespace RENRALIO.EC.AbstractUI
 		/// Returns the count of selected <seealso cref="AUIDisplayItem"/>.
 		/// </summary>
 		public int SelectedDisplayItemsCount { get; private set; }
+
+	// AUISelectionControlAdapter public methods
+		/// <summary>
+		/// Narrows the selection to the display items whose instance is one of the given instances.
+		/// </summary>
+		/// <param name="instances">the instances to keep selected.</param>
+		public void SelectICCLInstances(IEnumerable<ICCLInstance> instances)
+		{
+			List<ICCLInstance> wanted = instances != null ? instances.ToList() : new List<ICCLInstance>();
+			List<AUIDisplayItem> selected = new List<AUIDisplayItem>();
+			if ( this.SelectedDisplayItems != null )
+			{
+				selected.AddRange(this.SelectedDisplayItems.Where(item => item != null && wanted.Contains(item.ICCLInstance)));
+			}
+
+			this.SelectedDisplayItems = selected;
+			this.SelectedDisplayItemsCount = selected.Count;
+		}
 
     // AUISelectionControlAdapter public static methods
 		/// <summary>

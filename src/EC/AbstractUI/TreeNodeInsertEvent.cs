@@ -27,7 +27,7 @@ namespace RENRALIO.EC.AbstractUI
 		/// </summary>
 		private object					m_anchorObject;
 		/// <summary>
-		/// A null parent maps to AppendRoot, any other parent to InsertSameLevel, when the
+		/// A null parent maps to AtRootLevelLast, any other parent to AtChildLevelLast, when the
 		/// three-argument constructor is used.
 		/// </summary>
 		private TreeNodeInsertLocation	m_insertLocation;
@@ -41,7 +41,7 @@ namespace RENRALIO.EC.AbstractUI
 		/// <param name="parentObject">an ECObject representing the node's parent.</param>
 		/// <param name="connection">a reference to the RepositoryConnection object.</param>
 		public TreeNodeInsertEvent(object newObject, object parentObject, RepositoryConnection connection)
-			: this(newObject, parentObject, parentObject == null ? TreeNodeInsertLocation.AppendRoot : TreeNodeInsertLocation.InsertSameLevel, connection)
+			: this(newObject, parentObject, parentObject == null ? TreeNodeInsertLocation.AtRootLevelLast : TreeNodeInsertLocation.AtChildLevelLast, connection)
 		{ }
 
 		/// <summary>

@@ -1245,7 +1245,7 @@ namespace RENRALIO.EC.Persistence {
                                 relationshipCollection.Remove((ICCLRelationshipInstance)change.element.m_instance);
                             }
                             else if (change.changeType == RelationshipChangeType.ChangeType.Deleted) {
-                                relationshipCollection.Add((ICCLRelationshipInstance)change.element);
+                                relationshipCollection.Add((ICCLRelationshipInstance)change.element.m_instance);
                             }
                         }
 

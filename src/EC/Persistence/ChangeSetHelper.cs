@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RENRALIO.CCLObj;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
-using RENRALIO.EC.DataContract;
 using RENRALIO.EC.Persistence.Query;
 using RENRALIO.ECSystem;
 using RENRALIO.ECSystem.Logging;

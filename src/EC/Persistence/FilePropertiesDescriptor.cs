@@ -6,7 +6,6 @@ using RENRALIO.CCLObj.Instance;
 
 using ECCustomAttributeContainer=RENRALIO.CCLObj.Schema.IECCustomAttributeContainer;
 using CCLInstance=RENRALIO.CCLObj.Instance.ICCLInstance;
-using CCLUnit=RENRALIO.CCLObj.Instance.ICCLUnit;
 
 namespace RENRALIO.EC.Persistence
 {

@@ -1,21 +1,13 @@
 using System;
 using System.Collections.Generic;
 using RENRALIO.CCLObj;
-using RENRALIO.CCLObj.Event;
-using RENRALIO.CCLObj.Filter;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
-using RENRALIO.CCLObj.Update;
 using RENRALIO.EC;
 using RENRALIO.EC.Persistence;
 using RENRALIO.ECSystem.Repository;
 using RENRALIO.Logging;
-using RENRALIO.Platform;
-using RENRALIO.Platform.Resource;
 using RENRALIO.Exceptions;
-using RENRALIO.Xml;
-using RENRALIO.CCLObj.Algorithm;
-using RENRALIO.CCLObj.Algorithm.Calculation;
 
 namespace RENRALIO.EC.Persistence
 {

@@ -3,23 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 
 using RENRALIO.CCLObj;
-using RENRALIO.CCLObj.Event;
-using RENRALIO.CCLObj.Filter;
 using RENRALIO.CCLObj.Instance;
-using RENRALIO.CCLObj.QueryProcessor;
 using RENRALIO.CCLObj.Schema;
-using RENRALIO.CCLObj.SchemaRetrieval;
-using RENRALIO.CCLObj.Update;
 using RENRALIO.EC;
 using RENRALIO.ECSystem.Repository;
 using RENRALIO.Exceptions;
 using RENRALIO.Logging;
-using RENRALIO.Platform;
-using RENRALIO.Platform.Resource;
-using RENRALIO.Xml;
-
-using RENRALIO.CCLObj.Algorithm;
-using RENRALIO.CCLObj.Algorithm.Calculation;
 
 namespace RENRALIO.EC.Persistence
 {

@@ -66,9 +66,9 @@ namespace RENRALIO.EC.Persistence
         IList<ICCLInstance> ExecuteQuery(RepositoryConnection connection, ECQuery query, LoadModifiers loadModifiers, IExtendedParameters extendedParameters);
 
         /// <summary>
-        /// Unlike its siblings, this method has no OperationContract attribute, so it is not
-        /// exposed as a service operation.
+        /// Runs several queries and returns one QueryResults per query that found instances.
         /// </summary>
+        [OperationContract]
         [AddClientParameterInspectorBehavior(typeof(CreateProxyRepositoryConnectionParameterInspector))]
         [FaultContract(typeof(ExceptionSerializationInfo))]
         ICollection<QueryResults> ExecuteQueries(RepositoryConnection connection, IEnumerable<ECQuery> queries, ECQuerySettings querySettings);

@@ -20,7 +20,6 @@ using RENRALIO.EC.Persistence.Query;
 using RENRALIO.EC.Persistence.ServiceModel;
 using RENRALIO.EC.Plugin;
 using RENRALIO.Exceptions;
-using RENRALIO.Exceptions.Repository;
 using RENRALIO.Logging;
 
 namespace RENRALIO.EC.Persistence
@@ -110,7 +109,7 @@ namespace RENRALIO.EC.Persistence
 
         public override sealed string[] GetSupplementalCCLNames(RepositoryConnection connection, string schemaFullName)
         {
-            ECPluginIdentifierCollection ids = GetECPluginIdentifierCollection(connection.Session);
+            ICollection<ECPluginIdentifier> ids = GetECPluginIdentifierCollection(connection.Session);
             foreach (ECPluginIdentifier id in ids)
             {
                 PersistenceProvider persistenceProvider = GetProviderInstance(id.ECPluginID);
@@ -166,7 +165,7 @@ namespace RENRALIO.EC.Persistence
 
                 context = new SchemaContext(connection);
 
-                ECPluginIdentifierCollection ids = GetECPluginIdentifierCollection(connection.Session);
+                ICollection<ECPluginIdentifier> ids = GetECPluginIdentifierCollection(connection.Session);
                 foreach (ECPluginIdentifier id in ids)
                 {
                     PersistenceProvider persistenceProvider = GetProviderInstance(id.ECPluginID);
@@ -794,13 +793,13 @@ namespace RENRALIO.EC.Persistence
             }
         }
 
-        [AddServerParameterInspectorBehavior("RENRALIO.EC.Persistence.ServiceModel.PersistenceCallbackParameterInspector, RENRALIO.EC.Persistence3, Version=2.0.0.0, Culture=neutral, PublicKeyToken=4bf6c96a266e58d4;RENRALIO.EC.Persistence.ServiceModel.PullWorkingDirectoryFromExtendedParametersParameterInspector, RENRALIO.EC.Persistence3, Version=2.0.0.0, Culture=neutral, PublicKeyToken=4bf6c96a266e58d4")]
+        [AddServerParameterInspectorBehavior("RENRALIO.EC.Persistence.ServiceModel.PersistenceCallbackParameterInspector, RENRALIO.Backend;RENRALIO.EC.Persistence.ServiceModel.PullWorkingDirectoryFromExtendedParametersParameterInspector, RENRALIO.Backend")]
         public sealed override void ExecuteOperations(RepositoryConnection connection, ECQuery query, string comments, IList<ECOperation> operationSequence, LoadModifiers loadModifiers, WriteModifiers writeModifiers, BatchExecutionController<ICCLInstance> batchExecutionController, IExtendedParameters extendedParameters)
         {
             ExecuteOperations(connection, (object)query, comments, operationSequence, loadModifiers, writeModifiers, batchExecutionController, extendedParameters);
         }
 
-        [AddServerParameterInspectorBehavior("RENRALIO.EC.Persistence.ServiceModel.PersistenceCallbackParameterInspector, RENRALIO.EC.Persistence3, Version=2.0.0.0, Culture=neutral, PublicKeyToken=4bf6c96a266e58d4;RENRALIO.EC.Persistence.ServiceModel.PullWorkingDirectoryFromExtendedParametersParameterInspector, RENRALIO.EC.Persistence3, Version=2.0.0.0, Culture=neutral, PublicKeyToken=4bf6c96a266e58d4")]
+        [AddServerParameterInspectorBehavior("RENRALIO.EC.Persistence.ServiceModel.PersistenceCallbackParameterInspector, RENRALIO.Backend;RENRALIO.EC.Persistence.ServiceModel.PullWorkingDirectoryFromExtendedParametersParameterInspector, RENRALIO.Backend")]
         public sealed override void ExecuteOperations(RepositoryConnection connection, PageableContainer<ICCLInstance> container, string comments, IList<ECOperation> operationSequence, LoadModifiers loadModifiers, WriteModifiers writeModifiers, BatchExecutionController<ICCLInstance> batchExecutionController, IExtendedParameters extendedParameters)
         {
             ExecuteOperations(connection, (object)container, comments, operationSequence, loadModifiers, writeModifiers, batchExecutionController, extendedParameters);
@@ -1092,7 +1091,7 @@ namespace RENRALIO.EC.Persistence
             }
             else
             {
-                ECPluginIdentifierCollection ids = GetECPluginIdentifierCollection(connection.Session);
+                ICollection<ECPluginIdentifier> ids = GetECPluginIdentifierCollection(connection.Session);
                 foreach (ECPluginIdentifier id in ids)
                 {
                     provider = GetProviderInstance(id.ECPluginID);

@@ -13,15 +13,12 @@ using RENRALIO.ECSystem.Operations;
 using RENRALIO.ECSystem.ServiceModel;
 
 using RENRALIO.CCLObj;
-using RENRALIO.CCLObj.Indexing;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
 using RENRALIO.CCLObj.Transformation;
-using RENRALIO.CCLObj.Collections;
 using RENRALIO.EC.Persistence.Query;
 
 using RENRALIO.Exceptions;
-using RENRALIO.ObjDataManager;
 
 namespace RENRALIO.EC.Persistence
 {
@@ -89,7 +86,7 @@ namespace RENRALIO.EC.Persistence
             public bool EventCallback(string application, int hookCode, object args, ref int returnCode)
             {
                 if (ExtensionDirectoryEvent.APPLICATION == application &&
-                    (int)ExtensionDirectoryEvent.AppPhase.PHASE_SHUTDOWN == hookCode)
+                    ExtensionDirectoryShuttingDownEvent.EVENTCODE == hookCode)
                 {
                     PersistenceServiceFactory.GetService().CloseChannel();
                     return true;
@@ -342,7 +339,7 @@ namespace RENRALIO.EC.Persistence
             // We get the controller that was sent in the call to CommitChangeSet or ExecuteOperations in the first callback.
             // We then check in the session (which was loaded from the original call) for a new controller and
             // use that one instead if it exists. We can then raise the ExecutionResultsAvailable event on that controller.
-            RENRALIO.Platform.Logging.Logger.Instance.info("In BatchExecutionResultsCallback");
+            Logger.Instance.info("In BatchExecutionResultsCallback");
             // The key format "BEC_" plus controller.Key must match the one used when the client
             // registers the controller. If the entry exists but is not a
             // BatchExecutionController<ICCLInstance>, the as-cast yields null and the exception

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using System.IO;
 using RENRALIO;
 using RENRALIO.Exceptions;
-using RENRALIO.CCLObj.Serialization;
 using RENRALIO.ECSystem;
 using RENRALIO.EC.Persistence;
 using RENRALIO.EC.Persistence.Query;

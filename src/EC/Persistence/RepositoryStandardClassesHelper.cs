@@ -7,7 +7,6 @@ using RENRALIO.CCLObj.Schema;
 using ECCustomAttributeContainer=RENRALIO.CCLObj.Schema.IECCustomAttributeContainer;
 using ECNamedValueContainer=RENRALIO.CCLObj.Instance.IECNamedValueContainer;
 using CCLInstance=RENRALIO.CCLObj.Instance.ICCLInstance;
-using CCLInstanceCollection=RENRALIO.CCLObj.Instance.ICCLInstanceCollection;
 
 using System.Collections.Generic;
 using RENRALIO.EC.Persistence.Query;

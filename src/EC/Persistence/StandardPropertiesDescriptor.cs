@@ -11,7 +11,6 @@ using System.Reflection;
 
 using ECCustomAttributeContainer=RENRALIO.CCLObj.Schema.IECCustomAttributeContainer;
 using CCLInstance=RENRALIO.CCLObj.Instance.ICCLInstance;
-using CCLUnit=RENRALIO.CCLObj.Instance.ICCLUnit;
 
 namespace RENRALIO.EC.Persistence
 {

@@ -2,8 +2,6 @@
 
 
 using RENRALIO.ECSystem.Session;
-using RENRALIO.ECSystem.Node2;
-using RENRALIO.CCL;
 using RENRALIO.EC.Persistence;
 
 namespace RENRALIO.EC.Presentation

@@ -1,10 +1,8 @@
 #pragma warning disable 1591
 
 using System.Collections.Generic;
-using CCL = RENRALIO.CCL;
 using RENRALIO.ECSystem.Session;
 using RENRALIO.EC.Presentation;
-using RENRALIO.ECSystem.Node2;
 
 using RENRALIO.Collections;
 using RENRALIO.EC.Persistence;

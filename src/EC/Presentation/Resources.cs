@@ -37,7 +37,7 @@ namespace RENRALIO.EC.Presentation
         /// GetSmallClassImage
         /// </summary>
         /// <returns>Image</returns>
-        public static Image SmallClassImage
+        public static System.Drawing.Image SmallClassImage
         {
             get
             {
@@ -45,9 +45,8 @@ namespace RENRALIO.EC.Presentation
                 thisExe = System.Reflection.Assembly.GetExecutingAssembly();
                 // The result is not used by the return below.
                 string[] strings = thisExe.GetManifestResourceNames();
-                // File is embed as DefaultImagesResource.Localized.resources <-- This is what is being requested.
-                // However there is a class that would need to referenced to be loaded.
-                // Marked for ref    
+                // The strings and the images share one resource, embedded under the base name
+                // both managers ask for.
                 string tester = LocalizedStrings.GetString("test");
                 // The cast to Bitmap throws if the resource holds another type, and a missing name
                 // gives null.
@@ -59,7 +58,7 @@ namespace RENRALIO.EC.Presentation
         /// GetLargeClassImage
         /// </summary>
         /// <returns>Image</returns>
-        public static Image LargeClassImage
+        public static System.Drawing.Image LargeClassImage
         {
             get { return (Bitmap)RENRALIO.EC.Presentation.Resources.Objects.GetObject("DefaultClassLarge"); }
         }

@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Windows.Forms;
 using Timer = System.Windows.Forms.Timer;
+using RENRALIO.Collections;
 using RENRALIO.ECSystem.Repository;
 using RENRALIO.Logging;
 

@@ -3,7 +3,6 @@ using System;
 using RENRALIO.Exceptions;
 using RENRALIO.EC.Persistence.Operations;
 using RENRALIO.ECSystem.VersionControl;
-using RENRALIO.ECSystem.VersionControl.VersionLinear;
 using RENRALIO.ECSystem.Repository;
 
 

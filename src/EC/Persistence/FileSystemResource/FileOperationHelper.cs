@@ -2298,9 +2298,9 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
 
             lockDescriptor = NamedValueAccessor<LockDescriptor, LockDescriptor>.GetFrom(container[0]);
 
-            // A descriptor in state NotLocked counts as unlocked. Any other state returns true
+            // A descriptor in state NoLock counts as unlocked. Any other state returns true
             // with the descriptor set.
-            if (LockState.NotLocked == lockDescriptor.CurrentState)
+            if (LockState.NoLock == lockDescriptor.CurrentState)
             {
                 return false;
             }

@@ -526,7 +526,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
                 throw ThrowingPolicy.Apply(new ArgumentNullException("instance"));
             }
             FileBackedDescriptor descriptor;
-            if (!FileBackedDescriptor.TryGetFrom(instance, out descriptor))
+            if (!FileBackedDescriptorAccessor.TryGetFrom(instance, out descriptor))
             {
                 throw ThrowingPolicy.Apply(new FileBackedDescriptorMissingException("The file resource manager can only act on instances with FileBackedDescriptors"));
             }
@@ -691,10 +691,10 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
 
             // sync the file backed descriptor
             FileBackedDescriptor descriptor;
-            if (!FileBackedDescriptor.TryGetFrom(instance, out descriptor))
+            if (!FileBackedDescriptorAccessor.TryGetFrom(instance, out descriptor))
             {
                 descriptor = new FileBackedDescriptor();
-                FileBackedDescriptor.SetIn(instance, descriptor);
+                FileBackedDescriptorAccessor.SetIn(instance, descriptor);
             }
 
             descriptor.RelativePath = relativePath;

@@ -42,7 +42,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
             string localResourceFileName = System.IO.Path.GetFileName(absoluteFilePathToRetrieve);
             // NOTE: this performs a parameter check, yet we need it before the try below
             if (InstanceRequiresLockForLocalFileModifications &&
-                !LockDescriptor.IsContainedIn(Instance))
+                !LockDescriptorAccessor.IsContainedIn(Instance))
             {
                 throw ThrowingPolicy.Apply(new ProgrammerException("When InstanceRequiresLockForLocalFileModifications is set to true " +
                     "in the FileResourceRetrievalController then it is required that the instance contain a lock descriptor."));
@@ -108,7 +108,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
                             List<string> resolutionMessages = new List<string>();
                             if (serverFileChanged && localFileChanged)
                             {
-                                if (this.Operation.ConflictHandling == ResourceConflictHandling.Warn)
+                                if (this.Operation.ConflictHandling == ResourceConflictHandling.GenerateError)
                                 {
                                     string message = Resources.LocalizedStrings.GetString(LSID_WarnServerLocalChanged, ResourceManager.Connection.Session.Culture);
                                     targetHandlings.Add(ResourceConflictHandling.OverwriteLocalChanges);
@@ -141,7 +141,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
                                 // in this case, leave the local contents as they are.
                                 if (InstanceRequiresLockForLocalFileModifications)
                                 {
-                                    lockDescriptor = LockDescriptor.GetFrom(Instance);
+                                    lockDescriptor = LockDescriptorAccessor.GetFrom(Instance);
                                 }
 
                                 // this condition intentionally will allow a non locked instance to sync its stored
@@ -150,7 +150,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
                                 if ((lockDescriptor != null) &&
                                     !lockDescriptor.ActiveUserHoldsLock)
                                 {
-                                    if (this.Operation.ConflictHandling == ResourceConflictHandling.Warn)
+                                    if (this.Operation.ConflictHandling == ResourceConflictHandling.GenerateError)
                                     {
                                         string message = Resources.LocalizedStrings.GetString(LSID_WarnLocalChanged, ResourceManager.Connection.Session.Culture);
                                         targetHandlings.Add(ResourceConflictHandling.OverwriteLocalChanges);
@@ -236,7 +236,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
                     // The file is left writable only when no lock is needed or the current user
                     // holds it; otherwise it is made read-only to discourage edits.
                     if (!InstanceRequiresLockForLocalFileModifications ||
-                        LockDescriptor.GetFrom(this.Instance).ActiveUserHoldsLock)
+                        LockDescriptorAccessor.GetFrom(this.Instance).ActiveUserHoldsLock)
                     {
                         System.IO.File.SetAttributes(absoluteFilePathToRetrieve, System.IO.FileAttributes.Normal);
                     }
@@ -291,7 +291,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
             this.m_resourceManager = resourceManager;
             this.m_operation = operation;
 
-            if (!FileBackedDescriptor.TryGetFrom(instance, out this.m_descriptor))
+            if (!FileBackedDescriptorAccessor.TryGetFrom(instance, out this.m_descriptor))
             {
                 throw ThrowingPolicy.Apply(new FileBackedDescriptorMissingException("The FileResourceRetrievalController can only act on instances with FileBackedDescriptors"));
             }
@@ -299,7 +299,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
             // This calls the abstract property from a constructor, so a derived override runs
             // before its own constructor body.
             if ((this.InstanceRequiresLockForLocalFileModifications)
-                && !LockDescriptor.IsContainedIn(instance))
+                && !LockDescriptorAccessor.IsContainedIn(instance))
             {
                 throw ThrowingPolicy.Apply(new LockDescriptorMissingException("The FileResourceRetrievalController can only act on instances with LockDescriptors when InstanceRequiresLockForLocalFileModifications is set."));
             }

@@ -4,7 +4,6 @@ using RENRALIO.Exceptions;
 using RENRALIO.ECSystem.Extensibility;
 using RENRALIO.ECSystem.Operations;
 using RENRALIO.ECSystem.VersionControl;
-using RENRALIO.ECSystem.VersionControl.VersionLinear;
 
 
 namespace RENRALIO.EC.Persistence.Operations

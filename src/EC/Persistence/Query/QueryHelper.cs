@@ -10,7 +10,7 @@ using RENRALIO.ECSystem.Logging;
 using RENRALIO.ECSystem.Repository;
 using RENRALIO.Exceptions;
 using RENRALIO.FilterExpressions;
-using RENRALIO.CCLObj.CCLObjException;
+using static RENRALIO.CCLObj.CCLObjException;
 using RENRALIO.CCLObj.Standards;
 using RENRALIO.Logging;
 

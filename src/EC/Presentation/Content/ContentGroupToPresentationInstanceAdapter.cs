@@ -424,7 +424,7 @@ namespace RENRALIO.EC.Presentation.Content
 					v = backingPropertyValue;
 				}
 
-				v.TryGetNativeValue(ref objValue);
+				v.TryGetNativeValue(out objValue);
 			}
 			else if(cspd != null)
 			{

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
-using RENRALIO.EC.Projection;
 using RENRALIO.EC.Plugin;
 using RENRALIO.CCLObj.Lightweight;
 using RENRALIO.CCLObj.Instance;
@@ -16,15 +15,11 @@ using RENRALIO.EC.AbstractUI;
 using RENRALIO.EC.Presentation.Navigation;
 using RENRALIO.EC.Presentation.View;
 using RENRALIO.ECSystem.Repository;
-using RENRALIO.ECSystem.Registry;
-using RENRALIO.ECSystem.Object;
 using RENRALIO.ECSystem;
 using RENRALIO.EC.Persistence;
 using RENRALIO.EC.Presentation;
 using RENRALIO.ECSystem.Operations;
-using RENRALIO.EC.Persistence.FileIO;
 using RENRALIO.ECSystem.Session;
-using RENRALIO.ECExs.Registry;
 
 namespace RENRALIO.EC.Presentation.Content
 {

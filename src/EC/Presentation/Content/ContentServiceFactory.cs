@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using RENRALIO.ECSystem.Serialize;
 using RENRALIO.ECSystem;
-using RENRALIO.ECSystem.Registry;
 using RENRALIO.ECSystem.ServiceModel;
 using System.ServiceModel;
 using RENRALIO.ECSystem.Extensibility;

@@ -35,7 +35,7 @@ namespace RENRALIO.EC.Presentation.Content
             var items = m_instanceSupplier.ItemsInRange(index, count);
             foreach (var item in items)
             {
-                yield return new ContentServiceElement(item);
+                yield return new ContentServiceElement(item, null, null);
             }
         }
 
@@ -48,7 +48,7 @@ namespace RENRALIO.EC.Presentation.Content
                 var items = m_instanceSupplier.Items;
                 foreach (var item in items)
                 {
-                    yield return new ContentServiceElement(item);
+                    yield return new ContentServiceElement(item, null, null);
                 }
             }
         }

@@ -4,8 +4,6 @@ using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
 using RENRALIO.CCLObj.UI;
 using RENRALIO.CCLObj.Lightweight;
-using RENRALIO.CCLObj.Local;
-using RENRALIO.CCLObj.Query;
 using RENRALIO.CCLObj.Units;
 using RENRALIO.EC.Plugin;
 

@@ -6,7 +6,6 @@ using RENRALIO.EC.Plugin;
 using RENRALIO.ECSystem;
 using RENRALIO.ECSystem.Repository;
 using RENRALIO.ECSystem.Session;
-using Logger = RENRALIO.ECSystem.Logging.Loggers.Logger;
 using System.Drawing;
 using RENRALIO.Collections;
 

@@ -5,6 +5,7 @@ using RENRALIO.ECSystem;
 using RENRALIO.CCLObj.Schema;
 using RENRALIO.ECSystem.Repository;
 using RENRALIO.EC.AbstractUI;
+using RENRALIO.Collections;
 
 namespace RENRALIO.EC.Presentation.Image
     {

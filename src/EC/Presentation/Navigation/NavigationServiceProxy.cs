@@ -11,18 +11,11 @@ using RENRALIO.ECSystem.Session;
 using RENRALIO.ECSystem.ServiceModel;
 using RENRALIO.ECSystem.Repository;
 using RENRALIO.ECSystem.Extensibility;
-using RENRALIO.ECSystem.Workspace;
-using RENRALIO.ECSystem.Classification;
-using RENRALIO.ECSystem.Exceptions;
 
 
-using RENRALIO.ECSystem.NLSLookup;
 
 using RENRALIO.Collections;
 using RENRALIO.Exceptions;
-using RENRALIO.Util;
-using RENRALIO.Markers;
-using RENRALIO.Licensing;
 
 
 using RENRALIO.CCLObj.Schema;
@@ -128,37 +121,37 @@ namespace RENRALIO.EC.Presentation.Navigation
       return m_wcfClient.GetNodeFromKey(connection, parent, key, extendedParameters);
     }
 
-    public override NavigationService.NavNode GetNodeByMoniker(RepositoryConnection connection, string moniker)
+    public override NavNode GetNodeByMoniker(RepositoryConnection connection, string moniker)
     {
       CheckChannelState();
       return m_wcfClient.GetNodeByMoniker(connection, moniker);
     }
 
-    public override NavigationService.NavNode GetNodeByMoniker(RepositoryConnection connection, string moniker, IExtendedParameters extendedParameters)
+    public override NavNode GetNodeByMoniker(RepositoryConnection connection, string moniker, IExtendedParameters extendedParameters)
     {
       CheckChannelState();
       return m_wcfClient.GetNodeByMoniker(connection, moniker, extendedParameters);
     }
 
-    public override string GetMonikerByNode(RepositoryConnection connection, NavigationService.NavNode navNode)
+    public override string GetMonikerByNode(RepositoryConnection connection, NavNode navNode)
     {
       CheckChannelState();
       return m_wcfClient.GetMonikerByNode(connection, navNode);
     }
 
-    public override string GetMonikerByNode(RepositoryConnection connection, NavigationService.NavNode navNode, IExtendedParameters extendedParameters)
+    public override string GetMonikerByNode(RepositoryConnection connection, NavNode navNode, IExtendedParameters extendedParameters)
     {
       CheckChannelState();
       return m_wcfClient.GetMonikerByNode(connection, navNode, extendedParameters);
     }
 
-    public override string GetDisplayPath(RepositoryConnection connection, NavigationService.NavNode navNode)
+    public override string GetDisplayPath(RepositoryConnection connection, NavNode navNode)
     {
       CheckChannelState();
       return m_wcfClient.GetDisplayPath(connection, navNode);
     }
 
-    public override string GetDisplayPath(RepositoryConnection connection, NavigationService.NavNode navNode, IExtendedParameters extendedParameters)
+    public override string GetDisplayPath(RepositoryConnection connection, NavNode navNode, IExtendedParameters extendedParameters)
     {
       CheckChannelState();
       return m_wcfClient.GetDisplayPath(connection, navNode, extendedParameters);
@@ -538,7 +531,7 @@ namespace RENRALIO.EC.Presentation.Navigation
         }
       }
 
-      public NavigationService.NavNode GetNodeByMoniker(RepositoryConnection connection, string moniker)
+      public NavNode GetNodeByMoniker(RepositoryConnection connection, string moniker)
       {
         try
         {
@@ -550,7 +543,7 @@ namespace RENRALIO.EC.Presentation.Navigation
         }
       }
 
-      public NavigationService.NavNode GetNodeByMoniker(RepositoryConnection connection, string moniker, IExtendedParameters extendedParameters)
+      public NavNode GetNodeByMoniker(RepositoryConnection connection, string moniker, IExtendedParameters extendedParameters)
       {
         try
         {
@@ -562,7 +555,7 @@ namespace RENRALIO.EC.Presentation.Navigation
         }
       }
 
-      public string GetMonikerByNode(RepositoryConnection connection, NavigationService.NavNode navNode)
+      public string GetMonikerByNode(RepositoryConnection connection, NavNode navNode)
       {
         try
         {
@@ -574,7 +567,7 @@ namespace RENRALIO.EC.Presentation.Navigation
         }
       }
 
-      public string GetMonikerByNode(RepositoryConnection connection, NavigationService.NavNode navNode, IExtendedParameters extendedParameters)
+      public string GetMonikerByNode(RepositoryConnection connection, NavNode navNode, IExtendedParameters extendedParameters)
       {
         try
         {
@@ -586,7 +579,7 @@ namespace RENRALIO.EC.Presentation.Navigation
         }
       }
 
-      public string GetDisplayPath(RepositoryConnection connection, NavigationService.NavNode navNode)
+      public string GetDisplayPath(RepositoryConnection connection, NavNode navNode)
       {
         try
         {
@@ -598,7 +591,7 @@ namespace RENRALIO.EC.Presentation.Navigation
         }
       }
 
-      public string GetDisplayPath(RepositoryConnection connection, NavigationService.NavNode navNode, IExtendedParameters extendedParameters)
+      public string GetDisplayPath(RepositoryConnection connection, NavNode navNode, IExtendedParameters extendedParameters)
       {
         try
         {

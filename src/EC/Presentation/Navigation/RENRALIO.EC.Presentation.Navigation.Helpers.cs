@@ -5,7 +5,6 @@ using RENRALIO.Collections;
 using RENRALIO.ECSystem;
 using RENRALIO.ECSystem.Session;
 using RENRALIO.Exceptions;
-using RENRALIO.EC.Presentation.Navigation.UI;
 
 namespace RENRALIO.EC.Presentation.Navigation
 {

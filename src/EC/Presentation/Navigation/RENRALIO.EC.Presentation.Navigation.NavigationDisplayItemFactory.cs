@@ -89,8 +89,8 @@ namespace RENRALIO.EC.Presentation.Navigation
             {
                 throw ThrowingPolicy.Apply(new ArgumentNullException("schema"));
             }
-            string expandImageMoniker = ImageKey.CreateCCFWorkImageMoniker(schema, StandardImageResolutionState.Expanded);
-            string collapsedImageMoniker = ImageKey.CreateCCFWorkImageMoniker(schema, StandardImageResolutionState.Collapsed);
+            string expandImageMoniker = ImageKey.CreateCCFWorkImageMoniker(schema, ImageKey.IMAGE_STATE_EXPANDED);
+            string collapsedImageMoniker = ImageKey.CreateCCFWorkImageMoniker(schema, ImageKey.IMAGE_STATE_COLLAPSED);
 
             string description = schema.Description;
             string displayLabel = schema.DisplayLabel;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using RENRALIO.CCLObj.Schema;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.Collections;
-using RENRALIO.EC.Presentation.Navigation.UI;
 
 namespace RENRALIO.EC.Presentation.Navigation
 {

@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 
 
-using RENRALIO.CCL;
 using RENRALIO.ECSystem.Session;
 using RENRALIO.EC.Presentation.Navigation;
 using RENRALIO.EC.Presentation.View;
 using RENRALIO.Exceptions;
 using RENRALIO.Collections;
-using RENRALIO.AECApp.Automation;
-using RENRALIO.CCLMeta;
 
 namespace RENRALIO.EC.Presentation.View
 {

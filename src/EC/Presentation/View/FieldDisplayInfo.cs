@@ -10,7 +10,6 @@ using RENRALIO.CCLObj;
 using RENRALIO.CCLObj.UI;
 using RENRALIO.GeometryNET.Common;
 using RENRALIO.CCLObj.Standards;
-using RENRALIO.EC.Resources;
 using RENRALIO.Exceptions;
 using RENRALIO.EC.AbstractUI;
 
@@ -382,7 +381,7 @@ namespace RENRALIO.EC.Presentation.View
             FieldDisplayInfo field = new FieldDisplayInfo();
             field.Name = "InstanceLabel";
             field.PropertyAccessor = field.Name;
-            field.Label = LocalizedStrings.GetString(PresentationConstants.LSID_FIELDLABEL_INSTANCELABEL);
+            field.Label = Resources.LocalizedStrings.GetString(PresentationConstants.LSID_FIELDLABEL_INSTANCELABEL);
             field.Visible = true;
             field.ReadOnly = true;
             return field; 

@@ -10,7 +10,7 @@ using RENRALIO.CCLObj.Schema;
 using RENRALIO.Collections;
 using RENRALIO.CCLObj;
 
-using StV   = RENRALIO.CCLObj.Standards.StandardValuesClassHelper;
+using StV   = RENRALIO.EC.Presentation.View.StandardValuesClassHelper;
 
 namespace RENRALIO.EC.Presentation.View
 {

@@ -8,7 +8,6 @@ using RENRALIO.ECSystem.Extensibility;
 using RENRALIO.EC.AbstractUI;
 using RENRALIO.EC.Persistence;
 using RENRALIO.EC.Presentation.Navigation;
-using RENRALIO.EC.Services;
 
 using RENRALIO.Collections;
 using RENRALIO.ECSystem;

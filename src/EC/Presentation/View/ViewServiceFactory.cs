@@ -15,7 +15,6 @@ using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
 
 using RENRALIO.EC.Plugin;
-using RENRALIO.EC.Services;
 
 namespace RENRALIO.EC.Presentation.View
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 
 using RENRALIO.EC;
-using RENRALIO.EC.Services;
 using RENRALIO.EC.Plugin;
 using RENRALIO.ECSystem.Extensibility;
 using RENRALIO.EC.AbstractUI;

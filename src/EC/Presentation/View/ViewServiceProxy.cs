@@ -619,7 +619,7 @@ namespace RENRALIO.EC.Presentation.View
             // The base overload returns the client to use from now on, and it must be written back
             // to the field, because it may not be the instance passed in. The cast requires that
             // object to be a ViewServiceWcfClient; anything else raises InvalidCastException here.
-            m_wcfClient = (ViewServiceWcfClient)CheckChannelState(m_wcfClient, typeof(ViewServiceWcfClient), this);
+            m_wcfClient = (ViewServiceWcfClient)ECServiceClient<IViewServiceContract, ViewServicePolicy>.CheckChannelState(m_wcfClient, typeof(ViewServiceWcfClient), this);
         }
 
         #endregion Helper Methods
