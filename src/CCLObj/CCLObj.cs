@@ -141,7 +141,7 @@ namespace RENRALIO.CCLObj
 
         #region Schema locaters
 
-        private static readonly List<ICCFWorkLocater> s_locaters = new List<ICCFWorkLocater>();
+        private static readonly List<ICCFWorkLocater> s_locaters = new List<ICCFWorkLocater> { new Standards.StandardSchemaLocater() };
         private static readonly object s_locatersLock = new object();
 
         /// <summary>

@@ -469,9 +469,9 @@ namespace RENRALIO.ECSystem.Extensibility
                 supportingPath = ConfigurationRoot.ResolvePath(path);
                 if (supportingPath != null)
                 {
-                    // Paths are stored in upper case. That lets the ordinal Contains check treat
-                    // "c:\lib" and "C:\LIB" as one entry.
-                    DirectoryInfo directory = new DirectoryInfo(supportingPath.ToUpperInvariant());
+                    // Paths are stored as the file system names them, so they also resolve on a
+                    // case-sensitive file system.
+                    DirectoryInfo directory = new DirectoryInfo(supportingPath);
                     if (directory.Exists && !m_supportingPaths.Contains(directory.FullName))
                     {
                         m_supportingPaths.Add(directory.FullName);
@@ -537,9 +537,7 @@ namespace RENRALIO.ECSystem.Extensibility
         {
             if (null == path) return null;
                         
-            // All keys of m_loadMap written by this class are upper case. Lookups must use the
-            // same case.
-            path = path.ToUpperInvariant();
+            // m_loadMap compares its keys ignoring case.
             if (m_loadMap.ContainsKey(path)) return m_loadMap[path];
 
             // Check to see if the ASM has already been loaded, but loaded from another path            
@@ -874,7 +872,6 @@ namespace RENRALIO.ECSystem.Extensibility
                 }
 
                 // Check for a fully qualified assembly name.
-                path = path.ToUpperInvariant();
                 if (File.Exists(path))
                 {
                     loadedAssem = GetLoadedAssembly(path);
