@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using RENRALIO.EC.Plugin;
+using RENRALIO.ECSystem.Configuration;
 using RENRALIO.ECSystem.Extensibility;
 using RENRALIO.Exceptions;
 
@@ -9,7 +10,7 @@ namespace RENRALIO.ECSystem
     /// <summary>
     /// Base of the service factories. A factory registers the implementations of its service in
     /// its static constructor; <see cref="GetService"/> hands out the shared instance of the one
-    /// registered as default.
+    /// the configuration names, or of the one registered as default.
     /// </summary>
     /// <typeparam name="TService">The service type.</typeparam>
     /// <typeparam name="TPolicy">The policy type of the service.</typeparam>
@@ -32,7 +33,7 @@ namespace RENRALIO.ECSystem
         private static Type s_defaultImplementation;
 
         /// <summary>
-        /// The shared instance of the default implementation, once created.
+        /// The shared instance of the implementation handed out, once created.
         /// </summary>
         private static TService s_service;
 
@@ -74,13 +75,15 @@ namespace RENRALIO.ECSystem
         }
 
         /// <summary>
-        /// Returns the shared instance of the default implementation of the service. The instance
-        /// is the one the <see cref="ExtensionDirectory"/> shares for that type, so it is told about
-        /// extensions registered later.
+        /// Returns the shared instance of the implementation of the service that the app setting
+        /// named after the service type (e.g. "PersistenceService") names by its class name (e.g.
+        /// "PersistenceServiceProxy"), or of the default implementation when the setting names no
+        /// registered one. The instance is the one the <see cref="ExtensionDirectory"/> shares for
+        /// that type, so it is told about extensions registered later.
         /// </summary>
         /// <returns>The service.</returns>
-        /// <exception cref="ProgrammerException">No default implementation is registered, or it
-        /// could not be created.</exception>
+        /// <exception cref="ProgrammerException">No default implementation is registered, or the
+        /// implementation could not be created.</exception>
         public static TService GetService()
         {
             lock (s_lock)
@@ -90,21 +93,23 @@ namespace RENRALIO.ECSystem
                     return s_service;
                 }
 
-                if (s_defaultImplementation == null)
+                string configuredName = ConfigurationRoot.GetAppSetting(typeof(TService).Name);
+                Type serviceImplementation = s_implementations.Find(delegate(Type implementation) { return implementation.Name == configuredName; }) ?? s_defaultImplementation;
+                if (serviceImplementation == null)
                 {
                     throw ThrowingPolicy.Apply(new ProgrammerException("No default implementation of the service '{0}' is registered.", typeof(TService).Name));
                 }
 
-                foreach (object implementation in ExtensionDirectory.GetSharedImplementationsOf(s_defaultImplementation))
+                foreach (object implementation in ExtensionDirectory.GetSharedImplementationsOf(serviceImplementation))
                 {
-                    if (implementation.GetType() == s_defaultImplementation)
+                    if (implementation.GetType() == serviceImplementation)
                     {
                         s_service = (TService)implementation;
                         return s_service;
                     }
                 }
 
-                throw ThrowingPolicy.Apply(new ProgrammerException("The default implementation '{0}' of the service '{1}' could not be created; the extension directory traced the cause.", s_defaultImplementation.FullName, typeof(TService).Name));
+                throw ThrowingPolicy.Apply(new ProgrammerException("The implementation '{0}' of the service '{1}' could not be created; the extension directory traced the cause.", serviceImplementation.FullName, typeof(TService).Name));
             }
         }
     }

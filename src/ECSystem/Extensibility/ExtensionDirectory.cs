@@ -378,6 +378,16 @@ namespace RENRALIO.ECSystem.Extensibility
                 DynamicTypeSurrogate.SetSurrogateOnAllOperations(endpoint.Contract);
             }
 
+            // The service behaviors the service class carries as attributes join the description,
+            // whichever of them the runtime picked up by itself.
+            foreach (IServiceBehavior behavior in host.Description.ServiceType.GetCustomAttributes(true).OfType<IServiceBehavior>())
+            {
+                if (!host.Description.Behaviors.Contains(behavior.GetType()))
+                {
+                    host.Description.Behaviors.Add(behavior);
+                }
+            }
+
             // The Closing handler is attached before Open, so it covers every close, including the
             // one from Shutdown.
             host.Closing += ServiceHostClosing;

@@ -26,6 +26,7 @@ namespace RENRALIO.ECSystem.Repository
         static RepositoryConnectionServiceFactory()
         {
             RegisterServiceImplementation(typeof(RepositoryConnectionServiceInProcess), true);
+            RegisterServiceImplementation(typeof(RepositoryConnectionServiceProxy), false);
         }
 
         /// <summary>

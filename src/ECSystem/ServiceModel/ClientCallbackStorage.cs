@@ -68,7 +68,7 @@ namespace RENRALIO.ECSystem.ServiceModel
       // or faulted are skipped rather than called.
       Action<IECServiceContractCallback> invokeCallback = (IECServiceContractCallback callback) =>
       {
-        if (((IServiceChannel)callback).State == CommunicationState.Opened)
+        if (((ICommunicationObject)callback).State == CommunicationState.Opened)
         {
           // An exception thrown here ends the ForEach, and the remaining clients are not notified.
           callback.ServiceHostHasClosed();

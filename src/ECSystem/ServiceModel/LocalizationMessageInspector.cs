@@ -61,7 +61,8 @@ namespace RENRALIO.ECSystem.ServiceModel
             // For more information on the AddUnderstood method, 
             // see AddUnderstood.
             //--------------------------------------------------------- 
-            request.Headers.UnderstoodHeaders.Add(request.Headers[headPos]);
+            if (request.Headers[headPos].MustUnderstand)
+                request.Headers.UnderstoodHeaders.Add(request.Headers[headPos]);
 
             // The header is marked understood before it is read, so a mustUnderstand check does
             // not reject the message.

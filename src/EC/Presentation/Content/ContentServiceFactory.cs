@@ -24,6 +24,7 @@ namespace RENRALIO.EC.Presentation.Content
             // Runs once per AppDomain before the first use of the factory, so the in-process
             // service is always registered before GetService resolves an implementation.
             RegisterServiceImplementation(typeof(ContentServiceInProcess), true);
+            RegisterServiceImplementation(typeof(ContentServiceProxy), false);
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using RENRALIO.ECSystem;
 
 namespace RENRALIO.EC.Presentation.Content
 {
+    [DataContract]
     public class ContentServicePolicy : ECPolicy
     {
         public ContentServicePolicy()

@@ -412,6 +412,7 @@ namespace RENRALIO.EC.Presentation.Image
             // use of ImageServiceFactory, so the implementation is registered before any service
             // is requested through it.
             RegisterServiceImplementation(typeof(ImageServiceInProcess), true);
+            RegisterServiceImplementation(typeof(ImageServiceProxy), false);
         }
 
         // Convenience Factory methods

@@ -30,6 +30,7 @@ namespace RENRALIO.EC.Presentation.Navigation
             // Registered once, when the factory type is first used; the true argument comes from
             // the base factory.
             RegisterServiceImplementation(typeof(NavigationServiceInProcess), true);
+            RegisterServiceImplementation(typeof(NavigationServiceProxy), false);
 		}
 
 		/// <summary>

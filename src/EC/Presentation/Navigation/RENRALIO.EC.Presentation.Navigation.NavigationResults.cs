@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using RENRALIO.Collections;
 using RENRALIO.ECSystem;
 using RENRALIO.ECSystem.Repository;
@@ -10,6 +11,7 @@ namespace RENRALIO.EC.Presentation.Navigation
     /// <summary>
     /// This class is the implementation of the Navigation services NavigationResults object.
     /// </summary>
+    [DataContract]
     public class NavigationResults : PageableContainer<NavNode>, IIndexedDataSupplier<NavNode>
     {
         public NavigationResults( ECSession session, int elementCount, int pageSize, IPageableContainerDataSupplier<NavNode> supplier)

@@ -40,6 +40,7 @@ namespace RENRALIO.EC.Presentation.View
 			// Registers the in-process implementation when the factory is first used. GetService
 			// depends on this having run.
 			RegisterServiceImplementation(typeof(ViewServiceInProcess), true);
+			RegisterServiceImplementation(typeof(ViewServiceProxy), false);
 		}
 
         /// <summary>

@@ -125,9 +125,8 @@ namespace NORLANIA.EC.Persistence
 			System.IO.BinaryReader infile = null;
 			try
 			{
-				fs = new System.IO.FileStream(fileInfo.FullName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
-				// The whole file is locked for the duration of the read.
-				fs.Lock(0, fs.Length);
+				// Read sharing keeps other writers out for the duration of the read.
+				fs = new System.IO.FileStream(fileInfo.FullName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
 				infile = new System.IO.BinaryReader(fs);
 				// Skips the header so it is excluded from the digest.
 				infile.ReadBytes(headerSize);
@@ -254,14 +253,8 @@ namespace NORLANIA.EC.Persistence
 				sb.Append(GetHashString(D));
 				return sb.ToString();
 			}
-            finally	// always make sure we unlock the fileStream if we locked it
+            finally	// always make sure the file is closed
             {
-				if (fs != null)
-				{
-					// Unlock comes before Close; closing the reader also closes the stream, so the
-					// stream is closed directly only when no reader was created.
-					fs.Unlock(0, fs.Length);	// this is a safety unlock
-				}
 				if (infile != null)
 				{
 					infile.Close();

@@ -94,15 +94,9 @@ namespace NORLANIA.EC.Persistence
                 FileStream stream = null;
                 try
                 {
-                    // ReadWrite sharing lets the file be opened while other writers hold it; the
-                    // byte-range lock below then keeps the contents stable while hashing.
-                    stream = new FileStream(fullFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                    if (!TryLock(stream, fullFileName))
-                    {
-                        stream.Close();
-                        stream = null;
-                        throw ThrowingPolicy.Apply(new EnvironmentalException("Failed to generate hash for file'{0}' because we could not obtain a lock on the stream.", fullFileName));
-                    }
+                    // Read sharing keeps other writers out, so the contents stay stable while
+                    // hashing.
+                    stream = new FileStream(fullFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
                     
                     // The algorithm is looked up by name through HashAlgorithm.Create, so any name
                     // it recognises works here.
@@ -127,8 +121,6 @@ namespace NORLANIA.EC.Persistence
                 {
                     if (stream != null)
                     {
-                        // The range is unlocked before Close, mirroring the lock taken in TryLock.
-                        stream.Unlock(0, stream.Length);
                         stream.Close();
                     }
                 }
@@ -139,26 +131,5 @@ namespace NORLANIA.EC.Persistence
             }
             return hashValue;
         }
-
-        //hack fix for lock wait
-        private static bool TryLock(FileStream stream, string filePath)
-        {
-            int retryCount = 0;  
-            // Up to 20 attempts with a 200 ms sleep after each failure, so a held file is waited
-            // on for about 4 seconds before giving up.
-            for ( ; retryCount < 20; retryCount++)
-            {
-                try{ 
-                    stream.Lock(0, stream.Length);
-                    return true;  //success!
-                } catch(IOException ex) {
-                    // log the error and keep going
-                    Logger.Instance.warning("Tried to lock FileStream '{0}' but got exception '{1}'.  " 
-                                                  + "Will sleep 200ms and try '{2}' more times.", filePath, ex.ToString(), 20 - retryCount - 1); 
-                    System.Threading.Thread.Sleep(200);	// sleep for requested time and retry
-                }
-            }
-            return false;  //finally was not able to lock file
-        }        
     }
 }
