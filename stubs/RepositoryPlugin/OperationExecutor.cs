@@ -29,6 +29,7 @@ namespace StandInRepository
         #region Fields
 
         private readonly RepositoryConnection m_connection;
+        private readonly RepositoryConnection m_sourceConnection;
         private readonly RepositoryStore m_store;
         private readonly string m_user;
         private readonly LoadModifiers m_loadModifiers;
@@ -42,12 +43,18 @@ namespace StandInRepository
         #region Constructors
 
         /// <summary>
-        /// Creates the executor for a connection's repository.
+        /// Creates the executor for a connection's repository. Backing files are read from the
+        /// working directory of the source connection that the extended parameters name, or else
+        /// of this connection.
         /// </summary>
         internal OperationExecutor(RepositoryConnection connection, RepositoryStore store, LoadModifiers loadModifiers,
-            WriteModifiers writeModifiers, BatchExecutionController<ICCLInstance> controller)
+            WriteModifiers writeModifiers, BatchExecutionController<ICCLInstance> controller, IExtendedParameters extendedParameters)
         {
             m_connection = connection;
+            if (!NamedValueAccessor<SourceRepositoryConnectionAccessor, RepositoryConnection>.TryGetFrom(extendedParameters, out m_sourceConnection))
+            {
+                m_sourceConnection = connection;
+            }
             m_store = store;
             m_user = ConnectionUserAccessor.GetFrom(connection);
             m_loadModifiers = loadModifiers;
@@ -688,7 +695,7 @@ namespace StandInRepository
             RepositoryConnection sourceConnection;
             if (!NamedValueAccessor<SourceRepositoryConnectionAccessor, RepositoryConnection>.TryGetFrom(instance, out sourceConnection))
             {
-                sourceConnection = m_connection;
+                sourceConnection = m_sourceConnection;
             }
             FileResourceManager manager = new FileResourceManager(sourceConnection);
             string localPath = manager.GetFileLocation(instance);

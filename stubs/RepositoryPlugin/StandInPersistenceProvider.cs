@@ -171,7 +171,7 @@ namespace StandInRepository
             }
             lock (store)
             {
-                new OperationExecutor(connection, store, LoadModifiers.None, writeModifiers, batchExecutionController)
+                new OperationExecutor(connection, store, LoadModifiers.None, writeModifiers, batchExecutionController, extendedParameters)
                     .Commit(changeSet, preCommitSequence, postCommitSequence);
             }
         }
@@ -190,7 +190,7 @@ namespace StandInRepository
             }
             lock (store)
             {
-                new OperationExecutor(connection, store, loadModifiers, writeModifiers, batchExecutionController)
+                new OperationExecutor(connection, store, loadModifiers, writeModifiers, batchExecutionController, extendedParameters)
                     .Execute(container.ElementsInAllPages, operationSequence);
             }
         }
