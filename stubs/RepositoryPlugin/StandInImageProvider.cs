@@ -29,7 +29,7 @@ namespace StandInRepository
         /// <summary>
         /// The name of the overlay image of locked instances.
         /// </summary>
-        public const string LockedOverlayName = "StandInRepository-Locked";
+        private const string LockedOverlayName = "StandInRepository-Locked";
 
         private const string FolderImageName = "StandInRepository-Folder";
         private const string OpenFolderImageName = "StandInRepository-Folder+Expanded";

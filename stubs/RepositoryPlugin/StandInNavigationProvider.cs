@@ -1,4 +1,5 @@
 // Part of the stand-in repository plug-in: the navigation tree of a repository, its folders and documents.
+using System;
 using System.Collections.Generic;
 using RENRALIO.CCLObj;
 using RENRALIO.CCLObj.Instance;
@@ -34,7 +35,7 @@ namespace StandInRepository
         /// The property of the tree presentation options class that stands for
         /// <see cref="PresentationOptions.ShowNonContainerNodes"/>.
         /// </summary>
-        public const string ShowNonContainerNodesProperty = "ShowNonContainerNodes";
+        private const string ShowNonContainerNodesProperty = "ShowNonContainerNodes";
 
         private static ICCLan s_optionsClass;
 
@@ -149,7 +150,7 @@ namespace StandInRepository
         {
             RepositoryHierarchy hierarchy;
             string prefix = StandInPlugin.GetPermanentMoniker(string.Empty);
-            if (!moniker.StartsWith(prefix, System.StringComparison.Ordinal) || !RepositoryHierarchy.TryCreate(connection, out hierarchy))
+            if (!moniker.StartsWith(prefix, StringComparison.Ordinal) || !RepositoryHierarchy.TryCreate(connection, out hierarchy))
             {
                 return null;
             }

@@ -26,7 +26,7 @@ namespace StandInRepository
         /// <summary>
         /// The start of the names of the content groups, which the class name ends.
         /// </summary>
-        public const string ContentGroupNamePrefix = "StandInRepository:";
+        private const string ContentGroupNamePrefix = "StandInRepository:";
 
         /// <summary>
         /// Returns the identifier of the stand-in plug-in.

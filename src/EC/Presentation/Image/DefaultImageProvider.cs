@@ -106,9 +106,9 @@ namespace RENRALIO.EC.Presentation.Image
 
         public override ImageKey GetKeyFromClass(RepositoryConnection connection, ICCLan ccLan, Size size, IExtendedParameters extendedParameters)
         {
-            // Always the class image type with an empty ID, which makes ToString return null for
-            // this key.
-            return new ImageKey("CCLanImage", string.Empty);
+            // Always the class image type with an empty ID, at the size asked for; the empty ID makes
+            // ToString return null for this key.
+            return new ImageKey("CCLanImage", string.Empty, size);
         }
 
         public override ECPluginIdentifier GetECPluginIdentifier(ECSession session)

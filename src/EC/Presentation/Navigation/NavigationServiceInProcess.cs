@@ -252,8 +252,8 @@ namespace RENRALIO.EC.Presentation.Navigation
 
             // can we do anything in this section?
             NavigationResults containers = childNodeContainer;
-            // childNodeContainer was already null-checked above, so this branch cannot be reached.
-            if (containers == null)
+            // A list with no per-provider containers, such as the session's root nodes, is read again whole.
+            if (containers.PageableContainers == null)
             {
                 return HierarchyUpdateStatus.RefreshAll; // no tearing down and upping
             }
