@@ -9,14 +9,16 @@ namespace RENRALIO.CCLObj.Instance
     public static class CCLInstanceHelper
     {
         /// <summary>
-        /// Copies the values at the access strings from one instance to another instance of the
-        /// same class. A value that is not allocated in the source is left as it is in the target.
+        /// Copies the instance id and the values at the access strings from one instance to another
+        /// instance of the same class. A value that is not allocated in the source is left as it is
+        /// in the target.
         /// </summary>
         /// <param name="source">The instance to copy from.</param>
         /// <param name="target">The instance to copy to.</param>
         /// <param name="accessors">The access strings of the values to copy.</param>
         public static void CopyInstanceData(ICCLInstance source, ICCLInstance target, IEnumerable<string> accessors)
         {
+            target.InstanceId = source.InstanceId;
             foreach (string accessor in accessors)
             {
                 IECPropertyValue value = source.GetPropertyValue(accessor);

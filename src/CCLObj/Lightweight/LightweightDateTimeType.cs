@@ -1,7 +1,5 @@
 using System;
 using System.Globalization;
-using RENRALIO.Exceptions;
-using RENRALIO.CCLObj.Instance;
 
 namespace RENRALIO.CCLObj.Lightweight
 {
@@ -9,94 +7,23 @@ namespace RENRALIO.CCLObj.Lightweight
     /// The lightweight date and time type: values are read and written through the delegates given
     /// to the constructor.
     /// </summary>
-    public class LightweightDateTimeType : LightweightPrimitiveType
+    public class LightweightDateTimeType : LightweightByRefPrimitiveType<DateTime>
     {
-        /// <summary>
-        /// Reads the value.
-        /// </summary>
-        public delegate void ValueDelegate(out DateTime value, object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal);
-
-        /// <summary>
-        /// Writes the value.
-        /// </summary>
-        public delegate void SetDelegate(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, ref DateTime value);
-
-        /// <summary>
-        /// Returns whether a value could be read, and the value read.
-        /// </summary>
-        public delegate bool TryValueDelegate(out DateTime value, object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal);
-
-        private ValueDelegate m_valueDelegate;
-        private SetDelegate m_setDelegate;
-        private TryValueDelegate m_tryValueDelegate;
-
         /// <summary>
         /// Creates the type from its delegates. A null setter makes the values read-only; without
         /// a try delegate a value counts as read when the getter gives a non-null value.
         /// </summary>
         public LightweightDateTimeType(ValueDelegate valueDelegate, SetDelegate setDelegate, TryValueDelegate tryValueDelegate)
-            : base(CCLObj.DateTimeType.Name)
+            : base(CCLObj.DateTimeType.Name, valueDelegate, setDelegate, tryValueDelegate)
         {
-            m_valueDelegate = valueDelegate;
-            m_setDelegate = setDelegate;
-            m_tryValueDelegate = tryValueDelegate;
         }
 
         /// <summary>
-        /// The CLR type of the values.
+        /// Converts a value written to the type to a date and time.
         /// </summary>
-        public override Type NativeCLRType
+        protected override DateTime ToNativeValue(object value)
         {
-            get { return typeof(DateTime); }
-        }
-
-        /// <summary>
-        /// Reads the value through the getter.
-        /// </summary>
-        public override object GetNativeValue(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal)
-        {
-            DateTime value;
-            m_valueDelegate(out value, instanceData, propertyData, arrayIndex, propVal);
-            return value;
-        }
-
-        /// <summary>
-        /// Reads the value through the try delegate, or through the getter when there is none.
-        /// </summary>
-        public override bool TryGetNativeValue(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, out object objectValue)
-        {
-            if (m_tryValueDelegate == null)
-            {
-                DateTime readValue;
-                m_valueDelegate(out readValue, instanceData, propertyData, arrayIndex, propVal);
-                objectValue = readValue;
-                return objectValue != null;
-            }
-
-            DateTime value;
-            if (m_tryValueDelegate(out value, instanceData, propertyData, arrayIndex, propVal))
-            {
-                objectValue = value;
-                return true;
-            }
-
-            objectValue = null;
-            return false;
-        }
-
-        /// <summary>
-        /// Converts the value to a date and time and writes it through the setter; without a setter the
-        /// value is read-only.
-        /// </summary>
-        public override void SetNativeValue(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, object value)
-        {
-            if (m_setDelegate == null)
-            {
-                throw ThrowingPolicy.Apply(new CCLObjException.ReadOnly(propVal));
-            }
-
-            DateTime nativeValue = Convert.ToDateTime(value, CultureInfo.InvariantCulture);
-            m_setDelegate(instanceData, propertyData, arrayIndex, propVal, ref nativeValue);
+            return Convert.ToDateTime(value, CultureInfo.InvariantCulture);
         }
     }
 }

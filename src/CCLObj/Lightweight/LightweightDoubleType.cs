@@ -1,7 +1,5 @@
 using System;
 using System.Globalization;
-using RENRALIO.Exceptions;
-using RENRALIO.CCLObj.Instance;
 
 namespace RENRALIO.CCLObj.Lightweight
 {
@@ -9,89 +7,23 @@ namespace RENRALIO.CCLObj.Lightweight
     /// The lightweight double type: values are read and written through the delegates given
     /// to the constructor.
     /// </summary>
-    public class LightweightDoubleType : LightweightPrimitiveType
+    public class LightweightDoubleType : LightweightTypedPrimitiveType<double>
     {
-        /// <summary>
-        /// Reads the value.
-        /// </summary>
-        public delegate double ValueDelegate(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal);
-
-        /// <summary>
-        /// Writes the value.
-        /// </summary>
-        public delegate void SetDelegate(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, double value);
-
-        /// <summary>
-        /// Returns whether a value could be read, and the value read.
-        /// </summary>
-        public delegate bool TryValueDelegate(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, out double value);
-
-        private ValueDelegate m_valueDelegate;
-        private SetDelegate m_setDelegate;
-        private TryValueDelegate m_tryValueDelegate;
-
         /// <summary>
         /// Creates the type from its delegates. A null setter makes the values read-only; without
         /// a try delegate a value counts as read when the getter gives a non-null value.
         /// </summary>
         public LightweightDoubleType(ValueDelegate valueDelegate, SetDelegate setDelegate, TryValueDelegate tryValueDelegate)
-            : base(CCLObj.DoubleType.Name)
+            : base(CCLObj.DoubleType.Name, valueDelegate, setDelegate, tryValueDelegate)
         {
-            m_valueDelegate = valueDelegate;
-            m_setDelegate = setDelegate;
-            m_tryValueDelegate = tryValueDelegate;
         }
 
         /// <summary>
-        /// The CLR type of the values.
+        /// Converts a value written to the type to a double.
         /// </summary>
-        public override Type NativeCLRType
+        protected override double ToNativeValue(object value)
         {
-            get { return typeof(double); }
-        }
-
-        /// <summary>
-        /// Reads the value through the getter.
-        /// </summary>
-        public override object GetNativeValue(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal)
-        {
-            return m_valueDelegate(instanceData, propertyData, arrayIndex, propVal);
-        }
-
-        /// <summary>
-        /// Reads the value through the try delegate, or through the getter when there is none.
-        /// </summary>
-        public override bool TryGetNativeValue(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, out object objectValue)
-        {
-            if (m_tryValueDelegate == null)
-            {
-                objectValue = m_valueDelegate(instanceData, propertyData, arrayIndex, propVal);
-                return objectValue != null;
-            }
-
-            double value;
-            if (m_tryValueDelegate(instanceData, propertyData, arrayIndex, propVal, out value))
-            {
-                objectValue = value;
-                return true;
-            }
-
-            objectValue = null;
-            return false;
-        }
-
-        /// <summary>
-        /// Converts the value to a double and writes it through the setter; without a setter the
-        /// value is read-only.
-        /// </summary>
-        public override void SetNativeValue(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, object value)
-        {
-            if (m_setDelegate == null)
-            {
-                throw ThrowingPolicy.Apply(new CCLObjException.ReadOnly(propVal));
-            }
-
-            m_setDelegate(instanceData, propertyData, arrayIndex, propVal, Convert.ToDouble(value, CultureInfo.InvariantCulture));
+            return Convert.ToDouble(value, CultureInfo.InvariantCulture);
         }
     }
 }

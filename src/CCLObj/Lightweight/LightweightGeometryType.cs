@@ -1,6 +1,3 @@
-using System;
-using RENRALIO.Exceptions;
-using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
 using RENRALIO.GeometryNET.Common;
 
@@ -10,89 +7,15 @@ namespace RENRALIO.CCLObj.Lightweight
     /// The lightweight geometry type: values are read and written through the delegates given
     /// to the constructor.
     /// </summary>
-    public class LightweightGeometryType : LightweightPrimitiveType
+    public class LightweightGeometryType : LightweightTypedPrimitiveType<IGeometry>
     {
-        /// <summary>
-        /// Reads the value.
-        /// </summary>
-        public delegate IGeometry ValueDelegate(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal);
-
-        /// <summary>
-        /// Writes the value.
-        /// </summary>
-        public delegate void SetDelegate(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, IGeometry value);
-
-        /// <summary>
-        /// Returns whether a value could be read, and the value read.
-        /// </summary>
-        public delegate bool TryValueDelegate(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, out IGeometry value);
-
-        private ValueDelegate m_valueDelegate;
-        private SetDelegate m_setDelegate;
-        private TryValueDelegate m_tryValueDelegate;
-
         /// <summary>
         /// Creates the type from its delegates. A null setter makes the values read-only; without
         /// a try delegate a value counts as read when the getter gives a non-null value.
         /// </summary>
         public LightweightGeometryType(ValueDelegate valueDelegate, SetDelegate setDelegate, TryValueDelegate tryValueDelegate)
-            : base(((IECPrimitiveType)CCLObj.GeometryType.IGeometry).Name)
+            : base(((IECPrimitiveType)CCLObj.GeometryType.IGeometry).Name, valueDelegate, setDelegate, tryValueDelegate)
         {
-            m_valueDelegate = valueDelegate;
-            m_setDelegate = setDelegate;
-            m_tryValueDelegate = tryValueDelegate;
-        }
-
-        /// <summary>
-        /// The CLR type of the values.
-        /// </summary>
-        public override Type NativeCLRType
-        {
-            get { return typeof(IGeometry); }
-        }
-
-        /// <summary>
-        /// Reads the value through the getter.
-        /// </summary>
-        public override object GetNativeValue(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal)
-        {
-            return m_valueDelegate(instanceData, propertyData, arrayIndex, propVal);
-        }
-
-        /// <summary>
-        /// Reads the value through the try delegate, or through the getter when there is none.
-        /// </summary>
-        public override bool TryGetNativeValue(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, out object objectValue)
-        {
-            if (m_tryValueDelegate == null)
-            {
-                objectValue = m_valueDelegate(instanceData, propertyData, arrayIndex, propVal);
-                return objectValue != null;
-            }
-
-            IGeometry value;
-            if (m_tryValueDelegate(instanceData, propertyData, arrayIndex, propVal, out value))
-            {
-                objectValue = value;
-                return true;
-            }
-
-            objectValue = null;
-            return false;
-        }
-
-        /// <summary>
-        /// Converts the value to a geometry and writes it through the setter; without a setter the
-        /// value is read-only.
-        /// </summary>
-        public override void SetNativeValue(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, object value)
-        {
-            if (m_setDelegate == null)
-            {
-                throw ThrowingPolicy.Apply(new CCLObjException.ReadOnly(propVal));
-            }
-
-            m_setDelegate(instanceData, propertyData, arrayIndex, propVal, (IGeometry)value);
         }
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Globalization;
-using RENRALIO.Exceptions;
-using RENRALIO.CCLObj.Instance;
 
 namespace RENRALIO.CCLObj.Lightweight
 {
@@ -9,89 +7,23 @@ namespace RENRALIO.CCLObj.Lightweight
     /// The lightweight 64-bit integer type: values are read and written through the delegates given
     /// to the constructor.
     /// </summary>
-    public class LightweightInt64Type : LightweightPrimitiveType
+    public class LightweightInt64Type : LightweightTypedPrimitiveType<long>
     {
-        /// <summary>
-        /// Reads the value.
-        /// </summary>
-        public delegate long ValueDelegate(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal);
-
-        /// <summary>
-        /// Writes the value.
-        /// </summary>
-        public delegate void SetDelegate(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, long value);
-
-        /// <summary>
-        /// Returns whether a value could be read, and the value read.
-        /// </summary>
-        public delegate bool TryValueDelegate(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, out long value);
-
-        private ValueDelegate m_valueDelegate;
-        private SetDelegate m_setDelegate;
-        private TryValueDelegate m_tryValueDelegate;
-
         /// <summary>
         /// Creates the type from its delegates. A null setter makes the values read-only; without
         /// a try delegate a value counts as read when the getter gives a non-null value.
         /// </summary>
         public LightweightInt64Type(ValueDelegate valueDelegate, SetDelegate setDelegate, TryValueDelegate tryValueDelegate)
-            : base(CCLObj.LongType.Name)
+            : base(CCLObj.LongType.Name, valueDelegate, setDelegate, tryValueDelegate)
         {
-            m_valueDelegate = valueDelegate;
-            m_setDelegate = setDelegate;
-            m_tryValueDelegate = tryValueDelegate;
         }
 
         /// <summary>
-        /// The CLR type of the values.
+        /// Converts a value written to the type to a 64-bit integer.
         /// </summary>
-        public override Type NativeCLRType
+        protected override long ToNativeValue(object value)
         {
-            get { return typeof(long); }
-        }
-
-        /// <summary>
-        /// Reads the value through the getter.
-        /// </summary>
-        public override object GetNativeValue(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal)
-        {
-            return m_valueDelegate(instanceData, propertyData, arrayIndex, propVal);
-        }
-
-        /// <summary>
-        /// Reads the value through the try delegate, or through the getter when there is none.
-        /// </summary>
-        public override bool TryGetNativeValue(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, out object objectValue)
-        {
-            if (m_tryValueDelegate == null)
-            {
-                objectValue = m_valueDelegate(instanceData, propertyData, arrayIndex, propVal);
-                return objectValue != null;
-            }
-
-            long value;
-            if (m_tryValueDelegate(instanceData, propertyData, arrayIndex, propVal, out value))
-            {
-                objectValue = value;
-                return true;
-            }
-
-            objectValue = null;
-            return false;
-        }
-
-        /// <summary>
-        /// Converts the value to a 64-bit integer and writes it through the setter; without a setter the
-        /// value is read-only.
-        /// </summary>
-        public override void SetNativeValue(object instanceData, object propertyData, int arrayIndex, IECPropertyValue propVal, object value)
-        {
-            if (m_setDelegate == null)
-            {
-                throw ThrowingPolicy.Apply(new CCLObjException.ReadOnly(propVal));
-            }
-
-            m_setDelegate(instanceData, propertyData, arrayIndex, propVal, Convert.ToInt64(value, CultureInfo.InvariantCulture));
+            return Convert.ToInt64(value, CultureInfo.InvariantCulture);
         }
     }
 }

@@ -340,6 +340,19 @@ namespace RENRALIO.EC.Persistence {
         /// </summary>
         /// <param name="instance">Instance to search for in the ChangeSet</param>
         /// <returns>ChangeSetElement if found, null if not found.</returns>
+        /// <summary>
+        /// The element whose instance holds the relationship collection; its stack records the
+        /// collection's changes for RevertToBaseline.
+        /// </summary>
+        private ChangeSetElement GetCollectionOwner(object collection) {
+            foreach (ChangeSetElement element in m_elements) {
+                if (element.m_relationshipInstanceCollection == collection) {
+                    return element;
+                }
+            }
+            return null;
+        }
+
         private ChangeSetElement GetChangeSetElement(ICCLInstance instance) {
             Int64 instanceLongId;
             if (TryGetIndexId(instance, out instanceLongId)) {
@@ -643,7 +656,7 @@ namespace RENRALIO.EC.Persistence {
             RelationshipChangeType relChange = new RelationshipChangeType();
             relChange.element = element;
             relChange.changeType = RelationshipChangeType.ChangeType.Added;
-            element.m_relationshipChangeStack.Push(relChange);
+            GetCollectionOwner(sender).m_relationshipChangeStack.Push(relChange);
 
             // Notifications for the service to take care of tracking
             if (ChangeSetModified != null) {
@@ -665,7 +678,7 @@ namespace RENRALIO.EC.Persistence {
                 RelationshipChangeType relChange = new RelationshipChangeType();
                 relChange.element = element;
                 relChange.changeType = RelationshipChangeType.ChangeType.Deleted;
-                element.m_relationshipChangeStack.Push(relChange);
+                GetCollectionOwner(sender).m_relationshipChangeStack.Push(relChange);
 
                 // Notifications for the service to take care of tracking
                 if (ChangeSetModified != null) {

@@ -1,0 +1,157 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using RENRALIO.CCLObj;
+using RENRALIO.CCLObj.Instance;
+using RENRALIO.CCLObj.Schema;
+using RENRALIO.Collections;
+using RENRALIO.EC.Persistence.Query;
+using RENRALIO.ECSystem.Repository;
+using RENRALIO.Exceptions;
+using RENRALIO.Serialization;
+using Xunit;
+
+namespace RENRALIO.Tests.Persistence
+{
+    /// <summary>
+    /// P2: queries built with QueryHelper and the criteria classes, written to XML and read back
+    /// in the schema context of the connection (as a host reads a query it stored or received),
+    /// are the same query and give the same results.
+    /// </summary>
+    public class QueryModelTests
+    {
+        [Fact]
+        public void AQueryBuiltWithQueryHelperGivesTheSameResultsAfterItsXmlRoundTrip()
+        {
+            using (TestRepository repository = new TestRepository())
+            {
+                RepositoryConnection connection = repository.Connection;
+                ICCFWork schema = RepositoryQueries.Schema(connection);
+                ECQuery query = QueryHelper.CreateQuery(schema, true, false, "Equipment");
+                QueryHelper.SelectProperties(query, "Tag", "Rating");
+                QueryHelper.WherePropertyExpressions(query, "Rating", RelationalOperator.GTEQ, 3, LogicalOperator.AND, "Description", RelationalOperator.LIKE, "%pump");
+                QueryHelper.WhereRelatedPropertyExpressions(query, schema, "DocumentDescribesEquipment", RelatedInstanceDirection.Backward, "Document",
+                    "FileName", RelationalOperator.EQ, "alpha-spec.txt");
+                query.OrderBy = new OrderByCriterion("Tag", false);
+
+                ECQuery read = RoundTrip(connection, query);
+
+                Assert.Equal(query, read);
+                ICCLInstance found = RepositoryQueries.Run(connection, read).Single();
+                Assert.Equal("e-p101", found.InstanceId);
+                Assert.Equal("P-101", RepositoryQueries.Value(found, "Tag"));
+                Assert.Null(found.GetPropertyValue("Description"));
+                Assert.Equal(RepositoryQueries.Ids(connection, query), RepositoryQueries.Ids(connection, read));
+            }
+        }
+
+        [Fact]
+        public void EachKindOfCriterionSurvivesTheRoundTrip()
+        {
+            using (TestRepository repository = new TestRepository())
+            {
+                RepositoryConnection connection = repository.Connection;
+                ICCFWork schema = RepositoryQueries.Schema(connection);
+                List<KeyValuePair<string, ECQuery>> queries = new List<KeyValuePair<string, ECQuery>>();
+
+                ECQuery byId = RepositoryQueries.Query(connection, "Equipment");
+                QueryHelper.WherePropertyExpressions(byId, new CCLInstanceIdExpression(new[] { "e-p102", "e-e301" }));
+                queries.Add(new KeyValuePair<string, ECQuery>("e-p102 e-e301", byId));
+
+                ECQuery byKey = RepositoryQueries.Query(connection, "Pump");
+                QueryHelper.WherePropertyExpressions(byKey, new ECKeyExpression(new[] { new ECKey(RepositoryQueries.SchemaName, "Pump", "e-p102") }));
+                queries.Add(new KeyValuePair<string, ECQuery>("e-p102", byKey));
+
+                ECQuery byMoniker = new ECQuery(new MonikerExpression("StandInRepository:e-v201"));
+                queries.Add(new KeyValuePair<string, ECQuery>("e-v201", byMoniker));
+
+                ECQuery byFilter = RepositoryQueries.Query(connection, "Document");
+                byFilter.WhereClause.Add(new FilterExpression(RelationalOperator.CONTAINS, schema["Document"]["Description"], "project"));
+                queries.Add(new KeyValuePair<string, ECQuery>("d-alpha-spec d-beta-notes", byFilter));
+
+                ECQuery either = RepositoryQueries.Query(connection, "Equipment");
+                QueryHelper.WherePropertyExpressions(either, "Tag", RelationalOperator.EQ, "V-201", LogicalOperator.OR, "Weight", RelationalOperator.LT, 50.0, LogicalOperator.AND, "Rating", RelationalOperator.EQ, 1);
+                queries.Add(new KeyValuePair<string, ECQuery>("e-v201 e-e301", either));
+
+                ECQuery caseSensitive = RepositoryQueries.Query(connection, "Folder");
+                QueryHelper.WherePropertyExpressions(caseSensitive, "Name", RelationalOperator.EQ, "alpha");
+                caseSensitive.IsCaseSensitive = true;
+                queries.Add(new KeyValuePair<string, ECQuery>("", caseSensitive));
+
+                ECQuery relatedToInstance = RepositoryQueries.Query(connection, "Folder");
+                QueryHelper.WhereRelatedToSpecificInstances(relatedToInstance, (ICCLRelationshipClass)schema["DocumentInFolder"], RelatedInstanceDirection.Backward, schema["Document"], "d-readme");
+                queries.Add(new KeyValuePair<string, ECQuery>("f-projects", relatedToInstance));
+
+                ECQuery nested = RepositoryQueries.Query(connection, "Document");
+                QueryHelper.WhereRelatedAccessorPropertyExpressions(nested, schema, "DocumentInFolder:0:Folder.FolderInFolder:0:Folder", "Name", RelationalOperator.EQ, "Projects");
+                queries.Add(new KeyValuePair<string, ECQuery>("d-alpha-spec d-beta-notes", nested));
+
+                foreach (KeyValuePair<string, ECQuery> expected in queries)
+                {
+                    ECQuery read = RoundTrip(connection, expected.Value);
+                    Assert.Equal(expected.Value, read);
+                    Assert.Equal(expected.Key, string.Join(" ", RepositoryQueries.Ids(connection, expected.Value)));
+                    Assert.Equal(expected.Key, string.Join(" ", RepositoryQueries.Ids(connection, read)));
+                }
+            }
+        }
+
+        [Fact]
+        public void RelatedInstancesAreSelectedThroughTheirAccessor()
+        {
+            using (TestRepository repository = new TestRepository())
+            {
+                RepositoryConnection connection = repository.Connection;
+                ECQuery query = RepositoryQueries.Query(connection, "Document");
+                QueryHelper.SelectRelatedProperties(query, "DocumentInFolder:0:Folder", "Name");
+                QueryHelper.WherePropertyExpressions(query, "FileName", RelationalOperator.EQ, "alpha-spec.txt");
+
+                ECQuery read = RoundTrip(connection, query);
+
+                ICCLInstance document = RepositoryQueries.Run(connection, read).Single();
+                ICCLInstance folder = document.GetRelationshipInstances().GetRelatedInstances().Single();
+                Assert.Equal("f-alpha", folder.InstanceId);
+                Assert.Equal("Alpha", RepositoryQueries.Value(folder, "Name"));
+                Assert.Null(folder.GetPropertyValue("Created"));
+                Assert.Equal("Folder", read.SelectClause.SelectedRelatedInstances.Single().RelatedClassSpecifier.RelatedClass.Name);
+            }
+        }
+
+        [Fact]
+        public void QueryHelperRefusesNamesTheSearchClassesDoNotHave()
+        {
+            using (TestRepository repository = new TestRepository())
+            {
+                ICCFWork schema = RepositoryQueries.Schema(repository.Connection);
+                ECQuery pumpsAndFolders = QueryHelper.CreateQuery(schema, "Pump", "Folder");
+
+                Assert.Throws<CCLObjException.PropertyNotFound>(() => QueryHelper.SelectProperties(pumpsAndFolders, "NoSuchProperty"));
+                // A property of the first class only is not common to all the search classes.
+                Assert.Throws<ProgrammerException>(() => QueryHelper.WherePropertyExpressions(pumpsAndFolders, "FlowRate", RelationalOperator.GT, 1));
+                Assert.Throws<ProgrammerException>(() => QueryHelper.WherePropertyExpressions(pumpsAndFolders, new CCLInstanceIdExpression(new[] { "e-p101" })));
+                Assert.Throws<ProgrammerException>(() => QueryHelper.WherePropertyExpressions(pumpsAndFolders, "Name", RelationalOperator.EQ));
+            }
+        }
+
+        /// <summary>
+        /// Writes the query to XML and reads it back in the schema context of the connection.
+        /// </summary>
+        private static ECQuery RoundTrip(RepositoryConnection connection, ECQuery query)
+        {
+            StringBuilder xml = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(xml))
+            {
+                DynamicXmlSerializer.Serialize(writer, query);
+            }
+
+            IExtendedParameters parameters = ExtendedParameters.Create();
+            NamedValueAccessor<QueryDeserializationSchemaContext, object>.SetIn(parameters, RepositoryQueries.Service.GetSchemaContext(connection));
+            using (XmlReader reader = XmlReader.Create(new StringReader(xml.ToString())))
+            {
+                return (ECQuery)DynamicXmlSerializer.Deserialize(reader, parameters);
+            }
+        }
+    }
+}
