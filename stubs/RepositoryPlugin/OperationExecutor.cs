@@ -22,7 +22,8 @@ namespace StandInRepository
     /// for that instance. The repository is written back after every operation. Before each
     /// instance the controller is asked whether the batch may go on. A change set is committed
     /// the same way, its new, changed and deleted elements each running the pre-commit
-    /// operations, its write and the post-commit operations.
+    /// operations, its write and the post-commit operations. Each write raises the instance change
+    /// events the connection's options ask for; the changed event of a batch comes at its end.
     /// </summary>
     internal class OperationExecutor
     {
@@ -37,6 +38,8 @@ namespace StandInRepository
         private readonly BatchExecutionController<ICCLInstance> m_controller;
         private ChangeSet m_changeSet;
         private readonly List<ICCLRelationshipInstance> m_deferredRelationships = new List<ICCLRelationshipInstance>();
+        private readonly InstanceChangeEventManager m_events;
+        private readonly Dictionary<string, ICCLInstance> m_originals = new Dictionary<string, ICCLInstance>();
 
         #endregion
 
@@ -60,6 +63,7 @@ namespace StandInRepository
             m_loadModifiers = loadModifiers;
             m_writeModifiers = writeModifiers;
             m_controller = controller;
+            m_events = new InstanceChangeEventManager(connection);
         }
 
         #endregion
@@ -67,13 +71,21 @@ namespace StandInRepository
         #region Batches
 
         /// <summary>
-        /// Runs the operation sequence on each instance.
+        /// Runs the operation sequence on each instance, then raises the changed event of what
+        /// was written.
         /// </summary>
         internal void Execute(IEnumerable<ICCLInstance> instances, IList<ECOperation> operationSequence)
         {
-            foreach (ICCLInstance instance in new List<ICCLInstance>(instances))
+            try
             {
-                Run(instance, operationSequence);
+                foreach (ICCLInstance instance in new List<ICCLInstance>(instances))
+                {
+                    Run(instance, operationSequence);
+                }
+            }
+            finally
+            {
+                m_events.TriggerInstanceChangedEvent(ChangeClassification.Do);
             }
         }
 
@@ -83,7 +95,8 @@ namespace StandInRepository
         /// relationships and instances. A changed instance writes the properties the change set
         /// recorded as changed, or all its values when it recorded none. A relationship a new
         /// instance holds is written with the instance at its other end; one whose other end the
-        /// repository does not hold after the commit is reported as failed.
+        /// repository does not hold after the commit is reported as failed. Then the changed event
+        /// of what was written is raised.
         /// </summary>
         internal void Commit(ChangeSet changeSet, IList<ECOperation> preCommitSequence, IList<ECOperation> postCommitSequence)
         {
@@ -110,32 +123,39 @@ namespace StandInRepository
                 }
             }
 
-            for (int i = 0; i < groups.Length; i++)
+            try
             {
-                PersistenceOperation write = i < 2 ? (PersistenceOperation)PersistenceOperation.Insert
-                    : i < 4 ? (PersistenceOperation)PersistenceOperation.Update : PersistenceOperation.Delete;
-                List<ECOperation> sequence = new List<ECOperation>();
-                if (preCommitSequence != null)
+                for (int i = 0; i < groups.Length; i++)
                 {
-                    sequence.AddRange(preCommitSequence);
+                    PersistenceOperation write = i < 2 ? (PersistenceOperation)PersistenceOperation.Insert
+                        : i < 4 ? (PersistenceOperation)PersistenceOperation.Update : PersistenceOperation.Delete;
+                    List<ECOperation> sequence = new List<ECOperation>();
+                    if (preCommitSequence != null)
+                    {
+                        sequence.AddRange(preCommitSequence);
+                    }
+                    sequence.Add(write);
+                    if (postCommitSequence != null)
+                    {
+                        sequence.AddRange(postCommitSequence);
+                    }
+                    foreach (ICCLInstance instance in groups[i])
+                    {
+                        Run(instance, sequence);
+                    }
                 }
-                sequence.Add(write);
-                if (postCommitSequence != null)
+
+                foreach (ICCLRelationshipInstance relationship in m_deferredRelationships)
                 {
-                    sequence.AddRange(postCommitSequence);
-                }
-                foreach (ICCLInstance instance in groups[i])
-                {
-                    Run(instance, sequence);
+                    m_controller.RaiseExecutionResultAvailable(new ExecutionResult<ICCLInstance>(
+                        OperationSequenceHelper.CreateSequence(PersistenceOperation.Insert), relationship,
+                        new ExecutionError(0, new RelationshipEndpointNotExistException("The repository holds no instance at an end of the relationship " + relationship + ".")),
+                        StandInPlugin.ID));
                 }
             }
-
-            foreach (ICCLRelationshipInstance relationship in m_deferredRelationships)
+            finally
             {
-                m_controller.RaiseExecutionResultAvailable(new ExecutionResult<ICCLInstance>(
-                    OperationSequenceHelper.CreateSequence(PersistenceOperation.Insert), relationship,
-                    new ExecutionError(0, new RelationshipEndpointNotExistException("The repository holds no instance at an end of the relationship " + relationship + ".")),
-                    StandInPlugin.ID));
+                m_events.TriggerInstanceChangedEvent(ChangeClassification.Do);
             }
         }
 
@@ -312,11 +332,14 @@ namespace StandInRepository
 
             ICCLInstance values = instance.ClassDefinition.CreateInstance();
             values.InstanceId = instance.InstanceId;
-            InstanceValues.CopyAll(instance, values);
             StoredInstance inserted = new StoredInstance(values);
             inserted.RecordChange(ChangeTrackedState.Created);
-            WriteBackingFile(instance, inserted);
-            m_store.Add(inserted);
+            Write(instance, null, ChangeSetElementState.New, delegate
+            {
+                InstanceValues.CopyAll(instance, values);
+                WriteBackingFile(instance, inserted);
+                m_store.Add(inserted);
+            });
 
             foreach (ICCLRelationshipInstance newRelationship in relationships)
             {
@@ -353,25 +376,28 @@ namespace StandInRepository
             CheckNotLockedByOther(stored);
             List<ICCLRelationshipInstance> relationships = GetNewRelationships(instance);
 
-            List<IECPropertyValue> changed = new List<IECPropertyValue>();
-            if (m_changeSet != null)
+            Write(instance, stored.Instance, ChangeSetElementState.Modified, delegate
             {
-                IEnumerator<IECPropertyValue> changedProperties = m_changeSet.GetChangedPropertiesEnumerator(instance);
-                while (changedProperties.MoveNext())
+                List<IECPropertyValue> changed = new List<IECPropertyValue>();
+                if (m_changeSet != null)
                 {
-                    changed.Add(changedProperties.Current);
+                    IEnumerator<IECPropertyValue> changedProperties = m_changeSet.GetChangedPropertiesEnumerator(instance);
+                    while (changedProperties.MoveNext())
+                    {
+                        changed.Add(changedProperties.Current);
+                    }
                 }
-            }
-            if (changed.Count == 0)
-            {
-                InstanceValues.CopyAll(instance, stored.Instance);
-            }
-            foreach (IECPropertyValue value in changed)
-            {
-                InstanceValues.SetValue(stored.Instance, value.AccessString, value.IsNull ? null : value.StringValue);
-            }
-            stored.RecordChange(ChangeTrackedState.Modified);
-            WriteBackingFile(instance, stored);
+                if (changed.Count == 0)
+                {
+                    InstanceValues.CopyAll(instance, stored.Instance);
+                }
+                foreach (IECPropertyValue value in changed)
+                {
+                    InstanceValues.SetValue(stored.Instance, value.AccessString, value.IsNull ? null : value.StringValue);
+                }
+                stored.RecordChange(ChangeTrackedState.Modified);
+                WriteBackingFile(instance, stored);
+            });
 
             foreach (ICCLRelationshipInstance newRelationship in relationships)
             {
@@ -405,9 +431,12 @@ namespace StandInRepository
 
             StoredInstance stored = Find(instance);
             CheckNotLockedByOther(stored);
-            InstanceValues.Clear(stored.Instance);
-            InstanceValues.CopyAll(instance, stored.Instance);
-            stored.RecordChange(ChangeTrackedState.Modified);
+            Write(instance, stored.Instance, ChangeSetElementState.Modified, delegate
+            {
+                InstanceValues.Clear(stored.Instance);
+                InstanceValues.CopyAll(instance, stored.Instance);
+                stored.RecordChange(ChangeTrackedState.Modified);
+            });
         }
 
         /// <summary>
@@ -419,7 +448,8 @@ namespace StandInRepository
             ICCLRelationshipInstance relationship = instance as ICCLRelationshipInstance;
             if (relationship != null)
             {
-                m_store.Remove(FindRelationship(relationship));
+                StoredRelationship storedRelationship = FindRelationship(relationship);
+                Write(relationship, null, ChangeSetElementState.Deleted, delegate { m_store.Remove(storedRelationship); });
                 return;
             }
 
@@ -431,7 +461,7 @@ namespace StandInRepository
             }
             foreach (StoredInstance stored in deleted)
             {
-                m_store.Remove(stored);
+                Write(stored.Instance, null, ChangeSetElementState.Deleted, delegate { m_store.Remove(stored); });
             }
         }
 
@@ -480,16 +510,19 @@ namespace StandInRepository
             StoredInstance stored = Find(instance);
             CheckNotLockedByOther(stored);
             IECPropertyValue value = FindValue(stored, operation.PropertyName);
-            if (operation.Value == null)
+            Write(instance, stored.Instance, ChangeSetElementState.Modified, delegate
             {
-                value.SetToNull();
-            }
-            else
-            {
-                value.NativeValue = operation.Value;
-            }
-            InstanceValues.SetValue(instance, operation.PropertyName, value.IsNull ? null : value.StringValue);
-            stored.RecordChange(ChangeTrackedState.Modified);
+                if (operation.Value == null)
+                {
+                    value.SetToNull();
+                }
+                else
+                {
+                    value.NativeValue = operation.Value;
+                }
+                InstanceValues.SetValue(instance, operation.PropertyName, value.IsNull ? null : value.StringValue);
+                stored.RecordChange(ChangeTrackedState.Modified);
+            });
         }
 
         /// <summary>
@@ -505,9 +538,12 @@ namespace StandInRepository
             {
                 return;
             }
-            value.DoubleValue = operation.Apply(value.DoubleValue);
-            InstanceValues.SetValue(instance, operation.PropertyName, value.StringValue);
-            stored.RecordChange(ChangeTrackedState.Modified);
+            Write(instance, stored.Instance, ChangeSetElementState.Modified, delegate
+            {
+                value.DoubleValue = operation.Apply(value.DoubleValue);
+                InstanceValues.SetValue(instance, operation.PropertyName, value.StringValue);
+                stored.RecordChange(ChangeTrackedState.Modified);
+            });
         }
 
         private static IECPropertyValue FindValue(StoredInstance stored, string propertyName)
@@ -578,8 +614,11 @@ namespace StandInRepository
 
             ICCLRelationshipInstance values = (ICCLRelationshipInstance)relationship.ClassDefinition.CreateInstance();
             values.InstanceId = relationship.InstanceId;
-            InstanceValues.CopyAll(relationship, values);
-            m_store.Add(new StoredRelationship(values, sourceId, targetId));
+            Write(relationship, null, ChangeSetElementState.New, delegate
+            {
+                InstanceValues.CopyAll(relationship, values);
+                m_store.Add(new StoredRelationship(values, sourceId, targetId));
+            });
         }
 
         /// <summary>
@@ -819,6 +858,106 @@ namespace StandInRepository
                 Directory.CreateDirectory(Path.Combine(new FolderResourceManager(m_connection).WorkingDirectory,
                     InstanceDescriptors.GetFolderPath(m_connection, m_store, stored)));
             }
+        }
+
+        #endregion
+
+        #region Instance change events
+
+        /// <summary>
+        /// Makes one write of an instance or relationship between its instance change events: the
+        /// preview and the changing event before it and, after it, its record for the changed
+        /// event of the batch. A modified instance is recorded with the differences of the stored
+        /// values from those before its first change in the batch, as its last record replaces the
+        /// earlier ones. A change a preview listener excludes from change management is written
+        /// without a changing event or a record.
+        /// </summary>
+        /// <param name="instance">The instance or relationship written or deleted.</param>
+        /// <param name="stored">The stored instance a modification writes over; null for other changes.</param>
+        /// <param name="state">The change.</param>
+        /// <param name="write">Writes the change to the repository.</param>
+        private void Write(ICCLInstance instance, ICCLInstance stored, ChangeSetElementState state, Action write)
+        {
+            ICCLRelationshipInstance relationship = instance as ICCLRelationshipInstance;
+            InstanceChangePreviewEventArguments preview = relationship != null
+                ? m_events.OnRelationshipChangePreview(relationship, state) : m_events.OnInstanceChangePreview(instance, state);
+            if (preview != null && preview.ExcludeFromChangeManagementConsideration)
+            {
+                write();
+                return;
+            }
+
+            ICCLInstance previous = state == ChangeSetElementState.Deleted ? instance : stored == null ? null : Copy(stored);
+            ICCLInstance changed = state == ChangeSetElementState.Deleted ? null : instance;
+            if (relationship != null)
+            {
+                m_events.OnRelationshipChanging((ICCLRelationshipInstance)previous, (ICCLRelationshipInstance)changed, state);
+                write();
+                m_events.OnRelationshipChanged(relationship, state);
+                return;
+            }
+            ICCLInstance original = null;
+            if (stored != null && !m_originals.TryGetValue(stored.InstanceId, out original))
+            {
+                original = previous;
+                m_originals.Add(stored.InstanceId, original);
+            }
+            m_events.OnInstanceChanging(previous, changed, state);
+            write();
+            m_events.OnInstanceChanged(instance, stored == null ? null : GetDifferences(original, stored), state);
+        }
+
+        /// <summary>
+        /// Returns a copy of the id and the values of a stored instance.
+        /// </summary>
+        private static ICCLInstance Copy(ICCLInstance stored)
+        {
+            ICCLInstance copy = stored.ClassDefinition.CreateInstance();
+            copy.InstanceId = stored.InstanceId;
+            InstanceValues.CopyAll(stored, copy);
+            return copy;
+        }
+
+        /// <summary>
+        /// Returns a difference for each access string whose value the write set, changed or
+        /// removed, with the string values before and after.
+        /// </summary>
+        private static List<PropertyValueDifference> GetDifferences(ICCLInstance previous, ICCLInstance written)
+        {
+            Dictionary<string, string> before = GetStringValues(previous);
+            Dictionary<string, string> after = GetStringValues(written);
+            foreach (string accessString in before.Keys)
+            {
+                if (!after.ContainsKey(accessString))
+                {
+                    after.Add(accessString, null);
+                }
+            }
+            List<PropertyValueDifference> differences = new List<PropertyValueDifference>();
+            foreach (KeyValuePair<string, string> value in after)
+            {
+                string beforeValue;
+                before.TryGetValue(value.Key, out beforeValue);
+                if (beforeValue != value.Value)
+                {
+                    PropertyValueDifference difference = new PropertyValueDifference();
+                    difference.AccessString = value.Key;
+                    difference.Before = beforeValue;
+                    difference.After = value.Value;
+                    differences.Add(difference);
+                }
+            }
+            return differences;
+        }
+
+        private static Dictionary<string, string> GetStringValues(ICCLInstance instance)
+        {
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            foreach (IECPropertyValue value in InstanceValues.GetPrimitiveValues(instance))
+            {
+                values[value.AccessString] = value.IsNull ? null : value.StringValue;
+            }
+            return values;
         }
 
         #endregion

@@ -367,6 +367,14 @@ namespace StandInRepository
             {
                 return new ChangeTrackablePolicyAssertion(true);
             }
+            if (name == PersistenceServicePolicy.PolicyAssertionNames.SupportsInstanceChangeEvents)
+            {
+                InstanceChangeEventsPolicyAssertion instanceChangeEvents = new InstanceChangeEventsPolicyAssertion(true);
+                instanceChangeEvents.SupportsInstancesInEvents = true;
+                instanceChangeEvents.SupportsInstanceChangePreviewEvents = true;
+                instanceChangeEvents.SupportsInstanceChangingEvents = true;
+                return instanceChangeEvents;
+            }
             if (name == PersistenceServicePolicy.PolicyAssertionNames.FileBackable && !notFileBacked)
             {
                 return new FileBackedPolicyAssertion(true);

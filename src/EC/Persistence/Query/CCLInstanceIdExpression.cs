@@ -1,32 +1,22 @@
 namespace RENRALIO.EC.Persistence.Query
 {
-    using System;
     using System.Collections.Generic;
     using System.Xml;
 
-    using RENRALIO.Collections;
     using RENRALIO.Exceptions;
-    using RENRALIO.Serialization;
 
     /// <summary>
     /// Selects the instances of the searched classes that have one of the given instance ids.
     /// </summary>
-    public class CCLInstanceIdExpression : WhereCriterion
+    public class CCLInstanceIdExpression : ValueSetExpression<string>
     {
-        /// <summary>
-        /// The element name is the generic "Expression"; the type attribute written with it is what
-        /// identifies the class.
-        /// </summary>
-        private static string XmlElementName = "Expression";
-
         private static string XmlElementInstanceId = "InstanceId";
-
-        private List<string> m_instanceIds = new List<string>();
 
         /// <summary>
         /// For deserialization only.
         /// </summary>
         private CCLInstanceIdExpression()
+            : base(XmlElementInstanceId)
         {
         }
 
@@ -35,13 +25,8 @@ namespace RENRALIO.EC.Persistence.Query
         /// </summary>
         /// <param name="instanceIds">The ids of the instances.</param>
         public CCLInstanceIdExpression(string[] instanceIds)
+            : base(XmlElementInstanceId, instanceIds, "instanceIds")
         {
-            if (instanceIds == null)
-            {
-                throw ThrowingPolicy.Apply(new ArgumentNullException("instanceIds"));
-            }
-
-            m_instanceIds.AddRange(instanceIds);
         }
 
         /// <summary>
@@ -49,7 +34,7 @@ namespace RENRALIO.EC.Persistence.Query
         /// </summary>
         public IList<string> InstanceIds
         {
-            get { return m_instanceIds.AsReadOnly(); }
+            get { return Values; }
         }
 
         /// <summary>
@@ -57,7 +42,7 @@ namespace RENRALIO.EC.Persistence.Query
         /// </summary>
         public override string ToString()
         {
-            return "INSTANCEID IN ('" + string.Join("', '", m_instanceIds.ToArray()) + "') ";
+            return "INSTANCEID IN ('" + string.Join("', '", Values) + "') ";
         }
 
         /// <summary>
@@ -81,48 +66,19 @@ namespace RENRALIO.EC.Persistence.Query
         }
 
         /// <summary>
-        /// Writes the expression with one element per instance id.
+        /// Writes an instance id as the text of its element.
         /// </summary>
-        public override void WriteXml(XmlWriter writer, IExtendedParameters parameters)
+        protected override void WriteValue(XmlWriter writer, string elementName, string instanceId)
         {
-            if (writer == null)
-            {
-                throw ThrowingPolicy.Apply(new ArgumentNullException("writer"));
-            }
-
-            writer.WriteStartElement(XmlElementName, ECQuery.XmlNamespace_1_0);
-            DynamicXmlSerializer.WriteTypeAttribute(writer, this);
-
-            base.WriteXml(writer, parameters);
-
-            foreach (string instanceId in m_instanceIds)
-            {
-                writer.WriteElementString(XmlElementInstanceId, ECQuery.XmlNamespace_1_0, instanceId);
-            }
-
-            writer.WriteEndElement();
+            writer.WriteElementString(elementName, ECQuery.XmlNamespace_1_0, instanceId);
         }
 
         /// <summary>
-        /// Reads the expression written by <see cref="WriteXml"/> and consumes its element.
+        /// Reads an instance id from the text of its element.
         /// </summary>
-        public override void ReadXml(XmlReader reader, IExtendedParameters parameters)
+        protected override string ReadValue(XmlReader reader)
         {
-            if (reader == null)
-            {
-                throw ThrowingPolicy.Apply(new ArgumentNullException("reader"));
-            }
-
-            XmlHelper.MoveToExpectedElement(reader, XmlElementName);
-            XmlHelper.ReadStartElement(reader);
-            base.ReadXml(reader, parameters);
-
-            while (XmlHelper.IsElement(reader, XmlElementInstanceId))
-            {
-                m_instanceIds.Add(reader.ReadElementContentAsString());
-            }
-
-            XmlHelper.ReadEndElement(reader, XmlElementName);
+            return reader.ReadElementContentAsString();
         }
     }
 }

@@ -1,26 +1,16 @@
 namespace RENRALIO.EC.Persistence.Query
 {
-    using System;
     using System.Collections.Generic;
-    using System.Text;
     using System.Xml;
 
     using RENRALIO.CCLObj.Instance;
-    using RENRALIO.Collections;
     using RENRALIO.Exceptions;
-    using RENRALIO.Serialization;
 
     /// <summary>
     /// Selects the instances one of the given keys (schema name, class name and instance id) names.
     /// </summary>
-    public class ECKeyExpression : WhereCriterion
+    public class ECKeyExpression : ValueSetExpression<ECKey>
     {
-        /// <summary>
-        /// The element name is the generic "Expression"; the type attribute written with it is what
-        /// identifies the class.
-        /// </summary>
-        private static string XmlElementName = "Expression";
-
         private static string XmlElementKey = "ECKey";
 
         private static string XmlAttributeCCLName = "ecSchema";
@@ -29,12 +19,11 @@ namespace RENRALIO.EC.Persistence.Query
 
         private static string XmlAttributeInstanceId = "instanceId";
 
-        private List<ECKey> m_keys = new List<ECKey>();
-
         /// <summary>
         /// For deserialization only.
         /// </summary>
         private ECKeyExpression()
+            : base(XmlElementKey)
         {
         }
 
@@ -43,13 +32,8 @@ namespace RENRALIO.EC.Persistence.Query
         /// </summary>
         /// <param name="keys">The keys of the instances.</param>
         public ECKeyExpression(ECKey[] keys)
+            : base(XmlElementKey, keys, "keys")
         {
-            if (keys == null)
-            {
-                throw ThrowingPolicy.Apply(new ArgumentNullException("keys"));
-            }
-
-            m_keys.AddRange(keys);
         }
 
         /// <summary>
@@ -57,7 +41,7 @@ namespace RENRALIO.EC.Persistence.Query
         /// </summary>
         public IList<ECKey> ECKeySet
         {
-            get { return m_keys.AsReadOnly(); }
+            get { return Values; }
         }
 
         /// <summary>
@@ -65,19 +49,7 @@ namespace RENRALIO.EC.Persistence.Query
         /// </summary>
         public override string ToString()
         {
-            StringBuilder sb = new StringBuilder("ECKEY IN (");
-            for (int i = 0; i < m_keys.Count; ++i)
-            {
-                if (i > 0)
-                {
-                    sb.Append(", ");
-                }
-
-                sb.Append(m_keys[i]);
-            }
-
-            sb.Append(") ");
-            return sb.ToString();
+            return "ECKEY IN (" + string.Join(", ", Values) + ") ";
         }
 
         /// <summary>
@@ -101,66 +73,38 @@ namespace RENRALIO.EC.Persistence.Query
         }
 
         /// <summary>
-        /// Writes the expression with one element per key.
+        /// Writes a key as an element with one attribute per part. A part the key leaves null is
+        /// left out, so that it reads back as null.
         /// </summary>
-        public override void WriteXml(XmlWriter writer, IExtendedParameters parameters)
+        protected override void WriteValue(XmlWriter writer, string elementName, ECKey key)
         {
-            if (writer == null)
+            writer.WriteStartElement(elementName, ECQuery.XmlNamespace_1_0);
+            if (key.CCLName != null)
             {
-                throw ThrowingPolicy.Apply(new ArgumentNullException("writer"));
+                writer.WriteAttributeString(XmlAttributeCCLName, key.CCLName);
             }
 
-            writer.WriteStartElement(XmlElementName, ECQuery.XmlNamespace_1_0);
-            DynamicXmlSerializer.WriteTypeAttribute(writer, this);
-
-            base.WriteXml(writer, parameters);
-
-            foreach (ECKey key in m_keys)
+            if (key.ClassName != null)
             {
-                // A part the key leaves null is left out, so that it reads back as null.
-                writer.WriteStartElement(XmlElementKey, ECQuery.XmlNamespace_1_0);
-                if (key.CCLName != null)
-                {
-                    writer.WriteAttributeString(XmlAttributeCCLName, key.CCLName);
-                }
+                writer.WriteAttributeString(XmlAttributeClassName, key.ClassName);
+            }
 
-                if (key.ClassName != null)
-                {
-                    writer.WriteAttributeString(XmlAttributeClassName, key.ClassName);
-                }
-
-                if (key.InstanceId != null)
-                {
-                    writer.WriteAttributeString(XmlAttributeInstanceId, key.InstanceId);
-                }
-
-                writer.WriteEndElement();
+            if (key.InstanceId != null)
+            {
+                writer.WriteAttributeString(XmlAttributeInstanceId, key.InstanceId);
             }
 
             writer.WriteEndElement();
         }
 
         /// <summary>
-        /// Reads the expression written by <see cref="WriteXml"/> and consumes its element.
+        /// Reads a key from the attributes of its element.
         /// </summary>
-        public override void ReadXml(XmlReader reader, IExtendedParameters parameters)
+        protected override ECKey ReadValue(XmlReader reader)
         {
-            if (reader == null)
-            {
-                throw ThrowingPolicy.Apply(new ArgumentNullException("reader"));
-            }
-
-            XmlHelper.MoveToExpectedElement(reader, XmlElementName);
-            XmlHelper.ReadStartElement(reader);
-            base.ReadXml(reader, parameters);
-
-            while (XmlHelper.IsElement(reader, XmlElementKey))
-            {
-                m_keys.Add(new ECKey(reader.GetAttribute(XmlAttributeCCLName), reader.GetAttribute(XmlAttributeClassName), reader.GetAttribute(XmlAttributeInstanceId)));
-                reader.Skip();
-            }
-
-            XmlHelper.ReadEndElement(reader, XmlElementName);
+            ECKey key = new ECKey(reader.GetAttribute(XmlAttributeCCLName), reader.GetAttribute(XmlAttributeClassName), reader.GetAttribute(XmlAttributeInstanceId));
+            reader.Skip();
+            return key;
         }
     }
 }

@@ -1,32 +1,22 @@
 namespace RENRALIO.EC.Persistence.Query
 {
-    using System;
     using System.Collections.Generic;
     using System.Xml;
 
-    using RENRALIO.Collections;
     using RENRALIO.Exceptions;
-    using RENRALIO.Serialization;
 
     /// <summary>
     /// Selects the instances that one of the given monikers identifies.
     /// </summary>
-    public class MonikerExpression : WhereCriterion
+    public class MonikerExpression : ValueSetExpression<string>
     {
-        /// <summary>
-        /// The element name is the generic "Expression"; the type attribute written with it is what
-        /// identifies the class.
-        /// </summary>
-        private static string XmlElementName = "Expression";
-
         private static string XmlElementMoniker = "Moniker";
-
-        private List<string> m_monikers = new List<string>();
 
         /// <summary>
         /// For deserialization only.
         /// </summary>
         private MonikerExpression()
+            : base(XmlElementMoniker)
         {
         }
 
@@ -44,13 +34,8 @@ namespace RENRALIO.EC.Persistence.Query
         /// </summary>
         /// <param name="monikers">The monikers of the instances.</param>
         public MonikerExpression(string[] monikers)
+            : base(XmlElementMoniker, monikers, "monikers")
         {
-            if (monikers == null)
-            {
-                throw ThrowingPolicy.Apply(new ArgumentNullException("monikers"));
-            }
-
-            m_monikers.AddRange(monikers);
         }
 
         /// <summary>
@@ -58,7 +43,7 @@ namespace RENRALIO.EC.Persistence.Query
         /// </summary>
         public IList<string> Monikers
         {
-            get { return m_monikers.AsReadOnly(); }
+            get { return Values; }
         }
 
         /// <summary>
@@ -66,7 +51,7 @@ namespace RENRALIO.EC.Persistence.Query
         /// </summary>
         public override string ToString()
         {
-            return "MONIKER IN ('" + string.Join("', '", m_monikers.ToArray()) + "') ";
+            return "MONIKER IN ('" + string.Join("', '", Values) + "') ";
         }
 
         /// <summary>
@@ -90,48 +75,19 @@ namespace RENRALIO.EC.Persistence.Query
         }
 
         /// <summary>
-        /// Writes the expression with one element per moniker.
+        /// Writes a moniker as the text of its element.
         /// </summary>
-        public override void WriteXml(XmlWriter writer, IExtendedParameters parameters)
+        protected override void WriteValue(XmlWriter writer, string elementName, string moniker)
         {
-            if (writer == null)
-            {
-                throw ThrowingPolicy.Apply(new ArgumentNullException("writer"));
-            }
-
-            writer.WriteStartElement(XmlElementName, ECQuery.XmlNamespace_1_0);
-            DynamicXmlSerializer.WriteTypeAttribute(writer, this);
-
-            base.WriteXml(writer, parameters);
-
-            foreach (string moniker in m_monikers)
-            {
-                writer.WriteElementString(XmlElementMoniker, ECQuery.XmlNamespace_1_0, moniker);
-            }
-
-            writer.WriteEndElement();
+            writer.WriteElementString(elementName, ECQuery.XmlNamespace_1_0, moniker);
         }
 
         /// <summary>
-        /// Reads the expression written by <see cref="WriteXml"/> and consumes its element.
+        /// Reads a moniker from the text of its element.
         /// </summary>
-        public override void ReadXml(XmlReader reader, IExtendedParameters parameters)
+        protected override string ReadValue(XmlReader reader)
         {
-            if (reader == null)
-            {
-                throw ThrowingPolicy.Apply(new ArgumentNullException("reader"));
-            }
-
-            XmlHelper.MoveToExpectedElement(reader, XmlElementName);
-            XmlHelper.ReadStartElement(reader);
-            base.ReadXml(reader, parameters);
-
-            while (XmlHelper.IsElement(reader, XmlElementMoniker))
-            {
-                m_monikers.Add(reader.ReadElementContentAsString());
-            }
-
-            XmlHelper.ReadEndElement(reader, XmlElementName);
+            return reader.ReadElementContentAsString();
         }
     }
 }
