@@ -27,6 +27,15 @@ namespace ExampleHost
         /// </summary>
         public static int Main(string[] args)
         {
+            if (args.Length >= 2 && args[0] == "serve")
+            {
+                return RemoteModes.Serve(args[1]);
+            }
+            if (args.Length >= 2 && args[0] == "client")
+            {
+                return RemoteModes.Client(args[1]);
+            }
+
             Console.WriteLine("Configuration: " + ConfigurationRoot.ResolvePath("ecom.config"));
             ExtensionDirectory.Initialize();
             foreach (Assembly assembly in ExtensionDirectory.GetAssemblies())

@@ -54,12 +54,12 @@ namespace RENRALIO.ECSystem.ServiceModel
 
         /// <summary>
         /// Registers the callback channel of the client of each request in the storage, once per
-        /// channel, and removes it when the channel closes or faults.
+        /// client session, and removes it when the channel closes or faults.
         /// </summary>
         private class CallbackRegistrationInspector : IDispatchMessageInspector
         {
             private ClientCallbackStorage m_storage;
-            private HashSet<IECServiceContractCallback> m_registered = new HashSet<IECServiceContractCallback>();
+            private HashSet<object> m_registered = new HashSet<object>();
 
             public CallbackRegistrationInspector(ClientCallbackStorage storage)
             {
@@ -75,9 +75,12 @@ namespace RENRALIO.ECSystem.ServiceModel
                     return null;
                 }
 
+                // A client is known by its session, since a runtime may hand out a new callback proxy
+                // for each request of the same session.
+                object client = (object)OperationContext.Current.SessionId ?? callback;
                 lock (m_registered)
                 {
-                    if (!m_registered.Add(callback))
+                    if (!m_registered.Add(client))
                     {
                         return null;
                     }
@@ -90,7 +93,7 @@ namespace RENRALIO.ECSystem.ServiceModel
                     m_storage.RemoveClientCallback(callback);
                     lock (m_registered)
                     {
-                        m_registered.Remove(callback);
+                        m_registered.Remove(client);
                     }
                 };
                 ICommunicationObject communicationObject = (ICommunicationObject)callback;

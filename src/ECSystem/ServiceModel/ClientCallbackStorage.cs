@@ -70,13 +70,29 @@ namespace RENRALIO.ECSystem.ServiceModel
       {
         if (((ICommunicationObject)callback).State == CommunicationState.Opened)
         {
-          // An exception thrown here ends the ForEach, and the remaining clients are not notified.
-          callback.ServiceHostHasClosed();
+          // A client that has gone away can still read as opened (Mono does not close the
+          // callback channels with their session); the remaining clients are told all the same.
+          try
+          {
+            callback.ServiceHostHasClosed();
+          }
+          catch (ObjectDisposedException)
+          {
+          }
+          catch (CommunicationException)
+          {
+          }
         }
       };
 
-      // Entries stay in the list after notification. Only RemoveClientCallback removes them.
-      m_callbackList.ForEach(invokeCallback);
+      // Entries stay in the list after notification. Only RemoveClientCallback removes them. The
+      // callbacks are told from a copy, since clients register and leave while they are told.
+      IECServiceContractCallback[] callbacks;
+      lock (lockObject)
+      {
+        callbacks = m_callbackList.ToArray();
+      }
+      Array.ForEach(callbacks, invokeCallback);
     }
 
     #region IExtension<ServiceHost> Members

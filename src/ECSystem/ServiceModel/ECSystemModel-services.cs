@@ -43,7 +43,7 @@ namespace RENRALIO.ECSystem.ServiceModel
         public ECServiceClient(InstanceContext callbackInstance)
             : base(callbackInstance)
         {
-            this.Initialize();
+            this.Initialize(callbackInstance);
         }
 
 
@@ -56,7 +56,7 @@ namespace RENRALIO.ECSystem.ServiceModel
         public ECServiceClient(InstanceContext callbackInstance, string endpointConfigurationName)
 			: base(callbackInstance, endpointConfigurationName) 
 		{
-            this.Initialize();
+            this.Initialize(callbackInstance);
 		}
 
 
@@ -70,7 +70,7 @@ namespace RENRALIO.ECSystem.ServiceModel
         public ECServiceClient(InstanceContext callbackInstance, string endpointConfigurationName, string remoteAddress)
 			: base(callbackInstance, endpointConfigurationName, remoteAddress) 
 		{
-            this.Initialize();
+            this.Initialize(callbackInstance);
 		}
 
 
@@ -84,7 +84,7 @@ namespace RENRALIO.ECSystem.ServiceModel
         public ECServiceClient(InstanceContext callbackInstance, string endpointConfigurationName, EndpointAddress remoteAddress)
 			: base(callbackInstance, endpointConfigurationName, remoteAddress) 
 		{
-            this.Initialize();
+            this.Initialize(callbackInstance);
 		}
 		
 		
@@ -98,17 +98,25 @@ namespace RENRALIO.ECSystem.ServiceModel
         public ECServiceClient(InstanceContext callbackInstance, Binding binding, EndpointAddress remoteAddress)
 			: base(callbackInstance, binding, remoteAddress) 
 		{
-            this.Initialize();
+            this.Initialize(callbackInstance);
 		}
 
         /// <summary>
         /// Initialize the client.
         /// </summary>
-        private void Initialize()
+        private void Initialize(InstanceContext callbackInstance)
         {
             // This behavior is added in every constructor, before any channel is opened. WCF
             // rejects changes to endpoint behaviors once the channel factory has been opened.
             this.Endpoint.Behaviors.Add(new FaultExceptionClientInspector());
+
+            // The localization behavior of the callback class joins the endpoint also where the
+            // runtime does not take the endpoint behaviors of the callback class by itself.
+            Attribute localization = Attribute.GetCustomAttribute(callbackInstance.GetServiceInstance().GetType(), typeof(LocalizationBehaviorAttribute));
+            if (localization != null && !this.Endpoint.Behaviors.Contains(typeof(LocalizationBehaviorAttribute)))
+            {
+                this.Endpoint.Behaviors.Add((LocalizationBehaviorAttribute)localization);
+            }
         }
 
         /// <summary>
@@ -122,7 +130,7 @@ namespace RENRALIO.ECSystem.ServiceModel
             // serializer is chosen per operation when the channel is built.
             DynamicTypeSurrogate.SetSurrogateOnAllOperations(ChannelFactory.Endpoint.Contract);
 
-            return base.CreateChannel();
+            return FaultExceptionChannelProxy.Create(base.CreateChannel());
         }
 
         #region Plugin Operations
@@ -713,6 +721,7 @@ namespace RENRALIO.ECSystem.ServiceModel
     /// clients over their duplex callbacks.
     /// </summary>
     [ECExtension()]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class EventsService : IEventsServiceContract, IEventHookHandler
     {
         /// <summary>

@@ -75,8 +75,9 @@ namespace RENRALIO.ECSystem.ServiceModel
                 // becomes the fault reason the client falls back to.
                 FaultException fe = new FaultException<ExceptionSerializationInfo>(new ExceptionSerializationInfo(error), error.Message);
                 MessageFault msgFault = fe.CreateMessageFault();
-                // Using fe.Action keeps the message action consistent with the fault.
-                fault = Message.CreateMessage(version, msgFault, fe.Action);
+                // The fault carries the reply action of the operation when there is one, so that
+                // clients which match replies to requests by action take it as the reply.
+                fault = Message.CreateMessage(version, msgFault, GetReplyAction(fe.Action));
             }
             catch (Exception newEx)
             {
@@ -85,12 +86,32 @@ namespace RENRALIO.ECSystem.ServiceModel
                 // If the detail cannot be built, a plain fault still carries the message. The
                 // client then throws a generic Exception with that reason.
                 MessageFault msgFault = fe.CreateMessageFault();
-                fault = Message.CreateMessage(version, msgFault, fe.Action);
+                fault = Message.CreateMessage(version, msgFault, GetReplyAction(fe.Action));
 
                 // The fallback fault is assigned before logging, so the reply is already set when
                 // the log call runs.
                 Exceptions.ExceptionPolicyConfiguration.LogException(newEx, newEx.Message, "There was an error when trying to create a new FaultException");
             }
+        }
+
+        /// <summary>
+        /// Returns the reply action of the two-way operation being dispatched, or the given action
+        /// outside such an operation.
+        /// </summary>
+        private static string GetReplyAction(string action)
+        {
+            OperationContext context = OperationContext.Current;
+            if (context != null && context.EndpointDispatcher != null)
+            {
+                foreach (DispatchOperation operation in context.EndpointDispatcher.DispatchRuntime.Operations)
+                {
+                    if (operation.Action == context.IncomingMessageHeaders.Action && !operation.IsOneWay)
+                    {
+                        return operation.ReplyAction;
+                    }
+                }
+            }
+            return action;
         }
 
         #endregion

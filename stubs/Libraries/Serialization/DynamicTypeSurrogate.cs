@@ -141,6 +141,8 @@ namespace RENRALIO.Serialization
 
         private sealed class Surrogate : IDataContractSurrogate
         {
+            private static readonly MethodInfo s_memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+
             public Type GetDataContractType(Type type)
             {
                 return IsCarriedAsDynamicType(type) ? typeof(DynamicType) : type;
@@ -152,11 +154,61 @@ namespace RENRALIO.Serialization
                 {
                     return obj;
                 }
-                if (targetType == typeof(DynamicType) || IsCarriedAsDynamicType(targetType) || IsCarriedAsDynamicType(obj.GetType()))
+                // Elements declared as object are written with the type name of their own class,
+                // so each is put into the form it travels in beforehand.
+                if (obj.GetType() == typeof(object[]))
+                {
+                    return Array.ConvertAll((object[])obj, element => GetObjectToSerialize(element, typeof(object)));
+                }
+                if (obj.GetType() == typeof(Hashtable))
+                {
+                    Hashtable entries = new Hashtable();
+                    foreach (DictionaryEntry entry in (Hashtable)obj)
+                    {
+                        entries.Add(GetObjectToSerialize(entry.Key, typeof(object)), GetObjectToSerialize(entry.Value, typeof(object)));
+                    }
+                    return entries;
+                }
+                // A value declared as object (or, on some runtimes, as an interface that is not a
+                // collection) is read back only as a primitive or a known type: the others travel
+                // as a DynamicType.
+                if (targetType == typeof(DynamicType) || IsCarriedAsDynamicType(targetType) || IsCarriedAsDynamicType(obj.GetType())
+                    || (targetType == typeof(object) && Type.GetTypeCode(obj.GetType()) == TypeCode.Object))
                 {
                     return new DynamicType(DynamicXmlSerializer.ToXml(obj));
                 }
+                if (Attribute.IsDefined(obj.GetType(), typeof(DataContractAttribute)))
+                {
+                    return WithMembersDeclaredAsObjectCarried(obj);
+                }
                 return obj;
+            }
+
+            /// <summary>
+            /// Returns the data contract object itself, or a copy of it whose data members declared
+            /// as object hold the form their values travel in.
+            /// </summary>
+            private object WithMembersDeclaredAsObjectCarried(object obj)
+            {
+                object copy = null;
+                for (Type type = obj.GetType(); type != null; type = type.BaseType)
+                {
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (field.FieldType != typeof(object) || !Attribute.IsDefined(field, typeof(DataMemberAttribute)))
+                        {
+                            continue;
+                        }
+                        object value = field.GetValue(obj);
+                        object carried = GetObjectToSerialize(value, typeof(object));
+                        if (carried != value)
+                        {
+                            copy = copy ?? s_memberwiseClone.Invoke(obj, null);
+                            field.SetValue(copy, carried);
+                        }
+                    }
+                }
+                return copy ?? obj;
             }
 
             public object GetDeserializedObject(object obj, Type targetType)

@@ -458,7 +458,7 @@ namespace RENRALIO.Serialization
                 DataContractSerializer serializer;
                 if (!s_dataContractSerializers.TryGetValue(type, out serializer))
                 {
-                    serializer = new DataContractSerializer(type, null, int.MaxValue, false, false, DynamicTypeSurrogate.Instance, s_typeNameResolver);
+                    serializer = new DataContractSerializer(type, new Type[] { typeof(DynamicType) }, int.MaxValue, false, false, DynamicTypeSurrogate.Instance, s_typeNameResolver);
                     s_dataContractSerializers.Add(type, serializer);
                 }
                 return serializer;

@@ -8,6 +8,7 @@ namespace RENRALIO.EC.Presentation.Image
     /// ECImage represents an image used by EC applications
     /// </summary>
     [DataContract]
+    [KnownType(typeof(Bitmap))]
     public class ECImage
     {
         #region Private Members
