@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Xml;
@@ -17,7 +16,7 @@ namespace RENRALIO.CCLObj.Instance
     /// relationships it takes part in and its extended data. It clones for change-set baselines and
     /// round-trips through DynamicXmlSerializer.
     /// </summary>
-    public class CCLInstance : ICCLInstance, ICloneable, IXmlSerializableWithContext
+    public class CCLInstance : CCLInstanceBase, ICloneable, IXmlSerializableWithContext
     {
         #region Fields
 
@@ -29,15 +28,9 @@ namespace RENRALIO.CCLObj.Instance
         private const string XmlAttributeInstanceId = "instanceId";
         private const string XmlAttributeId = "xid";
 
-        private static readonly char[] s_accessSeparators = new char[] { '.', '[' };
-
         private ICCLan m_class;
         private readonly ECStructValue m_owner;
         private readonly List<ECPropertyValue> m_values = new List<ECPropertyValue>();
-        private string m_instanceId;
-        private object m_referenceObject;
-        private OptimizedDictionary<object> m_extendedData;
-        private CCLRelationshipInstanceCollection m_relationships;
 
         #endregion
 
@@ -75,53 +68,18 @@ namespace RENRALIO.CCLObj.Instance
         /// <summary>
         /// Gets the class of the instance.
         /// </summary>
-        public ICCLan ClassDefinition
+        public override ICCLan ClassDefinition
         {
             get { return m_class; }
-        }
-
-        /// <summary>
-        /// Gets or sets the id of the instance in its repository.
-        /// </summary>
-        public string InstanceId
-        {
-            get { return m_instanceId; }
-            set { m_instanceId = value; }
         }
 
         /// <summary>
         /// Gets false: an instance of this model can always be changed; read-only values are marked
         /// by their properties.
         /// </summary>
-        public bool IsReadOnly
+        public override bool IsReadOnly
         {
             get { return false; }
-        }
-
-        /// <summary>
-        /// Gets or sets an object the caller attaches to the instance; it is neither cloned nor
-        /// serialized.
-        /// </summary>
-        public object ReferenceObject
-        {
-            get { return m_referenceObject; }
-            set { m_referenceObject = value; }
-        }
-
-        /// <summary>
-        /// Gets the extended data of the instance for reading and removing.
-        /// </summary>
-        public IReadAndRemoveNamedValues<object> ExtendedData
-        {
-            get { return OptimizedDictionary<object>.GetToReadAndRemoveNamedValues(m_extendedData); }
-        }
-
-        /// <summary>
-        /// Gets the extended data of the instance for adding and setting.
-        /// </summary>
-        public IAddAndSetNamedValues<object> ExtendedDataValueSetter
-        {
-            get { return OptimizedDictionary<object>.GetToAddAndSetNamedValues(ref m_extendedData); }
         }
 
         /// <summary>
@@ -129,7 +87,7 @@ namespace RENRALIO.CCLObj.Instance
         /// when needed.
         /// </summary>
         /// <exception cref="CCLObjException.PropertyNotFound">when the class has no such property.</exception>
-        public IECPropertyValue this[string accessString]
+        public override IECPropertyValue this[string accessString]
         {
             get { return Resolve(accessString, true, true, false); }
         }
@@ -138,7 +96,7 @@ namespace RENRALIO.CCLObj.Instance
         /// Gets the value at the access string when it is allocated.
         /// </summary>
         /// <returns>The value, or null when it is not allocated or the class has no such property.</returns>
-        public IECPropertyValue GetPropertyValue(string accessString)
+        public override IECPropertyValue GetPropertyValue(string accessString)
         {
             return Resolve(accessString, false, false, false);
         }
@@ -151,71 +109,28 @@ namespace RENRALIO.CCLObj.Instance
         /// <param name="throwIfNotFound">Whether a property missing from the class throws instead of giving null.</param>
         /// <param name="ignoreCase">Whether property names are matched regardless of case.</param>
         /// <returns>The value, or null.</returns>
-        public IECPropertyValue FindPropertyValue(string accessString, bool createIfNotFound, bool throwIfNotFound, bool ignoreCase)
+        public override IECPropertyValue FindPropertyValue(string accessString, bool createIfNotFound, bool throwIfNotFound, bool ignoreCase)
         {
             return Resolve(accessString, createIfNotFound, throwIfNotFound, ignoreCase);
         }
 
         /// <summary>
-        /// Sets the value at the access string from its string form.
-        /// </summary>
-        public void SetAsString(string accessString, string value)
-        {
-            this[accessString].StringValue = value;
-        }
-
-        /// <summary>
         /// Removes a value held directly by the instance, so that it is no longer allocated.
         /// </summary>
-        public void RemoveValue(IECPropertyValue value)
+        public override void RemoveValue(IECPropertyValue value)
         {
             m_values.Remove(value as ECPropertyValue);
         }
 
         /// <summary>
-        /// Gets the relationships the instance takes part in.
-        /// </summary>
-        public ICCLRelationshipInstanceCollection GetRelationshipInstances()
-        {
-            if (m_relationships == null)
-            {
-                m_relationships = new CCLRelationshipInstanceCollection(this);
-            }
-            return m_relationships;
-        }
-
-        /// <summary>
-        /// Raised when a value of the instance, or a member or element of one, changes.
-        /// </summary>
-        public event ECPropertyValueChangedHandler ECPropertyValueChanged;
-
-        /// <summary>
-        /// Raised when the number of elements of an array value of the instance changes.
-        /// </summary>
-        public event ECArrayCountChangedHandler ECArrayCountChanged;
-
-        /// <summary>
         /// Enumerates the allocated values.
         /// </summary>
-        public IEnumerator<IECPropertyValue> GetEnumerator()
+        public override IEnumerator<IECPropertyValue> GetEnumerator()
         {
             foreach (ECPropertyValue value in m_values.ToArray())
             {
                 yield return value;
             }
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        /// <summary>
-        /// Returns the class name and the instance id, as "ClassName:InstanceId".
-        /// </summary>
-        public override string ToString()
-        {
-            return m_class.Name + ":" + m_instanceId;
         }
 
         #endregion
@@ -238,9 +153,9 @@ namespace RENRALIO.CCLObj.Instance
         /// </summary>
         protected void CopyInto(CCLInstance copy)
         {
-            copy.m_instanceId = m_instanceId;
+            copy.InstanceId = InstanceId;
             CopyValuesTo(copy);
-            if (m_extendedData != null)
+            if (ExtendedDataDictionary != null)
             {
                 IReadAndRemoveNamedValues<object> data = ExtendedData;
                 IAddAndSetNamedValues<object> copyData = copy.ExtendedDataValueSetter;
@@ -288,10 +203,10 @@ namespace RENRALIO.CCLObj.Instance
             int end = accessString.IndexOfAny(s_accessSeparators);
             string name = (end < 0) ? accessString : accessString.Substring(0, end);
 
-            IECProperty property = FindProperty(name, ignoreCase);
+            IECProperty property = FindProperty(m_class, name, ignoreCase);
             if (property == null)
             {
-                return NotFound(accessString, throwIfNotFound);
+                return NotFound<ECPropertyValue>(accessString, throwIfNotFound);
             }
 
             ECPropertyValue value = GetValue(property, create);
@@ -314,7 +229,7 @@ namespace RENRALIO.CCLObj.Instance
                 ECStructValue structValue = value as ECStructValue;
                 if (structValue == null)
                 {
-                    return NotFound(accessString, throwIfNotFound);
+                    return NotFound<ECPropertyValue>(accessString, throwIfNotFound);
                 }
                 return structValue.Members.Resolve(rest.Substring(1), create, throwIfNotFound, ignoreCase);
             }
@@ -325,7 +240,7 @@ namespace RENRALIO.CCLObj.Instance
             if (array == null || rest[0] != '[' || close < 0
                 || !Int32.TryParse(rest.Substring(1, close - 1), NumberStyles.None, CultureInfo.InvariantCulture, out index))
             {
-                return NotFound(accessString, throwIfNotFound);
+                return NotFound<ECPropertyValue>(accessString, throwIfNotFound);
             }
 
             ECPropertyValue element = array.GetElement(index, create);
@@ -334,38 +249,6 @@ namespace RENRALIO.CCLObj.Instance
                 return element;
             }
             return ResolveRest(element, rest.Substring(close + 1), accessString, create, throwIfNotFound, ignoreCase);
-        }
-
-        private static ECPropertyValue NotFound(string accessString, bool throwIfNotFound)
-        {
-            if (throwIfNotFound)
-            {
-                throw ThrowingPolicy.Apply(new CCLObjException.PropertyNotFound(accessString));
-            }
-            return null;
-        }
-
-        /// <summary>
-        /// Finds a property of the class by name.
-        /// </summary>
-        private IECProperty FindProperty(string name, bool ignoreCase)
-        {
-            IECProperty property = m_class[name];
-            if (property != null || !ignoreCase)
-            {
-                return property;
-            }
-
-            IEnumerator properties = m_class.GetEnumerator(true);
-            while (properties.MoveNext())
-            {
-                property = (IECProperty)properties.Current;
-                if (String.Equals(property.Name, name, StringComparison.OrdinalIgnoreCase))
-                {
-                    return property;
-                }
-            }
-            return null;
         }
 
         /// <summary>
@@ -410,30 +293,6 @@ namespace RENRALIO.CCLObj.Instance
             }
         }
 
-        /// <summary>
-        /// Raises <see cref="ECPropertyValueChanged"/> for a value of the instance.
-        /// </summary>
-        internal void OnPropertyValueChanged(IECPropertyValue value)
-        {
-            ECPropertyValueChangedHandler handler = ECPropertyValueChanged;
-            if (handler != null)
-            {
-                handler(this, new ECPropertyValueChangedEventArgs(value));
-            }
-        }
-
-        /// <summary>
-        /// Raises <see cref="ECArrayCountChanged"/> for an array value of the instance.
-        /// </summary>
-        internal void OnArrayCountChanged(IECArrayValue array)
-        {
-            ECArrayCountChangedHandler handler = ECArrayCountChanged;
-            if (handler != null)
-            {
-                handler(this, new ECArrayCountChangedEventArgs(array));
-            }
-        }
-
         #endregion
 
         #region XML
@@ -461,27 +320,27 @@ namespace RENRALIO.CCLObj.Instance
                 DynamicXmlSerializer.WriteTypeAttribute(writer, this);
                 writer.WriteAttributeString(XmlAttributeSchema, m_class.Schema.FullName);
                 writer.WriteAttributeString(XmlAttributeClass, m_class.Name);
-                if (m_instanceId != null)
+                if (InstanceId != null)
                 {
-                    writer.WriteAttributeString(XmlAttributeInstanceId, m_instanceId);
+                    writer.WriteAttributeString(XmlAttributeInstanceId, InstanceId);
                 }
                 writer.WriteAttributeString(XmlAttributeId, context.Register(this));
 
                 WriteValues(writer, m_values, parameters);
 
-                if (m_extendedData != null)
+                if (ExtendedDataDictionary != null)
                 {
                     writer.WriteStartElement(XmlElementExtendedData);
-                    DynamicXmlSerializer.Serialize(writer, parameters, m_extendedData);
+                    DynamicXmlSerializer.Serialize(writer, parameters, ExtendedDataDictionary);
                     writer.WriteEndElement();
                 }
 
                 WriteContent(writer, parameters, context);
 
-                if (m_relationships != null && WritesRelationships(parameters))
+                if (AllocatedRelationships != null && WritesRelationships(parameters))
                 {
                     List<ICCLRelationshipInstance> relationships = new List<ICCLRelationshipInstance>();
-                    foreach (ICCLRelationshipInstance relationship in m_relationships)
+                    foreach (ICCLRelationshipInstance relationship in AllocatedRelationships)
                     {
                         if (context.MarkWritten(relationship))
                         {
@@ -520,7 +379,7 @@ namespace RENRALIO.CCLObj.Instance
             {
                 reader.MoveToContent();
                 m_class = LocateClass(reader, parameters);
-                m_instanceId = reader.GetAttribute(XmlAttributeInstanceId);
+                InstanceId = reader.GetAttribute(XmlAttributeInstanceId);
                 context.Register(reader.GetAttribute(XmlAttributeId), this);
 
                 if (reader.IsEmptyElement)
@@ -541,7 +400,7 @@ namespace RENRALIO.CCLObj.Instance
                     {
                         reader.ReadStartElement();
                         reader.MoveToContent();
-                        m_extendedData = (OptimizedDictionary<object>)DynamicXmlSerializer.Deserialize(reader, parameters);
+                        ExtendedDataDictionary = (OptimizedDictionary<object>)DynamicXmlSerializer.Deserialize(reader, parameters);
                         reader.MoveToContent();
                         reader.ReadEndElement();
                     }
@@ -599,7 +458,7 @@ namespace RENRALIO.CCLObj.Instance
         internal static void ReadValue(XmlReader reader, CCLInstance container, IExtendedParameters parameters)
         {
             string name = reader.GetAttribute(ECPropertyValue.XmlAttributeName);
-            IECProperty property = container.FindProperty(name, false);
+            IECProperty property = FindProperty(container.m_class, name, false);
             if (property == null)
             {
                 throw ThrowingPolicy.Apply(new CCLObjException.PropertyNotFound(name));

@@ -1,9 +1,7 @@
-using System;
 using System.Globalization;
 using System.Xml;
 using RENRALIO.CCLObj.Schema;
 using RENRALIO.Collections;
-using RENRALIO.Exceptions;
 
 namespace RENRALIO.CCLObj.Instance
 {
@@ -11,7 +9,7 @@ namespace RENRALIO.CCLObj.Instance
     /// Base of the property values of <see cref="CCLInstance"/>: a value knows its property, its
     /// type, the container holding it and the instance it belongs to.
     /// </summary>
-    public abstract class ECPropertyValue : IECPropertyValue
+    public abstract class ECPropertyValue : ECPropertyValueBase
     {
         #region Fields
 
@@ -19,11 +17,6 @@ namespace RENRALIO.CCLObj.Instance
         internal const string XmlElementItem = "Item";
         internal const string XmlAttributeName = "name";
         internal const string XmlAttributeIsNull = "isNull";
-
-        private readonly IECProperty m_property;
-        private readonly IECType m_type;
-        private readonly ICCLUnitContainer m_container;
-        private readonly CCLInstance m_instance;
 
         #endregion
 
@@ -35,11 +28,8 @@ namespace RENRALIO.CCLObj.Instance
         /// <param name="container">The instance, struct value or array value holding the value.</param>
         /// <param name="instance">The instance the value belongs to.</param>
         protected ECPropertyValue(IECProperty property, IECType type, ICCLUnitContainer container, CCLInstance instance)
+            : base(property, type, container, instance)
         {
-            m_property = property;
-            m_type = type;
-            m_container = container;
-            m_instance = instance;
         }
 
         /// <summary>
@@ -69,136 +59,24 @@ namespace RENRALIO.CCLObj.Instance
         /// Gets the access string of the value from its instance, for example "Prop",
         /// "Struct.Prop" or "Array[2]".
         /// </summary>
-        public string AccessString
+        public override string AccessString
         {
             get
             {
-                ECArrayValue array = m_container as ECArrayValue;
+                ECArrayValue array = Container as ECArrayValue;
                 if (array != null)
                 {
                     return array.AccessString + "[" + array.IndexOf(this).ToString(CultureInfo.InvariantCulture) + "]";
                 }
 
-                IECPropertyValue structValue = m_container as IECPropertyValue;
+                IECPropertyValue structValue = Container as IECPropertyValue;
                 if (structValue != null)
                 {
-                    return structValue.AccessString + "." + m_property.Name;
+                    return structValue.AccessString + "." + Property.Name;
                 }
 
-                return m_property.Name;
+                return Property.Name;
             }
-        }
-
-        /// <summary>
-        /// Gets the instance, struct value or array value holding the value.
-        /// </summary>
-        public ICCLUnitContainer Container
-        {
-            get { return m_container; }
-        }
-
-        /// <summary>
-        /// Gets the instance the value belongs to.
-        /// </summary>
-        public ICCLInstance Instance
-        {
-            get { return m_instance; }
-        }
-
-        /// <summary>
-        /// Gets the property of the value; for an array element, the array property.
-        /// </summary>
-        public IECProperty Property
-        {
-            get { return m_property; }
-        }
-
-        /// <summary>
-        /// Gets the type of the value; for an array element, the element type.
-        /// </summary>
-        public IECType Type
-        {
-            get { return m_type; }
-        }
-
-        /// <summary>
-        /// Gets the name of the type of the value.
-        /// </summary>
-        public string TypeName
-        {
-            get { return m_type.Name; }
-        }
-
-        /// <summary>
-        /// Gets whether the value is null.
-        /// </summary>
-        public abstract bool IsNull { get; }
-
-        /// <summary>
-        /// Gets whether the value is an array value.
-        /// </summary>
-        public virtual bool IsArray
-        {
-            get { return false; }
-        }
-
-        /// <summary>
-        /// Gets whether the value is a struct value.
-        /// </summary>
-        public virtual bool IsStruct
-        {
-            get { return false; }
-        }
-
-        /// <summary>
-        /// Gets whether the property of the value is read-only. A read-only value can still be set,
-        /// for example when an instance is loaded.
-        /// </summary>
-        public bool IsReadOnly
-        {
-            get { return m_property.IsReadOnly; }
-        }
-
-        /// <summary>
-        /// Gets or sets the value as an object of the native type of its primitive type. Only
-        /// primitive values have one.
-        /// </summary>
-        public virtual object NativeValue
-        {
-            get { return null; }
-            set { throw ThrowingPolicy.Apply(new ProgrammerException("The value '" + AccessString + "' is not a primitive value and has no native value.")); }
-        }
-
-        /// <summary>
-        /// Gets or sets the value as a string. Only primitive values have one.
-        /// </summary>
-        public virtual string StringValue
-        {
-            get { return null; }
-            set { throw ThrowingPolicy.Apply(new ProgrammerException("The value '" + AccessString + "' is not a primitive value and has no string value.")); }
-        }
-
-        /// <summary>
-        /// Gets or sets the value as a double.
-        /// </summary>
-        public double DoubleValue
-        {
-            get { return Convert.ToDouble(NativeValue, CultureInfo.InvariantCulture); }
-            set { NativeValue = value; }
-        }
-
-        /// <summary>
-        /// Sets the value to null.
-        /// </summary>
-        public abstract void SetToNull();
-
-        /// <summary>
-        /// Gets the native value when the value is not null.
-        /// </summary>
-        public bool TryGetNativeValue(out object value)
-        {
-            value = NativeValue;
-            return value != null;
         }
 
         #endregion
@@ -210,7 +88,7 @@ namespace RENRALIO.CCLObj.Instance
         /// </summary>
         internal CCLInstance OwningInstance
         {
-            get { return m_instance; }
+            get { return (CCLInstance)Instance; }
         }
 
         /// <summary>
@@ -218,7 +96,7 @@ namespace RENRALIO.CCLObj.Instance
         /// </summary>
         protected void OnChanged()
         {
-            m_instance.OnPropertyValueChanged(this);
+            OwningInstance.OnPropertyValueChanged(this);
         }
 
         /// <summary>

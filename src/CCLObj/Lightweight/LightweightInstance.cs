@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using RENRALIO.Collections;
 using RENRALIO.Exceptions;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
@@ -16,20 +14,14 @@ namespace RENRALIO.CCLObj.Lightweight
     /// moment, so the instance can be pointed at other data and its values follow. The values of
     /// the class's other properties are held by the instance.
     /// </summary>
-    public class LightweightInstance : ICCLInstance
+    public class LightweightInstance : CCLInstanceBase
     {
         #region Fields
-
-        private static readonly char[] s_accessSeparators = new char[] { '.', '[' };
 
         private readonly LightweightClass m_class;
         private object m_instanceData;
         private readonly Func<IECPropertyValue, IECPropertyValue> m_heavyweightPropertyValueGetter;
         private readonly Dictionary<string, IECPropertyValue> m_values = new Dictionary<string, IECPropertyValue>();
-        private string m_instanceId;
-        private object m_referenceObject;
-        private OptimizedDictionary<object> m_extendedData;
-        private CCLRelationshipInstanceCollection m_relationships;
 
         #endregion
 
@@ -71,25 +63,16 @@ namespace RENRALIO.CCLObj.Lightweight
         /// <summary>
         /// Gets the class of the instance.
         /// </summary>
-        public ICCLan ClassDefinition
+        public override ICCLan ClassDefinition
         {
             get { return m_class; }
-        }
-
-        /// <summary>
-        /// Gets or sets the id of the instance.
-        /// </summary>
-        public string InstanceId
-        {
-            get { return m_instanceId; }
-            set { m_instanceId = value; }
         }
 
         /// <summary>
         /// Gets whether the instance cannot be changed, as the read-only delegate of the class
         /// tells from the instance data; false when the class has none.
         /// </summary>
-        public bool IsReadOnly
+        public override bool IsReadOnly
         {
             get
             {
@@ -99,35 +82,10 @@ namespace RENRALIO.CCLObj.Lightweight
         }
 
         /// <summary>
-        /// Gets or sets an object the caller attaches to the instance.
-        /// </summary>
-        public object ReferenceObject
-        {
-            get { return m_referenceObject; }
-            set { m_referenceObject = value; }
-        }
-
-        /// <summary>
-        /// Gets the extended data of the instance for reading and removing.
-        /// </summary>
-        public IReadAndRemoveNamedValues<object> ExtendedData
-        {
-            get { return OptimizedDictionary<object>.GetToReadAndRemoveNamedValues(m_extendedData); }
-        }
-
-        /// <summary>
-        /// Gets the extended data of the instance for adding and setting.
-        /// </summary>
-        public IAddAndSetNamedValues<object> ExtendedDataValueSetter
-        {
-            get { return OptimizedDictionary<object>.GetToAddAndSetNamedValues(ref m_extendedData); }
-        }
-
-        /// <summary>
         /// Gets the value at the access string ("Prop", "Struct.Prop", "Array[2]").
         /// </summary>
         /// <exception cref="CCLObjException.PropertyNotFound">when the class has no such property.</exception>
-        public IECPropertyValue this[string accessString]
+        public override IECPropertyValue this[string accessString]
         {
             get { return Resolve(accessString, true, false); }
         }
@@ -136,7 +94,7 @@ namespace RENRALIO.CCLObj.Lightweight
         /// Gets the value at the access string; the values of a lightweight instance always exist.
         /// </summary>
         /// <returns>The value, or null when the class has no such property.</returns>
-        public IECPropertyValue GetPropertyValue(string accessString)
+        public override IECPropertyValue GetPropertyValue(string accessString)
         {
             return Resolve(accessString, false, false);
         }
@@ -145,24 +103,16 @@ namespace RENRALIO.CCLObj.Lightweight
         /// Looks up the value at the access string. The values of a lightweight instance always
         /// exist, so createIfNotFound changes nothing.
         /// </summary>
-        public IECPropertyValue FindPropertyValue(string accessString, bool createIfNotFound, bool throwIfNotFound, bool ignoreCase)
+        public override IECPropertyValue FindPropertyValue(string accessString, bool createIfNotFound, bool throwIfNotFound, bool ignoreCase)
         {
             return Resolve(accessString, throwIfNotFound, ignoreCase);
-        }
-
-        /// <summary>
-        /// Sets the value at the access string from a string.
-        /// </summary>
-        public void SetAsString(string accessString, string value)
-        {
-            this[accessString].StringValue = value;
         }
 
         /// <summary>
         /// Forgets a value of a property of the instance; the next access gives a new value object,
         /// and a value the instance holds itself starts again from null.
         /// </summary>
-        public void RemoveValue(IECPropertyValue value)
+        public override void RemoveValue(IECPropertyValue value)
         {
             IECPropertyValue held;
             if (value != null && m_values.TryGetValue(value.Property.Name, out held) && held == value)
@@ -172,49 +122,14 @@ namespace RENRALIO.CCLObj.Lightweight
         }
 
         /// <summary>
-        /// Gets the relationships the instance takes part in.
-        /// </summary>
-        public ICCLRelationshipInstanceCollection GetRelationshipInstances()
-        {
-            if (m_relationships == null)
-            {
-                m_relationships = new CCLRelationshipInstanceCollection(this);
-            }
-            return m_relationships;
-        }
-
-        /// <summary>
-        /// Raised when a value of the instance, or a member or element of one, is written.
-        /// </summary>
-        public event ECPropertyValueChangedHandler ECPropertyValueChanged;
-
-        /// <summary>
-        /// Raised when elements of an array value of the instance are removed.
-        /// </summary>
-        public event ECArrayCountChangedHandler ECArrayCountChanged;
-
-        /// <summary>
         /// Enumerates the values of all properties of the class.
         /// </summary>
-        public IEnumerator<IECPropertyValue> GetEnumerator()
+        public override IEnumerator<IECPropertyValue> GetEnumerator()
         {
             foreach (IECProperty property in m_class)
             {
                 yield return GetMember(property.Name, false);
             }
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        /// <summary>
-        /// Returns the class name and the instance id, as "ClassName:InstanceId".
-        /// </summary>
-        public override string ToString()
-        {
-            return m_class.Name + ":" + m_instanceId;
         }
 
         #endregion
@@ -282,27 +197,6 @@ namespace RENRALIO.CCLObj.Lightweight
         }
 
         /// <summary>
-        /// Finds a property of a class by name.
-        /// </summary>
-        internal static IECProperty FindProperty(ICCLan ccLan, string name, bool ignoreCase)
-        {
-            IECProperty property = ccLan[name];
-            if (property != null || !ignoreCase)
-            {
-                return property;
-            }
-
-            foreach (IECProperty candidate in ccLan)
-            {
-                if (String.Equals(candidate.Name, name, StringComparison.OrdinalIgnoreCase))
-                {
-                    return candidate;
-                }
-            }
-            return null;
-        }
-
-        /// <summary>
         /// Finds the value at an access string relative to this instance.
         /// </summary>
         private IECPropertyValue Resolve(string accessString, bool throwIfNotFound, bool ignoreCase)
@@ -313,7 +207,7 @@ namespace RENRALIO.CCLObj.Lightweight
             IECPropertyValue value = GetMember(name, ignoreCase);
             if (value == null)
             {
-                return NotFound(accessString, throwIfNotFound);
+                return NotFound<IECPropertyValue>(accessString, throwIfNotFound);
             }
 
             return (end < 0) ? value : ResolveRest(value, accessString.Substring(end), accessString, throwIfNotFound, ignoreCase);
@@ -353,40 +247,7 @@ namespace RENRALIO.CCLObj.Lightweight
                 }
             }
 
-            return value ?? NotFound(accessString, throwIfNotFound);
-        }
-
-        private static IECPropertyValue NotFound(string accessString, bool throwIfNotFound)
-        {
-            if (throwIfNotFound)
-            {
-                throw ThrowingPolicy.Apply(new CCLObjException.PropertyNotFound(accessString));
-            }
-            return null;
-        }
-
-        /// <summary>
-        /// Raises <see cref="ECPropertyValueChanged"/> for a value of the instance.
-        /// </summary>
-        internal void OnPropertyValueChanged(IECPropertyValue value)
-        {
-            ECPropertyValueChangedHandler handler = ECPropertyValueChanged;
-            if (handler != null)
-            {
-                handler(this, new ECPropertyValueChangedEventArgs(value));
-            }
-        }
-
-        /// <summary>
-        /// Raises <see cref="ECArrayCountChanged"/> for an array value of the instance.
-        /// </summary>
-        internal void OnArrayCountChanged(IECArrayValue array)
-        {
-            ECArrayCountChangedHandler handler = ECArrayCountChanged;
-            if (handler != null)
-            {
-                handler(this, new ECArrayCountChangedEventArgs(array));
-            }
+            return value ?? NotFound<IECPropertyValue>(accessString, throwIfNotFound);
         }
 
         #endregion

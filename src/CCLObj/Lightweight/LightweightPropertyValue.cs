@@ -1,6 +1,3 @@
-using System;
-using System.Globalization;
-using RENRALIO.Exceptions;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
 
@@ -11,12 +8,8 @@ namespace RENRALIO.CCLObj.Lightweight
     /// instance, its property, its type, the container holding it and its access string. Only
     /// primitive values have a native value.
     /// </summary>
-    public abstract class LightweightPropertyValue : IECPropertyValue
+    public abstract class LightweightPropertyValue : ECPropertyValueBase
     {
-        private readonly LightweightInstance m_instance;
-        private readonly IECProperty m_property;
-        private readonly IECType m_type;
-        private readonly ICCLUnitContainer m_container;
         private readonly string m_accessString;
 
         /// <summary>
@@ -29,11 +22,8 @@ namespace RENRALIO.CCLObj.Lightweight
         /// <param name="accessString">The access string of the value from the instance.</param>
         internal LightweightPropertyValue(LightweightInstance instance, IECProperty property, IECType type,
                                           ICCLUnitContainer container, string accessString)
+            : base(property, type, container, instance)
         {
-            m_instance = instance;
-            m_property = property;
-            m_type = type;
-            m_container = container;
             m_accessString = accessString;
         }
 
@@ -42,7 +32,7 @@ namespace RENRALIO.CCLObj.Lightweight
         /// </summary>
         public LightweightInstance LWInstance
         {
-            get { return m_instance; }
+            get { return (LightweightInstance)Instance; }
         }
 
         #region IECPropertyValue
@@ -50,121 +40,9 @@ namespace RENRALIO.CCLObj.Lightweight
         /// <summary>
         /// Gets the access string of the value from its instance.
         /// </summary>
-        public string AccessString
+        public override string AccessString
         {
             get { return m_accessString; }
-        }
-
-        /// <summary>
-        /// Gets the instance, struct value or array value holding the value.
-        /// </summary>
-        public ICCLUnitContainer Container
-        {
-            get { return m_container; }
-        }
-
-        /// <summary>
-        /// Gets the lightweight instance the value belongs to.
-        /// </summary>
-        public ICCLInstance Instance
-        {
-            get { return m_instance; }
-        }
-
-        /// <summary>
-        /// Gets the property of the value; for an array element, the array property.
-        /// </summary>
-        public IECProperty Property
-        {
-            get { return m_property; }
-        }
-
-        /// <summary>
-        /// Gets the type of the value: a lightweight type, a struct class or a primitive type.
-        /// </summary>
-        public IECType Type
-        {
-            get { return m_type; }
-        }
-
-        /// <summary>
-        /// Gets the name of the type of the value.
-        /// </summary>
-        public string TypeName
-        {
-            get { return m_type.Name; }
-        }
-
-        /// <summary>
-        /// Gets whether the value is null.
-        /// </summary>
-        public abstract bool IsNull { get; }
-
-        /// <summary>
-        /// Gets whether the value is an array value.
-        /// </summary>
-        public virtual bool IsArray
-        {
-            get { return false; }
-        }
-
-        /// <summary>
-        /// Gets whether the value is a struct value.
-        /// </summary>
-        public virtual bool IsStruct
-        {
-            get { return false; }
-        }
-
-        /// <summary>
-        /// Gets whether the property of the value is read-only.
-        /// </summary>
-        public virtual bool IsReadOnly
-        {
-            get { return m_property.IsReadOnly; }
-        }
-
-        /// <summary>
-        /// Gets or sets the value as an object of the native type of its primitive type. Only
-        /// primitive values have one: other values give null and throw on setting.
-        /// </summary>
-        public virtual object NativeValue
-        {
-            get { return null; }
-            set { throw ThrowingPolicy.Apply(new ProgrammerException("The value '" + m_accessString + "' is not a primitive value and has no native value.")); }
-        }
-
-        /// <summary>
-        /// Gets or sets the value as a string. Only primitive values have one: other values give
-        /// null and throw on setting.
-        /// </summary>
-        public virtual string StringValue
-        {
-            get { return null; }
-            set { throw ThrowingPolicy.Apply(new ProgrammerException("The value '" + m_accessString + "' is not a primitive value and has no string value.")); }
-        }
-
-        /// <summary>
-        /// Gets or sets the native value as a double.
-        /// </summary>
-        public virtual double DoubleValue
-        {
-            get { return Convert.ToDouble(NativeValue, CultureInfo.InvariantCulture); }
-            set { NativeValue = value; }
-        }
-
-        /// <summary>
-        /// Sets the value to null.
-        /// </summary>
-        public abstract void SetToNull();
-
-        /// <summary>
-        /// Gets the native value when the value is not null.
-        /// </summary>
-        public virtual bool TryGetNativeValue(out object value)
-        {
-            value = NativeValue;
-            return value != null;
         }
 
         #endregion
@@ -177,7 +55,7 @@ namespace RENRALIO.CCLObj.Lightweight
         {
             get
             {
-                LightweightProperty property = m_property as LightweightProperty;
+                LightweightProperty property = Property as LightweightProperty;
                 return property == null ? null : property.PropertyData;
             }
         }
