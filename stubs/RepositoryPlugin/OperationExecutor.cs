@@ -562,17 +562,23 @@ namespace StandInRepository
 
         /// <summary>
         /// Returns the relationships the instance holds that the repository does not hold yet,
-        /// checking that their other ends are held. In a change set, a relationship whose other
-        /// end is not held yet is kept back for the insert of that end.
+        /// checking that their other ends are held. A relationship whose id the repository holds
+        /// for a relationship between other instances is new, and gets a new id. In a change set,
+        /// a relationship whose other end is not held yet is kept back for the insert of that end.
         /// </summary>
         private List<ICCLRelationshipInstance> GetNewRelationships(ICCLInstance instance)
         {
             List<ICCLRelationshipInstance> relationships = new List<ICCLRelationshipInstance>();
             foreach (ICCLRelationshipInstance relationship in instance.GetRelationshipInstances())
             {
-                if (relationship.InstanceId != null && m_store.FindRelationship(relationship.InstanceId) != null)
+                StoredRelationship held = relationship.InstanceId == null ? null : m_store.FindRelationship(relationship.InstanceId);
+                if (held != null && held.SourceId == relationship.Source?.InstanceId && held.TargetId == relationship.Target?.InstanceId)
                 {
                     continue;
+                }
+                if (held != null)
+                {
+                    relationship.InstanceId = Guid.NewGuid().ToString();
                 }
                 ICCLInstance otherEnd = ReferenceEquals(relationship.Source, instance) ? relationship.Target : relationship.Source;
                 if (otherEnd == null || otherEnd.InstanceId == null || m_store.FindInstance(otherEnd.InstanceId) == null)

@@ -206,7 +206,8 @@ namespace RENRALIO.ECSystem.Configuration
                 }
             }
 
-            if (path.IndexOf(":", StringComparison.Ordinal) == -1) // No drive letter in path
+            // No drive letter in path, and not rooted at '/' on a platform whose paths start there
+            if (path.IndexOf(":", StringComparison.Ordinal) == -1 && !(Path.DirectorySeparatorChar == '/' && path.StartsWith("/", StringComparison.Ordinal)))
             {
                 path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase +
                 @"\" + path;

@@ -232,8 +232,8 @@ namespace RENRALIO.Tests.AbstractUI
     }
 
     /// <summary>
-    /// Localized strings of the tests at a high priority: it knows "AUITest.Both", and answers
-    /// "AUITest.Empty" with an empty string.
+    /// Localized strings of the tests at a high priority: it knows "AUITest.Both" and the
+    /// library's key "OR", and answers "AUITest.Empty" with an empty string.
     /// </summary>
     [ECExtension]
     public class HighPriorityStrings : AUILocalizationExtension
@@ -242,7 +242,7 @@ namespace RENRALIO.Tests.AbstractUI
 
         public override string GetString(string key, IExtendedParameters extendedParameters)
         {
-            if (key == "AUITest.Both") return "high";
+            if (key == "AUITest.Both" || key == "OR") return "high";
             if (key == "AUITest.Empty") return "";
             return null;
         }

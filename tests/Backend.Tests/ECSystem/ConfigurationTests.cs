@@ -69,6 +69,8 @@ namespace RENRALIO.Tests.ECSystem
             Assert.Null(ConfigurationRoot.ResolvePath(null));
             // A path with a drive letter stays as it is, also when a variable expands to it.
             Assert.Equal(@"C:\data\file.txt", ConfigurationRoot.ResolvePath(@"C:\data\file.txt"));
+            // So does a path rooted at '/' on a platform whose paths start there.
+            Assert.Equal(Path.DirectorySeparatorChar == '/' ? "/data/file.txt" : applicationFolder + @"\/data/file.txt", ConfigurationRoot.ResolvePath("/data/file.txt"));
             Environment.SetEnvironmentVariable("ECSYSTEM_TESTS_ROOT", @"D:\root");
             try
             {

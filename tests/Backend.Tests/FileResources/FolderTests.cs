@@ -29,6 +29,13 @@ namespace RENRALIO.Tests.FileResources
             Assert.True(FolderOperationHelper.FolderExists(Connection, moniker, out relativePath));
             Assert.Equal(Path.Combine("Projects", "Delta"), relativePath);
 
+            // A new folder where the renamed one stood gets a parent link of its own.
+            ICCLInstance again = FolderOperationHelper.InsertFolder(Connection, "StandInRepository:f-projects", "Gamma", (string)null, (string)null);
+            Assert.True(FolderOperationHelper.FolderExists(Connection, "StandInRepository:" + again.InstanceId, out relativePath));
+            Assert.Equal(Path.Combine("Projects", "Gamma"), relativePath);
+            Assert.True(FolderOperationHelper.FolderExists(Connection, moniker, out relativePath));
+            Assert.Equal(Path.Combine("Projects", "Delta"), relativePath);
+
             FolderOperationHelper.Delete(Connection, moniker, "removed", false);
             Assert.False(FolderOperationHelper.FolderExists(Connection, moniker, out relativePath));
             Assert.Null(relativePath);
