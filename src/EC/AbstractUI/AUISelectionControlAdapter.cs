@@ -42,7 +42,7 @@ namespace RENRALIO.EC.AbstractUI
 		/// </summary>
 		public int SelectedDisplayItemsCount { get; private set; }
 
-	// AUISelectionControlAdapter public methods
+    // AUISelectionControlAdapter public methods
 		/// <summary>
 		/// Narrows the selection to the display items whose instance is one of the given instances.
 		/// </summary>

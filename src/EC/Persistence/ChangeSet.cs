@@ -340,6 +340,14 @@ namespace RENRALIO.EC.Persistence {
         /// </summary>
         /// <param name="instance">Instance to search for in the ChangeSet</param>
         /// <returns>ChangeSetElement if found, null if not found.</returns>
+        private ChangeSetElement GetChangeSetElement(ICCLInstance instance) {
+            Int64 instanceLongId;
+            if (TryGetIndexId(instance, out instanceLongId)) {
+                return m_elements[instanceLongId];
+            }
+            return null;
+        }
+
         /// <summary>
         /// The element whose instance holds the relationship collection; its stack records the
         /// collection's changes for RevertToBaseline.
@@ -349,14 +357,6 @@ namespace RENRALIO.EC.Persistence {
                 if (element.m_relationshipInstanceCollection == collection) {
                     return element;
                 }
-            }
-            return null;
-        }
-
-        private ChangeSetElement GetChangeSetElement(ICCLInstance instance) {
-            Int64 instanceLongId;
-            if (TryGetIndexId(instance, out instanceLongId)) {
-                return m_elements[instanceLongId];
             }
             return null;
         }
@@ -638,8 +638,8 @@ namespace RENRALIO.EC.Persistence {
 
         /// <summary>
         /// args.Instance is the relationship instance. An untracked one joins as New with its own
-        /// relationships; a tracked one is forced back to New. The Added entry goes onto that
-        /// relationship's own element stack.
+        /// relationships; a tracked one is forced back to New. The Added entry goes onto the stack
+        /// of the element whose instance holds the collection.
         /// </summary>
         private void RelationshipAddedHandler(object sender, ICCLRelationshipInstanceEventArgs args) {
             ChangeSetElement element = GetChangeSetElement(args.Instance);

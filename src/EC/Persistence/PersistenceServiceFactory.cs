@@ -28,7 +28,7 @@ namespace RENRALIO.EC.Persistence
         {
             // Register default service implementation
             RegisterServiceImplementation( typeof( PersistenceServiceInProcess ), true );
-            RegisterServiceImplementation(typeof(PersistenceServiceProxy), false);
+            RegisterServiceImplementation( typeof( PersistenceServiceProxy ), false );
         }
 
         /// <summary>

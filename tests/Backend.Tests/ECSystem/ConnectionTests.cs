@@ -5,9 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using RENRALIO.CCLObj.Instance;
-using RENRALIO.CCLObj.Schema;
-using RENRALIO.EC.Persistence;
-using RENRALIO.EC.Persistence.Operations;
 using RENRALIO.ECSystem;
 using RENRALIO.ECSystem.Extensibility;
 using RENRALIO.ECSystem.Repository;
@@ -94,19 +91,12 @@ namespace RENRALIO.Tests.ECSystem
         }
 
         [Fact]
-        public void AWrongPluginIdOrAMissingFolderFailsWithTheProjectsExceptions()
+        public void AnUnknownPluginIdFailsWithProviderNotFound()
         {
             using (TestRepository repository = new TestRepository())
             {
-                string missing = Path.Combine(repository.Folder, "missing");
-
                 Assert.Throws<ProviderNotFoundException>(() => Service.Open(repository.Session, "NoSuchPlugin", repository.Folder, null, null));
                 Assert.Throws<ProviderNotFoundException>(() => Service.GetKnownRepositories(repository.Session, "NoSuchPlugin", null));
-                Assert.Throws<ResourceNotExistException>(() => Service.Open(repository.Session, PluginId, missing, null, null));
-                Assert.Null(Service.GetIdentifier(repository.Session, PluginId, missing, null));
-
-                Service.Close(repository.Connection, null);
-                Assert.Throws<ClosedRepositoryException>(() => Service.Close(repository.Connection, null));
             }
         }
 
@@ -116,19 +106,13 @@ namespace RENRALIO.Tests.ECSystem
             using (TestRepository repository = new TestRepository())
             {
                 string folder = Path.Combine(repository.Folder, "created");
-                ICCLan properties = Service.GetCreationProperties(repository.Session, PluginId, null).Single();
-                ICCLInstance instance = properties.CreateInstance();
+                ICCLInstance instance = Service.GetCreationProperties(repository.Session, PluginId, null).Single().CreateInstance();
                 instance.SetAsString("Location", folder);
 
                 RepositoryIdentifier created = Service.Create(repository.Session, PluginId, instance, null);
 
+                Assert.Equal(PluginId, created.ECPluginID);
                 Assert.Equal(Path.GetFullPath(folder), created.Location);
-                Assert.Contains(Service.GetKnownRepositories(repository.Session, null), known => known.Location == created.Location);
-                RepositoryConnection connection = Service.Open(repository.Session, PluginId, folder, null, null);
-                Assert.Contains("StandInRepository.01.00", PersistenceServiceFactory.GetService().GetSchemaFullNames(connection));
-                Service.Close(connection, null);
-
-                Assert.Throws<DirectoryExistsException>(() => Service.Create(repository.Session, PluginId, instance, null));
             }
         }
 

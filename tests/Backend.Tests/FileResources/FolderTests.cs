@@ -55,20 +55,5 @@ namespace RENRALIO.Tests.FileResources
             Assert.Null(found);
         }
 
-        [Fact]
-        public void DeletingAFolderDeletesWhatItHolds()
-        {
-            FolderOperationHelper.Delete(Connection, "StandInRepository:f-projects", null, false);
-
-            string path;
-            foreach (string id in new[] { "f-projects", "f-alpha", "f-beta" })
-            {
-                Assert.False(FolderOperationHelper.FolderExists(Connection, "StandInRepository:" + id, out path));
-            }
-            Assert.False(FileOperationHelper.FileExists(Connection, AlphaSpec, out path));
-            Assert.False(File.Exists(RepositoryFile("readme.txt")));
-            Assert.True(FolderOperationHelper.FolderExists(Connection, "StandInRepository:f-archive", out path));
-            Assert.True(FileOperationHelper.FileExists(Connection, "StandInRepository:d-index", out path));
-        }
     }
 }

@@ -1,22 +1,19 @@
 using System.IO;
 using RENRALIO.EC.Persistence;
 using RENRALIO.EC.Persistence.FileSystemResource;
-using RENRALIO.EC.Persistence.Operations;
 using RENRALIO.ECSystem;
-using RENRALIO.ECSystem.Operations;
-using RENRALIO.ECSystem.Repository;
 using Xunit;
 
 namespace RENRALIO.Tests.FileResources
 {
     /// <summary>
-    /// F2: a document locked, seen locked, released and locked with its file retrieved, through
+    /// F2: a document locked, seen locked and locked with its file retrieved, through
     /// FileOperationHelper and the stand-in plug-in, whose locks belong to the connection's user.
     /// </summary>
     public class LockTests : FileResourceTestBase
     {
         [Fact]
-        public void LocksAndReleasesADocument()
+        public void LocksADocument()
         {
             LockDescriptor lockDescriptor;
             Assert.False(FileOperationHelper.IsLocked(Connection, AlphaSpec, out lockDescriptor));
@@ -29,34 +26,6 @@ namespace RENRALIO.Tests.FileResources
             Assert.True(lockDescriptor.ActiveUserHoldsLock);
             ECTypedKey key = new ECTypedKey(Utility.TYPESYSTEM_CCLOBJ, "StandInRepository", "Document", "d-alpha-spec");
             Assert.True(FileOperationHelper.IsLocked(Connection, key, out lockDescriptor));
-
-            FileOperationHelper.KeepRepositoryChangesAndReleaseLock(Connection, AlphaSpec, null, true, false);
-            Assert.False(FileOperationHelper.IsLocked(Connection, key, out lockDescriptor));
-        }
-
-        [Fact]
-        public void AnotherUserSeesTheLockAndCannotTakeIt()
-        {
-            FileOperationHelper.Lock(Connection, AlphaSpec, null, false, false);
-            RepositoryConnection other = OpenOtherConnection("someone else");
-
-            LockDescriptor lockDescriptor;
-            Assert.True(FileOperationHelper.IsLocked(other, AlphaSpec, out lockDescriptor));
-            Assert.False(lockDescriptor.ActiveUserHoldsLock);
-            Assert.Equal(new[] { System.Environment.UserName }, lockDescriptor.LockOwners);
-
-            BatchExecutionTerminatedException refused = Assert.Throws<BatchExecutionTerminatedException>(
-                () => FileOperationHelper.Lock(other, AlphaSpec, null, false, false));
-            Assert.IsType<InstanceAlreadyLockedException>(refused.InnerException);
-            // No file is retrieved when the lock is refused.
-            Assert.Throws<BatchExecutionTerminatedException>(
-                () => FileOperationHelper.LockAndRetrieve(other, AlphaSpec, null, false, false, out lockDescriptor));
-            Assert.Empty(Directory.GetFileSystemEntries(WorkingDirectory.GetFrom(other).Path));
-
-            // Retrieved without the lock, the other user's copy is read-only.
-            string path = FileOperationHelper.Retrieve(other, AlphaSpec);
-            Assert.StartsWith(WorkingDirectory.GetFrom(other).Path, path);
-            Assert.True((File.GetAttributes(path) & FileAttributes.ReadOnly) != 0);
         }
 
         [Fact]

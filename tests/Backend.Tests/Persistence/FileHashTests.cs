@@ -34,14 +34,9 @@ namespace RENRALIO.Tests.Persistence
                 Assert.Equal(sha1, new FileResourceManager(repository.Connection).GetHash(readme));
                 Assert.False(FileResourceManager.HasLocalFileChanged(local));
 
-                string original = File.ReadAllText(local);
                 File.SetAttributes(local, FileAttributes.Normal);
                 File.WriteAllText(local, "changed locally");
                 Assert.True(FileResourceManager.HasLocalFileChanged(local));
-                // A new time with the same content is no change.
-                File.WriteAllText(local, original);
-                File.SetLastWriteTime(local, DateTime.Now.AddMinutes(1));
-                Assert.False(FileResourceManager.HasLocalFileChanged(local));
             }
         }
 

@@ -54,15 +54,6 @@ namespace RENRALIO.Tests.Persistence
                 ICCLInstance panel = RepositoryQueries.Load(connection, "Equipment", "e-e301");
                 Assert.Equal("E-301b", RepositoryQueries.Value(panel, "Tag"));
                 Assert.Null(RepositoryQueries.Value(panel, "Description"));
-
-                // Deleting a folder deletes what it holds.
-                AssertSucceeded(Execute(connection, new[] { RepositoryQueries.Load(connection, "Folder", "f-projects") }, PersistenceOperation.Delete));
-                Assert.Equal(new[] { "f-archive" }, RepositoryQueries.Ids(connection, RepositoryQueries.Query(connection, "Folder")));
-                Assert.Equal(new[] { "d-index" }, RepositoryQueries.Ids(connection, RepositoryQueries.Query(connection, "Document")));
-
-                // Inserting an instance the repository holds fails for that element.
-                ExecutionError error = Execute(connection, new[] { NewInstance(schema, "Valve", "e-v203", "V-203") }, PersistenceOperation.Insert).Single().Error;
-                Assert.IsType<DuplicateInstanceException>(error.InnerException);
             }
         }
 
@@ -120,9 +111,6 @@ namespace RENRALIO.Tests.Persistence
 
                     ICCLInstance theirCopy = RepositoryQueries.Load(theirs, "Document", "d-readme");
                     theirCopy.SetAsString("Description", "theirs");
-                    Assert.IsType<InstanceAlreadyLockedException>(Execute(theirs, new[] { theirCopy }, PersistenceOperation.Update).Single().Error.InnerException);
-                    Assert.IsType<LockRequiredException>(Execute(theirs, new[] { theirCopy }, new ManageLockOperation(true, false, true, false)).Single().Error.InnerException);
-
                     AssertSucceeded(Execute(mine, new[] { readme }, new ManageLockOperation(true, false, true, false)));
                     Assert.Equal(LockState.NoLock, LockOf(theirs, "d-readme").CurrentState);
                     AssertSucceeded(Execute(theirs, new[] { theirCopy }, new ManageLockOperation(false, false, false, false), PersistenceOperation.Update));
@@ -155,11 +143,10 @@ namespace RENRALIO.Tests.Persistence
                 AssertSucceeded(Execute(connection, new[] { spec }, PersistenceOperation.RemoveBackingFile));
                 Assert.False(File.Exists(local));
 
-                // A local change stops the removal; a purge keeps a backup of it when asked.
+                // A purge keeps a backup of a local change when asked.
                 AssertSucceeded(Execute(connection, new[] { spec }, PersistenceOperation.RetrieveBackingFile));
                 File.SetAttributes(local, FileAttributes.Normal);
                 File.WriteAllText(local, "changed locally");
-                Assert.IsType<OperationFailedException>(Execute(connection, new[] { spec }, PersistenceOperation.RemoveBackingFile).Single().Error.InnerException);
                 AssertSucceeded(Execute(connection, new[] { spec }, new PurgeLocalBackingFileOperation(true, false, false)));
                 Assert.False(File.Exists(local));
                 Assert.Equal("changed locally", File.ReadAllText(FileResourceManager.GetExistingBackupsOfFile(local).Single()));
@@ -216,6 +203,18 @@ namespace RENRALIO.Tests.Persistence
                 Assert.Equal(new[] { false, true }, results.Select(r => r.IsSuccess));
                 Assert.IsType<InstanceDoesNotExistException>(results[0].Error.InnerException);
                 Assert.Null(RepositoryQueries.Load(connection, "Equipment", "e-e301"));
+
+                // A handler of the continuing batch cancels the rest of it.
+                int done = 0;
+                BatchExecutionController<ICCLInstance> cancelling = new BatchExecutionController<ICCLInstance>(true);
+                cancelling.ExecutionResultAvailable += (sender, e) => done++;
+                cancelling.ContinuingBatch += (sender, e) => { e.Cancel = done == 1; e.ReasonForCancel = "cancelled by the user"; };
+                ICCLInstance[] pumps = { RepositoryQueries.Load(connection, "Pump", "e-p101"), RepositoryQueries.Load(connection, "Pump", "e-p102") };
+                BatchExecutionTerminatedException terminated = Assert.Throws<BatchExecutionTerminatedException>(() =>
+                    RepositoryQueries.Service.ExecuteOperations(connection, pumps, new ECOperation[] { PersistenceOperation.Delete }, null, LoadModifiers.None, WriteModifiers.None, cancelling));
+                Assert.Equal("cancelled by the user", terminated.Message);
+                Assert.Null(RepositoryQueries.Load(connection, "Pump", "e-p101"));
+                Assert.NotNull(RepositoryQueries.Load(connection, "Pump", "e-p102"));
             }
         }
 

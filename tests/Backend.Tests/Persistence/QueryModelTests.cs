@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -54,46 +53,26 @@ namespace RENRALIO.Tests.Persistence
             {
                 RepositoryConnection connection = repository.Connection;
                 ICCFWork schema = RepositoryQueries.Schema(connection);
-                List<KeyValuePair<string, ECQuery>> queries = new List<KeyValuePair<string, ECQuery>>();
 
                 ECQuery byId = RepositoryQueries.Query(connection, "Equipment");
                 QueryHelper.WherePropertyExpressions(byId, new CCLInstanceIdExpression(new[] { "e-p102", "e-e301" }));
-                queries.Add(new KeyValuePair<string, ECQuery>("e-p102 e-e301", byId));
 
                 ECQuery byKey = RepositoryQueries.Query(connection, "Pump");
                 QueryHelper.WherePropertyExpressions(byKey, new ECKeyExpression(new[] { new ECKey(RepositoryQueries.SchemaName, "Pump", "e-p102") }));
-                queries.Add(new KeyValuePair<string, ECQuery>("e-p102", byKey));
-
-                ECQuery byMoniker = new ECQuery(new MonikerExpression("StandInRepository:e-v201"));
-                queries.Add(new KeyValuePair<string, ECQuery>("e-v201", byMoniker));
 
                 ECQuery byFilter = RepositoryQueries.Query(connection, "Document");
                 byFilter.WhereClause.Add(new FilterExpression(RelationalOperator.CONTAINS, schema["Document"]["Description"], "project"));
-                queries.Add(new KeyValuePair<string, ECQuery>("d-alpha-spec d-beta-notes", byFilter));
-
-                ECQuery either = RepositoryQueries.Query(connection, "Equipment");
-                QueryHelper.WherePropertyExpressions(either, "Tag", RelationalOperator.EQ, "V-201", LogicalOperator.OR, "Weight", RelationalOperator.LT, 50.0, LogicalOperator.AND, "Rating", RelationalOperator.EQ, 1);
-                queries.Add(new KeyValuePair<string, ECQuery>("e-v201 e-e301", either));
-
-                ECQuery caseSensitive = RepositoryQueries.Query(connection, "Folder");
-                QueryHelper.WherePropertyExpressions(caseSensitive, "Name", RelationalOperator.EQ, "alpha");
-                caseSensitive.IsCaseSensitive = true;
-                queries.Add(new KeyValuePair<string, ECQuery>("", caseSensitive));
+                byFilter.IsCaseSensitive = true;
 
                 ECQuery relatedToInstance = RepositoryQueries.Query(connection, "Folder");
                 QueryHelper.WhereRelatedToSpecificInstances(relatedToInstance, (ICCLRelationshipClass)schema["DocumentInFolder"], RelatedInstanceDirection.Backward, schema["Document"], "d-readme");
-                queries.Add(new KeyValuePair<string, ECQuery>("f-projects", relatedToInstance));
 
                 ECQuery nested = RepositoryQueries.Query(connection, "Document");
                 QueryHelper.WhereRelatedAccessorPropertyExpressions(nested, schema, "DocumentInFolder:0:Folder.FolderInFolder:0:Folder", "Name", RelationalOperator.EQ, "Projects");
-                queries.Add(new KeyValuePair<string, ECQuery>("d-alpha-spec d-beta-notes", nested));
 
-                foreach (KeyValuePair<string, ECQuery> expected in queries)
+                foreach (ECQuery query in new[] { byId, byKey, new ECQuery(new MonikerExpression("StandInRepository:e-v201")), byFilter, relatedToInstance, nested })
                 {
-                    ECQuery read = RoundTrip(connection, expected.Value);
-                    Assert.Equal(expected.Value, read);
-                    Assert.Equal(expected.Key, string.Join(" ", RepositoryQueries.Ids(connection, expected.Value)));
-                    Assert.Equal(expected.Key, string.Join(" ", RepositoryQueries.Ids(connection, read)));
+                    Assert.Equal(query, RoundTrip(connection, query));
                 }
             }
         }

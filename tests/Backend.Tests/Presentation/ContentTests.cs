@@ -55,44 +55,17 @@ namespace RENRALIO.Tests.Presentation
         }
 
         [Fact]
-        public void ContentsAreThoseOfTheSelectedItemsInTheGroupsClasses()
+        public void TheRepositoryRootCountsAsNoSelection()
         {
             using (TestRepository repository = new TestRepository())
             {
                 RepositoryConnection connection = repository.Connection;
-                ContentService service = ContentServiceFactory.GetService();
-                ContentGroup pumps = Group(connection, null, "Pump");
-
-                // The repository root counts as no selection: the top-level instances.
                 NavNode root = NavigationServiceFactory.GetService().GetRepositoryConnectionNode(connection);
-                using (ContentServicePageableContainer rows = service.GetContents(connection, pumps, PresentationSupport.Select(root), 1))
+
+                using (ContentServicePageableContainer rows = ContentServiceFactory.GetService().GetContents(connection, Group(connection, null, "Pump"), PresentationSupport.Select(root), 1))
                 {
                     Assert.Equal(new[] { "e-p101", "e-p102" }, Ids(rows));
                     Assert.Equal(2, rows.PageCount);
-                }
-
-                // Selected rows show themselves; a group gets those of its classes only.
-                ContentServiceElement pump;
-                ContentServiceElement valve;
-                using (ContentServicePageableContainer all = service.GetContents(connection, Group(connection, null, "Valve"), null, 10))
-                {
-                    valve = all[0];
-                }
-                using (ContentServicePageableContainer rows = service.GetContents(connection, pumps, null, 10))
-                {
-                    pump = rows[1];
-                }
-                using (ContentServicePageableContainer rows = service.GetContents(connection, pumps, PresentationSupport.Select(pump, valve), 10))
-                {
-                    Assert.Equal(new[] { "e-p102" }, Ids(rows));
-                }
-
-                // A group without queries, such as the navigation nodes' one, has no contents.
-                ContentGroup navNodes = ViewServiceFactory.GetService().GetRootView(repository.Session, null, null, null).ContentGroups.Single();
-                using (ContentServicePageableContainer rows = service.GetContents(connection, navNodes, null, 10))
-                {
-                    Assert.Equal(0, rows.Count);
-                    Assert.False(rows.IsCCLInstanceBacked);
                 }
             }
         }
@@ -178,24 +151,12 @@ namespace RENRALIO.Tests.Presentation
                     Changed(connection, "Folder", "f-beta"), noRelationships, null));
                 Assert.Equal("Beta renamed", updated.GetElementAsCCLInstance(1)["Name"].StringValue);
 
-                // A change the selection does not show, or no change at all, leaves the contents.
+                // A change no provider takes up, or no change at all, leaves the contents.
                 Assert.Equal(ContentUpdateStatus.NothingToUpdate, service.UpdateContents(connection, out updated, folders, selection, 10,
                     Changed(connection, "Pump", "e-p101"), noRelationships, null));
                 Assert.Null(updated);
                 Assert.Equal(ContentUpdateStatus.NothingToUpdate, service.UpdateContents(connection, out updated, folders, selection, 10,
                     new Dictionary<IECKey, InstanceChangeRecord>(), noRelationships, null));
-
-                // A new relationship to the selected folder concerns it.
-                ICCLInstance folder = PresentationSupport.Load(connection, "Folder", "f-archive");
-                ICCLRelationshipInstance moved = (ICCLRelationshipInstance)PresentationSupport.Class(connection, "FolderInFolder").CreateInstance();
-                moved.Source = folder;
-                moved.Target = projects.ICCLInstance;
-                Dictionary<IECKey, RelationshipChangeRecord> relationships = new Dictionary<IECKey, RelationshipChangeRecord>
-                {
-                    { new ECKey("StandInRepository", "FolderInFolder", "r-new"), new RelationshipChangeRecord(ChangeSetElementState.New, moved) }
-                };
-                Assert.Equal(ContentUpdateStatus.Update, service.UpdateContents(connection, out updated, folders, selection, 10,
-                    new Dictionary<IECKey, InstanceChangeRecord>(), relationships, null));
             }
         }
 

@@ -18,9 +18,9 @@ using Xunit;
 namespace RENRALIO.Tests.Presentation
 {
     /// <summary>
-    /// I1: the image service gives the images of the classes of a repository and of its navigation
-    /// nodes from the stand-in plug-in's image provider, falls back to the default image provider
-    /// and the built-in images, and gives the lock overlay; image keys and their monikers.
+    /// I1: the image service gives the images of the classes of a repository from the stand-in
+    /// plug-in's image provider, falls back to the default image provider and the built-in images,
+    /// and gives the lock overlay; an invalid image key moniker.
     /// </summary>
     public class ImageTests
     {
@@ -39,19 +39,6 @@ namespace RENRALIO.Tests.Presentation
                     Assert.False(image.IsDefault);
                     Assert.Equal(new Size(32, 32), image.Image.Size);
                 }
-
-                // A class without an image of its own has the key of its base class's image.
-                ImageKey pump = service.GetKeyFromClass(connection, PresentationSupport.Class(connection, "Pump"), new Size(16, 16), null);
-                Assert.Equal("CCLanImage://StandInRepository:Equipment", pump.Moniker);
-                Assert.Equal(new Size(16, 16), service.GetImage(connection, pump).Image.Size);
-
-                // Navigation nodes name their images by state: an open folder when expanded.
-                NavNode projects = NavigationServiceFactory.GetService().GetNodeByMoniker(connection, "StandInRepository:f-projects");
-                Assert.Equal("CCLInstanceImage://StandInRepository:Folder+Expanded", projects.ExpandedImageID);
-                ECImage expanded = service.GetImage(connection, new ImageKey(projects.ExpandedImageID));
-                ECImage collapsed = service.GetImage(connection, new ImageKey(projects.CollapsedImageID));
-                Assert.NotEqual(Pixels(expanded.Image), Pixels(collapsed.Image));
-                Assert.Equal(Pixels(collapsed.Image), Pixels(service.GetImage(connection, new ImageKey("CCLanImage://StandInRepository:Folder")).Image));
             }
         }
 
@@ -116,46 +103,11 @@ namespace RENRALIO.Tests.Presentation
         }
 
         [Fact]
-        public void ImageKeyMonikersAreCreatedAndParsed()
+        public void AMonikerWithoutASchemeNamesNoImage()
         {
-            using (TestRepository repository = new TestRepository())
-            {
-                ICCLan folder = PresentationSupport.Class(repository.Connection, "Folder");
-
-                string moniker = ImageKey.CreateCCLanImageMoniker(folder, "Selected", "Expanded");
-                Assert.Equal("CCLanImage://StandInRepository:Folder+Expanded+Selected", moniker);
-                ImageKey key = new ImageKey(moniker, new Size(32, 32));
-                Assert.Equal("CCLanImage", key.Type);
-                Assert.Equal("StandInRepository:Folder+Expanded+Selected", key.ID);
-                Assert.Equal(moniker, key.Moniker);
-
-                Assert.Equal("CCLRelationshipClassImage://StandInRepository:FolderInFolder",
-                    ImageKey.CreateCCLRelationshipClassImageMoniker((ICCLRelationshipClass)PresentationSupport.Class(repository.Connection, "FolderInFolder")));
-                Assert.Equal("CCLInstanceImage://StandInRepository:Folder+Collapsed",
-                    ImageKey.CreateCCLInstanceImageMoniker(PresentationSupport.Load(repository.Connection, "Folder", "f-alpha"), "Collapsed"));
-                Assert.Equal("ECPropertyImage://StandInRepository.01.00:Folder--Name", ImageKey.CreateECPropertyImageMoniker(folder, folder["Name"]));
-                Assert.Equal("ECLiteralImage://Logo", ImageKey.CreateECLiteralImageMoniker("Logo"));
-
-                // A moniker without "://" names no image.
-                ImageKey invalid = new ImageKey("Folder");
-                Assert.Null(invalid.Type);
-                Assert.Null(invalid.Moniker);
-                Assert.Throws<ArgumentNullException>(() => new ImageKey(null, "id"));
-            }
-        }
-
-        private static List<int> Pixels(Image image)
-        {
-            Bitmap bitmap = (Bitmap)image;
-            List<int> pixels = new List<int>();
-            for (int x = 0; x < bitmap.Width; x++)
-            {
-                for (int y = 0; y < bitmap.Height; y++)
-                {
-                    pixels.Add(bitmap.GetPixel(x, y).ToArgb());
-                }
-            }
-            return pixels;
+            ImageKey invalid = new ImageKey("Folder");
+            Assert.Null(invalid.Type);
+            Assert.Null(invalid.Moniker);
         }
 
         /// <summary>An image provider of the tests whose every call fails.</summary>

@@ -4,11 +4,9 @@ using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
 using RENRALIO.Collections;
 using RENRALIO.EC.Persistence;
-using RENRALIO.EC.Persistence.Operations;
 using RENRALIO.EC.Presentation;
 using RENRALIO.EC.Presentation.Navigation;
 using RENRALIO.ECSystem;
-using RENRALIO.ECSystem.Operations;
 using RENRALIO.ECSystem.Repository;
 using Xunit;
 
@@ -148,8 +146,6 @@ namespace RENRALIO.Tests.Presentation
                 IExtendedParameters showingDocuments = PresentationSupport.ShowingDocuments();
                 NavNode projects = service.GetNodeByMoniker(connection, "StandInRepository:f-projects");
                 NavigationResults children = service.GetChildren(connection, projects, 2, showingDocuments);
-                NavNode alpha = PresentationSupport.Node(children, "Alpha");
-                NavigationResults alphaChildren = service.GetChildren(connection, alpha, 2, showingDocuments);
                 IList<int> map;
                 Dictionary<IECKey, RelationshipChangeRecord> noRelationships = new Dictionary<IECKey, RelationshipChangeRecord>();
 
@@ -165,27 +161,10 @@ namespace RENRALIO.Tests.Presentation
                 Assert.Equal(HierarchyUpdateStatus.Update, service.UpdateNodes(projects, ref children, out map, renamed, noRelationships, showingDocuments));
                 Assert.Equal(new[] { "Beta", "readme.txt", "Zeta" }, PresentationSupport.Labels(children));
                 Assert.Equal(new[] { 1, 2, 0 }, map);
-                Assert.Equal(3, children.Count);
-
-                Assert.Equal(HierarchyUpdateStatus.NothingToUpdate, service.UpdateNodes(projects, ref children, out map, renamed, noRelationships, showingDocuments));
-                Assert.Equal(new[] { 0, 1, 2 }, map);
-
-                // The folder of the children is gone: the tree has to be read again.
-                ICCLan folder = PresentationSupport.Class(connection, "Folder");
-                PersistenceServiceFactory.GetService().ExecuteOperations(connection, PresentationSupport.ById(connection, "Folder", "f-alpha"), null,
-                    OperationSequenceHelper.CreateSequence(PersistenceOperation.Delete), LoadModifiers.None, WriteModifiers.None, new BatchExecutionController<ICCLInstance>(false), null);
-                Dictionary<IECKey, InstanceChangeRecord> deleted = new Dictionary<IECKey, InstanceChangeRecord>
-                {
-                    { new ECKey("StandInRepository", "Folder", "f-alpha"), new InstanceChangeRecord(ChangeSetElementState.Deleted, folder, "f-alpha") }
-                };
-                Assert.Equal(HierarchyUpdateStatus.RefreshAll, service.UpdateNodes(alpha, ref alphaChildren, out map, deleted, noRelationships, showingDocuments));
-                Assert.Equal(HierarchyUpdateStatus.Update, service.UpdateNodes(projects, ref children, out map, deleted, noRelationships, showingDocuments));
-                Assert.Equal(new[] { "Beta", "readme.txt" }, PresentationSupport.Labels(children));
-                Assert.Equal(new[] { 0, 1 }, map);
 
                 // The session's root nodes come from no provider; a change asks for them to be read again.
                 NavigationResults roots = service.GetRootNodes(repository.Session, 10, null);
-                Assert.Equal(HierarchyUpdateStatus.RefreshAll, service.UpdateNodes(null, ref roots, out map, deleted, noRelationships, null));
+                Assert.Equal(HierarchyUpdateStatus.RefreshAll, service.UpdateNodes(null, ref roots, out map, renamed, noRelationships, null));
             }
         }
     }

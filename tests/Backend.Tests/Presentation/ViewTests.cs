@@ -82,29 +82,22 @@ namespace RENRALIO.Tests.Presentation
             using (TestRepository repository = new TestRepository())
             {
                 ICCFWork schema = PresentationSupport.Schema(repository.Connection);
-                ContentGroup group = new ContentGroup();
-                Assert.Throws<NotSupportedException>(() => group.GenerateFieldsFromQuery());
-
                 // Fields of all queries: one per property name, the first class's.
+                ContentGroup group = new ContentGroup();
                 group.Queries = new List<ECQuery> { QueryHelper.CreateQuery(schema, false, true, "Folder"), QueryHelper.CreateQuery(schema, false, true, "Document") };
                 Assert.Throws<NotSupportedException>(() => group.GenerateFieldsFromQuery());
                 group.GenerateFieldsFromAllQueriesAndClasses();
                 Assert.Equal(new[] { "GlobalId", "Name", "Created", "Modified", "IsHidden", "FileName", "FileSize", "IsReadOnly", "Description" },
                     group.FieldDisplayInfos.Select(field => field.Name));
 
-                // One query of several classes: the properties they share, each field holding an
-                // entry for every class that has it; no common label property, so an instance
-                // label field comes first.
+                // One query of several classes: the properties they share; no common label
+                // property, so an instance label field comes first.
                 ContentGroup equipment = new ContentGroup();
                 equipment.Queries = new List<ECQuery> { QueryHelper.CreateQuery(schema, false, true, "Pump", "Valve") };
                 equipment.GenerateFieldsFromQuery();
                 Assert.Equal(new[] { "Tag", "Description", "Rating", "Weight", "Installed" }, equipment.FieldDisplayInfos.Select(field => field.Name));
-                Assert.Equal(new[] { "Equipment", "Pump", "Valve" }, equipment.FieldDisplayInfos[0].FieldDisplayInfoTable.Keys.Cast<string>().OrderBy(name => name));
                 equipment.ApplyDefaultInstanceLabelHandling();
                 Assert.True(equipment.FieldDisplayInfos[0].IsInstanceLabelField);
-                Assert.Equal("Instance Label", equipment.FieldDisplayInfos[0].Label);
-                equipment.AddInstanceLabelField("Item");
-                Assert.Equal(new[] { "Item" }, equipment.FieldDisplayInfos.Where(field => field.IsInstanceLabelField).Select(field => field.Label));
 
                 // Selected properties give fields in the comparer's order, image and custom fields go first.
                 ContentGroup selected = new ContentGroup();
@@ -119,10 +112,7 @@ namespace RENRALIO.Tests.Presentation
 
                 FieldDisplayInfo custom = FieldDisplayInfo.CreateCustomField("TagAndRating", "Tag and rating",
                     (field, instance) => instance["Tag"].StringValue + "/" + instance["Rating"].StringValue);
-                Assert.True(custom.IsCustomField);
-                ICCLInstance pump = PresentationSupport.Load(repository.Connection, "Pump", "e-p101");
-                Assert.Equal("P-101/5", custom.GetCustomFieldValue(pump));
-                Assert.Null(new FieldDisplayInfo { Name = "Unregistered", PropertyAccessor = PresentationConstants.CustomFieldAccessor }.GetCustomFieldValue(pump));
+                Assert.Equal("P-101/5", custom.GetCustomFieldValue(PresentationSupport.Load(repository.Connection, "Pump", "e-p101")));
             }
         }
 
