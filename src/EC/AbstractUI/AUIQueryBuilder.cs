@@ -880,9 +880,15 @@ namespace RENRALIO.EC.AbstractUI
             // The insert happens before the removal so that endIndex, computed from the tree
             // before the move, still points at the intended sibling.
             InsertCriterion(endWhereCriteria, endIndex, customCriterion2, logicalOperator, insertBefore);
-            // False is passed so that a move never re-filters the classes of a PropertyFirst
-            // query.
-            RemoveCriterion(startWhereCriterion, false);
+            // The criterion is now held twice, so the original is removed by its position in its
+            // own group, one further on when the insert landed at or before it in that group. An
+            // emptied group goes; false is passed so that a move never re-filters the classes of a
+            // PropertyFirst query.
+            if (startWhereCriteria == endWhereCriteria && endIndex <= startIndex)
+                startIndex++;
+            startWhereCriteria.RemoveAt(startIndex);
+            if (0 == startWhereCriteria.Count)
+                RemoveCriterion(startWhereCriteria, false);
             UpdateSummaryDescription();
 
             this.Modified = true;
@@ -1942,7 +1948,7 @@ namespace RENRALIO.EC.AbstractUI
             }
 
             // Each property expression narrows the class list to the classes that have its
-            // left-side property. Nested groups append their own result to the current list.
+            // left-side property. Nested groups narrow the current list further.
             for (int i = 0; i < whereCriteria.Count; i++)
             {
                 WhereCriterion queryWhereCriteria = whereCriteria[i];
@@ -1958,7 +1964,7 @@ namespace RENRALIO.EC.AbstractUI
                 }
                 else if (queryWhereCriteria is WhereCriteria)
                 {
-                    classes.AddRange(GetPotentialClasses(classes, queryWhereCriteria as WhereCriteria));
+                    classes = GetPotentialClasses(classes, queryWhereCriteria as WhereCriteria);
                 }
             }
             return classes;

@@ -100,15 +100,7 @@ namespace RENRALIO.Tests.AbstractUI
         {
             using (TestRepository repository = new TestRepository())
             {
-                ICCLan equipment = Schema(repository.Connection)["Equipment"];
-                AUIQueryBuilder builder = new AUIQueryBuilder(repository.Connection);
-                builder.Classes = new[] { equipment };
-                foreach (string tag in new[] { "A", "B", "C", "D" })
-                {
-                    builder.Add(Criterion(new PropertyExpression(RelationalOperator.EQ, equipment["Tag"], tag)));
-                }
-                builder.SetLogicalOperator(1, LogicalOperator.OR);
-                builder.SetLogicalOperator(3, LogicalOperator.OR);
+                AUIQueryBuilder builder = FourTagCriteria(repository.Connection);
                 Assert.Equal("Tag EQ \"A\" OR\nTag EQ \"B\" AND\nTag EQ \"C\" OR\nTag EQ \"D\" ", Criteria(builder));
 
                 builder.Group(2, 1);
@@ -130,6 +122,45 @@ namespace RENRALIO.Tests.AbstractUI
                 Assert.Equal("Tag EQ \"A\" OR\nTag EQ \"D\" ", Criteria(builder));
                 Assert.Equal(2, builder.Query.WhereClause.Count);
             }
+        }
+
+        /// <summary>
+        /// "A OR B AND C OR D": C dropped on B goes before B; B then dropped on D from the group of
+        /// C and B goes before D, out of the group, which keeps C.
+        /// </summary>
+        [Fact]
+        public void MovingACriterionPutsItWhereItIsDropped()
+        {
+            using (TestRepository repository = new TestRepository())
+            {
+                AUIQueryBuilder builder = FourTagCriteria(repository.Connection);
+
+                Assert.Equal(2, builder.Move(3, 2));
+                Assert.Equal("Tag EQ \"A\" OR\nTag EQ \"C\" OR\nTag EQ \"B\" AND\nTag EQ \"D\" ", Criteria(builder));
+
+                // Summary slots: 1 A, 2 the group, 3 C, 4 B, 5 the group's end, 6 D.
+                builder.Group(2, 1);
+                builder.Move(4, 6);
+                Assert.Equal("Tag EQ \"A\" OR\n(\nTag EQ \"C\" \n)AND\nTag EQ \"B\" OR\nTag EQ \"D\" ", Criteria(builder));
+                Assert.Equal(1, ((WhereCriteria)builder.Query.WhereClause[1]).Count);
+            }
+        }
+
+        /// <summary>
+        /// A builder for Equipment with "Tag EQ A OR Tag EQ B AND Tag EQ C OR Tag EQ D".
+        /// </summary>
+        private static AUIQueryBuilder FourTagCriteria(RepositoryConnection connection)
+        {
+            ICCLan equipment = Schema(connection)["Equipment"];
+            AUIQueryBuilder builder = new AUIQueryBuilder(connection);
+            builder.Classes = new[] { equipment };
+            foreach (string tag in new[] { "A", "B", "C", "D" })
+            {
+                builder.Add(Criterion(new PropertyExpression(RelationalOperator.EQ, equipment["Tag"], tag)));
+            }
+            builder.SetLogicalOperator(1, LogicalOperator.OR);
+            builder.SetLogicalOperator(3, LogicalOperator.OR);
+            return builder;
         }
 
         private static ICCFWork Schema(RepositoryConnection connection)
