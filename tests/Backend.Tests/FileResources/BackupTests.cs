@@ -59,6 +59,7 @@ namespace RENRALIO.Tests.FileResources
             string bare = Create("README", "bare");
             string backup = FileResourceManager.Backup(bare);
             Assert.Equal(InFolder("~README.~1"), backup);
+            Assert.Equal(new[] { "~README.~1" }, Backups(bare));
             Assert.True(FileResourceManager.IsBackupFileNamingConvention(backup));
             Assert.Equal(InFolder("README."), FileResourceManager.ConvertBackupFileNameToStandardFileName(backup));
 

@@ -178,6 +178,12 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
                 throw ThrowingPolicy.Apply(new ArgumentException(filePath + " does not contain a file name."));
             }
 
+            if (string.IsNullOrEmpty(Path.GetExtension(fileName)))
+            {
+                // Backup names an extensionless file as if its extension were ".".
+                fileName = Path.GetFileNameWithoutExtension(fileName) + ".";
+            }
+
             if (!Directory.Exists(directoryName))
             {
                 return new List<string>();
