@@ -52,6 +52,7 @@ namespace RENRALIO.Tests.FileResources
             Assert.Equal("first", read.Checksum);
             Assert.Equal(s_synchronized.AddHours(1), read.LastUpdateTimeAtSynchronization);
             Assert.Single(ManifestXmlDocument.GetAllFileMetaData(m_folder));
+            Assert.True(new ManifestXmlDocument(Path.Combine(m_folder, ManifestXmlDocument.MANIFEST)).RecordExists(Path.Combine(m_folder, "report.txt")));
 
             ManifestXmlDocument.RemoveFileMetaData(Path.Combine(m_folder, "report.txt"));
             Assert.Null(ManifestXmlDocument.GetFileMetaData(Path.Combine(m_folder, "report.txt")));

@@ -55,7 +55,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
             // maps A-Z, so names with other uppercase letters match only if they are stored
             // lowercased. The name is pasted inside double quotes, so a name that contains a
             // double quote breaks the XPath expression.
-            if (this.GetDocument().DocumentElement.SelectSingleNode("Document[translate(@FileName,'ABCDEFGHIJKLMNOPQRSTUVWXYZ', 'abcdefghijklmnopqrstuvwxyz')=\"" + fileName.ToLowerInvariant() + "\"]") == null)
+            if (this.GetDocument().DocumentElement.SelectSingleNode("Document[translate(@FileName,'ABCDEFGHIJKLMNOPQRSTUVWXYZ', 'abcdefghijklmnopqrstuvwxyz')=\"" + Path.GetFileName(fileName).ToLowerInvariant() + "\"]") == null)
             {
                 return false;
             }
