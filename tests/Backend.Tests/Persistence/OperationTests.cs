@@ -116,6 +116,9 @@ namespace RENRALIO.Tests.Persistence
                     AssertSucceeded(Execute(theirs, new[] { theirCopy }, new ManageLockOperation(false, false, false, false), PersistenceOperation.Update));
                     Assert.True(LockOf(theirs, "d-readme").ActiveUserHoldsLock);
                     Assert.Equal("theirs", RepositoryQueries.Value(RepositoryQueries.Load(mine, "Document", "d-readme"), "Description"));
+                    // The shared manage lock operation releases the lock.
+                    AssertSucceeded(Execute(theirs, new[] { theirCopy }, PersistenceOperation.ManageLock));
+                    Assert.Equal(LockState.NoLock, LockOf(mine, "d-readme").CurrentState);
                 }
                 finally
                 {

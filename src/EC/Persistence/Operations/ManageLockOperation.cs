@@ -12,11 +12,11 @@ namespace RENRALIO.EC.Persistence.Operations
     public class ManageLockOperation : PersistenceOperation
     {
         /// <summary>
-        /// The defaults are release false and promote false. The default instance therefore asks
-        /// for a pending lock rather than a release.
+        /// The defaults are release true and promote false. The default instance therefore asks
+        /// for a release rather than a pending lock.
         /// </summary>
         [DataMember(Name = "ReleaseLock")]
-        private bool m_releaseLock = false;
+        private bool m_releaseLock = true;
         [DataMember(Name = "PromotePrivateWorkingCopy")]
         private bool m_promotePrivateWorkingCopy = false;
         /// <summary>

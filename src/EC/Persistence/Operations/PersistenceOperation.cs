@@ -55,7 +55,7 @@ namespace RENRALIO.EC.Persistence.Operations
         private static RemoveBackingFileOperation s_removeBackingFile = new RemoveBackingFileOperation();
         private static PurgeLocalBackingFileOperation s_purgeLocalBackingFile = new PurgeLocalBackingFileOperation();
         /// <summary>
-        /// The shared ManageLock instance has ReleaseLock false, PromotePrivateWorkingCopy false
+        /// The shared ManageLock instance has ReleaseLock true, PromotePrivateWorkingCopy false
         /// and OnlyExecuteIfLockHeld false.
         /// </summary>
         private static ManageLockOperation s_manageLock = new ManageLockOperation();
