@@ -136,9 +136,6 @@ namespace RENRALIO.EC.Persistence
                     return context;
                 }
                 context = new SchemaContext(connection);
-                // The context is stored on the connection before the remote name list is fetched
-                // and the map is filled.
-                connection.ExtendedDataValueSetter["RENRALIO.EC.Persistence:schema"] = context;
                 this.CheckChannelState();
                 string[] fullNames = m_wcfClient.GetSchemaFullNames(connection);
 
@@ -151,6 +148,8 @@ namespace RENRALIO.EC.Persistence
                     SchemaDescriptor descriptor = new SchemaDescriptor(fullName, null, null);
                     context.SchemaMap[descriptor.Name] = descriptor;
                 }
+                // The context is stored on the connection only after the map is filled.
+                connection.ExtendedDataValueSetter["RENRALIO.EC.Persistence:schema"] = context;
             }
             return context;
         }
@@ -412,12 +411,15 @@ namespace RENRALIO.EC.Persistence
             {
                 // Reading all pages here fetches everything over the channel before the local
                 // cursor is built.
-                IList<ICCLInstance> instances = new List<ICCLInstance>(m_wcfClient.ExecuteQuery(connection, query, querySettings).ElementsInAllPages);
-                return new QueryResults(connection, 
-                                        instances.Count,
-                                        querySettings,
-                                        new ForwardCursorDataSupplier<ICCLInstance>(instances),
-                                        query);
+                using (QueryResults remoteResults = m_wcfClient.ExecuteQuery(connection, query, querySettings))
+                {
+                    IList<ICCLInstance> instances = new List<ICCLInstance>(remoteResults.ElementsInAllPages);
+                    return new QueryResults(connection, 
+                                            instances.Count,
+                                            querySettings,
+                                            new ForwardCursorDataSupplier<ICCLInstance>(instances),
+                                            query);
+                }
             }
             else
             {
@@ -562,9 +564,10 @@ namespace RENRALIO.EC.Persistence
         protected override ICCFWork GetSchema(RepositoryConnection connection, SchemaDescriptor descriptor, out bool failedToFindProvider)
         {
             // This locater always reports that a provider was found. Name and both version numbers
-            // are taken from the descriptor as given. Unlike the public members, this one does not
-            // call CheckChannelState before using m_wcfClient.
+            // are taken from the descriptor as given. Like the public members, this one calls
+            // CheckChannelState before using m_wcfClient.
             failedToFindProvider = false;
+            this.CheckChannelState();
             return m_wcfClient.LocateSchema(connection, descriptor.Name, descriptor.VersionMajor, descriptor.VersionMinor);
         }
 
