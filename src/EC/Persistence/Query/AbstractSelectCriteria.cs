@@ -214,9 +214,14 @@ namespace RENRALIO.EC.Persistence.Query
                         throw ThrowingPolicy.Apply(new CCLObjException.PropertyNotFound(propertyName));
                     }
 
-                    // Goes through the property getter, which creates the list when none exists;
-                    // if select-all was read as true, that getter returns null.
-                    this.SelectedProperties.Add(ccProp);
+                    // Adds to the field directly, creating the list when none exists, so a list
+                    // written alongside a true select-all flag is read back as written.
+                    if (m_selectedProperties == null)
+                    {
+                        m_selectedProperties = new List<IECProperty>();
+                    }
+
+                    m_selectedProperties.Add(ccProp);
                     reader.Skip();
                 }
                 else
