@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -70,7 +71,11 @@ namespace RENRALIO.Tests.Persistence
                 ECQuery nested = RepositoryQueries.Query(connection, "Document");
                 QueryHelper.WhereRelatedAccessorPropertyExpressions(nested, schema, "DocumentInFolder:0:Folder.FolderInFolder:0:Folder", "Name", RelationalOperator.EQ, "Projects");
 
-                foreach (ECQuery query in new[] { byId, byKey, new ECQuery(new MonikerExpression("StandInRepository:e-v201")), byFilter, relatedToInstance, nested })
+                // A property list given after select-all is written beside the select-all flag.
+                ECQuery selectedAfterAll = RepositoryQueries.Query(connection, "Equipment");
+                selectedAfterAll.SelectClause.SelectedProperties = new List<IECProperty> { schema["Equipment"]["Tag"] };
+
+                foreach (ECQuery query in new[] { byId, byKey, new ECQuery(new MonikerExpression("StandInRepository:e-v201")), byFilter, relatedToInstance, nested, selectedAfterAll })
                 {
                     Assert.Equal(query, RoundTrip(connection, query));
                 }
@@ -95,6 +100,22 @@ namespace RENRALIO.Tests.Persistence
                 Assert.Equal("Alpha", RepositoryQueries.Value(folder, "Name"));
                 Assert.Null(folder.GetPropertyValue("Created"));
                 Assert.Equal("Folder", read.SelectClause.SelectedRelatedInstances.Single().RelatedClassSpecifier.RelatedClass.Name);
+            }
+        }
+
+        [Fact]
+        public void LogicalChildrenToAnyDepthEndAtACircularRelationship()
+        {
+            using (TestRepository repository = new TestRepository())
+            {
+                RepositoryConnection connection = repository.Connection;
+                ECQuery query = RepositoryQueries.Query(connection, "Folder");
+
+                QueryHelper.SelectLogicalChildInstances(query, connection, true, -1);
+
+                Assert.Equal(new[] { "FolderInFolder", "DocumentInFolder" },
+                    query.SelectClause.SelectedRelatedInstances.Select(r => r.RelatedClassSpecifier.RelationshipClass.Name));
+                Assert.Equal(4, RepositoryQueries.Run(connection, query).Count);
             }
         }
 

@@ -1150,12 +1150,14 @@ namespace RENRALIO.EC.Persistence.Query
                 s_log.trace("Selecting all related instances for " + ccLan.Name + " to depth " + maxDepth);
             }
 
-            // Unlike the general walk, this method never pushes onto classStack, so the check only
-            // stops classes that the caller pushed.
+            // The class is pushed for the length of the recursion and popped after it, so a
+            // circular relationship ends the recursion.
             if (classStack.Contains(ccLan))
             {
                 return;
             }
+
+            classStack.Push(ccLan);
 
             Dictionary<ICCLan, bool> selectableClassesForSchema = GetSelectableClassesForSchema(connection, schema, connectionSelectableClasses);
 
@@ -1229,6 +1231,8 @@ namespace RENRALIO.EC.Persistence.Query
                     }
                 }
             }
+
+            classStack.Pop();
         }
 
         /// <summary>
@@ -2500,7 +2504,7 @@ namespace RENRALIO.EC.Persistence.Query
                     }
 
                     // Get the rest of the string if any exists
-                    if (lastIndxFound < subCriteria[i].Length - 1)
+                    if (lastIndxFound < subCriteria[i].Length)
                     {
                         newString = newString + subCriteria[i].Substring(lastIndxFound);
                     }
@@ -2808,9 +2812,8 @@ namespace RENRALIO.EC.Persistence.Query
             WhereCriteria retVal = new WhereCriteria();
 
             // A value wrapped in double quotes becomes an exact EQ match with the quotes cut off.
-            // For "\"abc\"" the value is "abc". A lone quote character matches both tests, and
-            // Substring(1, -1) then throws.
-            if (filterValue.StartsWith("\"",StringComparison.CurrentCulture) && filterValue.EndsWith("\"",StringComparison.CurrentCulture))
+            // For "\"abc\"" the value is "abc". A lone quote character is not treated as wrapped.
+            if (filterValue.Length > 1 && filterValue.StartsWith("\"",StringComparison.CurrentCulture) && filterValue.EndsWith("\"",StringComparison.CurrentCulture))
             {
                 // Do exact match
 
