@@ -342,6 +342,7 @@ namespace RENRALIO.EC.Persistence.Query
 
             StringBuilder ecSql = new StringBuilder();
 
+            ecSql.Append("(");
             for(int i=0;i<this.Count;++i)
             {
                 // Every child is rendered against the same class and alias map as this group.
@@ -350,6 +351,7 @@ namespace RENRALIO.EC.Persistence.Query
                 if(i < this.Count - 1)
                     ecSql.Append(this.GetLogicalOperatorAfter(i).ToString() + " ");
             }
+            ecSql.Append(") ");
             
             return ecSql.ToString();
         }
