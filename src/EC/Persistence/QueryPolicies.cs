@@ -349,6 +349,7 @@ namespace RENRALIO.EC.Persistence
         /// as to whether or not a PersistenceService implementation that supports locks requires locks to be locked
         /// prior to update.
         /// </summary>
+        [DataMember]
         private bool m_requiresLockBeforeUpdate=false;
 
         /// <summary>
@@ -368,9 +369,8 @@ namespace RENRALIO.EC.Persistence
             {
             get
                 {
-                // Unlike the other fields of this class, the backing field has no DataMember
-                // attribute, so this value is not carried through data-contract serialization and
-                // comes back false after a round trip.
+                // Like the other fields of this class, the backing field has a DataMember
+                // attribute, so this value is carried through data-contract serialization.
                 return m_requiresLockBeforeUpdate;
                 }
             set
