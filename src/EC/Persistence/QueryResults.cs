@@ -618,7 +618,11 @@ namespace RENRALIO.EC.Persistence
                                 }
                                 else if (elementType is IECPrimitiveType)
                                 {
-                                    arrayRow[elementType.Name] = instanceArray[i].NativeValue;
+                                    // Accept null elements; leave the column empty when there is no value
+                                    if (instanceArray[i] != null && instanceArray[i].NativeValue != null)
+                                    {
+                                        arrayRow[elementType.Name] = instanceArray[i].NativeValue;
+                                    }
                                 }
                                 else
                                 {

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using RENRALIO.CCLObj.Instance;
+using RENRALIO.CCLObj.Schema;
 using RENRALIO.EC.Persistence;
 using RENRALIO.EC.Persistence.Query;
+using RENRALIO.ECSystem;
 using Xunit;
 
 namespace RENRALIO.Tests.Persistence
@@ -16,6 +18,26 @@ namespace RENRALIO.Tests.Persistence
     public class QueryResultsTests
     {
         private const string RemoveDuplicatesVariable = "WIP_RemoveDuplicatesFromQueryResults";
+
+        [Fact]
+        public void AnArrayElementWithoutAValueLeavesItsCellEmpty()
+        {
+            CCFWork schema = new CCFWork("QueryResultsTests", 1, 0, "qrt");
+            CCLan pump = new CCLan("Pump", false);
+            pump.Add(new ECProperty("Ratings", new ECArrayType(CCLObj.CCLObj.IntegerType)));
+            schema.AddClass(pump);
+            ICCLInstance instance = pump.CreateInstance();
+            ((IECArrayValue)instance["Ratings"])[1].NativeValue = 5;
+            ECQuery query = new ECQuery(new ICCLan[] { pump });
+            query.SelectClause.SelectAllProperties = true;
+
+            using (QueryResults results = new QueryResults(null, 1, new ECQuerySettings(LoadModifiers.None),
+                new ListBasedRandomCursorDataSupplier<ICCLInstance>(new List<ICCLInstance> { instance }), query))
+            {
+                DataTable ratings = results.GetAllAsDataSet().Tables["Pump-Ratings"];
+                Assert.Equal(new object[] { DBNull.Value, 5 }, ratings.Rows.Cast<DataRow>().Select(row => row["int"]));
+            }
+        }
 
         [Fact]
         public void ResultsAreTraversedPagedExportedAndDumpedWithTheirRelatedInstances()
