@@ -461,9 +461,9 @@ namespace RENRALIO.EC.Presentation.Content
         {
             IECPropertyValue endPropValue = LightweightHelper.GetHeavyweightPropertyValue(propValue);
             var unitSpecification = GetUnitSpecificationForPropertyValue(endPropValue);
-            // The display unit lookup here receives the original value, while the formatting side
-            // receives the resolved one.
-            var displayUnitSpec = CCLObj.Units.UnitDisplayPreferences.Current.GetDisplayUnitSpecification(propValue,
+            // The display unit lookup here receives the resolved value, as the formatting side
+            // does.
+            var displayUnitSpec = CCLObj.Units.UnitDisplayPreferences.Current.GetDisplayUnitSpecification(endPropValue,
                 unitSpecification, culture);
             // Both values are passed so the parsed text can be turned back from display units into
             // stored units against the resolved value, with the original value also available.
