@@ -482,8 +482,9 @@ namespace RENRALIO.EC.Presentation.Content
                     {
                         // Get sharable instance of extension.
                         extensionObjects = ExtensionDirectory.GetSharedImplementationsOf(mapperImplementationType);
-                        // The mapper is not reset when a new type has no shared implementation, so
-                        // the earlier mapper stays in use for those elements.
+                        // The mapper is reset when a new type has no shared implementation, so
+                        // those elements use the generic mapping.
+                        elementToDatasetMapper = null;
                         if (extensionObjects.Length > 0)
                             elementToDatasetMapper = extensionObjects.GetValue(0) as IElementToDatasetMapper;
                     }
