@@ -119,9 +119,8 @@ namespace RENRALIO.EC.Presentation.Image
 
         private static Bitmap GetEmbeddedImage(string imageName, Size size)
         {
-            // This base name differs from the one used by DefaultImagesResource; a new
-            // ResourceManager is also made on every call.
-            ResourceManager rm = new ResourceManager("DefaultImagesResource", Assembly.GetExecutingAssembly());
+            // Uses the cached ResourceManager of DefaultImagesResource.
+            ResourceManager rm = DefaultImagesResource.ResourceManager;
             Bitmap bitmap = rm.GetObject(imageName) as Bitmap;
             // Returns a copy scaled to the requested size; the resource bitmap itself is not
             // handed out.
