@@ -213,6 +213,7 @@ namespace RENRALIO.EC.Presentation.Navigation
 
                 if (parentNode != null)
                 {
+                    parentNode.Connection = connection;
                     return parentNode;
                 }
             }
@@ -263,11 +264,11 @@ namespace RENRALIO.EC.Presentation.Navigation
             foreach (string providerKey in containers.PageableContainers.Keys)
             {
                 // Every provider that contributed results must support updates; if any one does
-                // not, the whole call returns NothingToUpdate before any provider is asked to
+                // not, the whole call returns RefreshAll before any provider is asked to
                 // update.
                 if (!GetProviderPolicy(providerKey, extendedParameters).SupportsUpdate.Supported)
                 {
-                    return HierarchyUpdateStatus.NothingToUpdate;
+                    return HierarchyUpdateStatus.RefreshAll;
                 }
             }
 
@@ -410,6 +411,8 @@ namespace RENRALIO.EC.Presentation.Navigation
                 NavNode navNode = provider.GetNodeByMoniker(connection, moniker, extendedParameters);
                 if (navNode != null)
                 {
+                    navNode.Connection = connection;
+
                     NavNodePreReturnEvent navNodePreReturnEvent = new NavNodePreReturnEvent(navNode, null);
 
                     navNodePreReturnEvent.Trigger(false, EventHookManager.TriggerEventFlags.IgnoreReturnCode);
