@@ -169,7 +169,7 @@ namespace RENRALIO.EC.Presentation.View
                 IECPrimitiveType primitiveType = ecType as IECPrimitiveType;
                 // Geometry values are logged and asserted as errors, and the method then falls
                 // through to return null.
-                if (primitiveType.NativeCLRType is IGeometry)
+                if (typeof(IGeometry).IsAssignableFrom(primitiveType.NativeCLRType))
                 {
                     // unsupported - can't display as a field
                     string msg = "IECType \"" + ecType.Name + "\" is an IGeometry type, which cannot be displayed as a field.";
