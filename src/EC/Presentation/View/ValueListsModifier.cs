@@ -208,7 +208,11 @@ namespace RENRALIO.EC.Presentation.View
 
 			// store value based on current location
 			if (arrayIndex >= array.Count)
-				array.Insert(arrayIndex, valueObject);
+			{
+				while (array.Count < arrayIndex)
+					array.Add(null);
+				array.Add(valueObject);
+			}
 			else
 				array[arrayIndex] = valueObject;
 		}
