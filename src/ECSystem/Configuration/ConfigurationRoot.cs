@@ -35,6 +35,7 @@ namespace RENRALIO.ECSystem.Configuration
         private const string CONFIG_FILE_PARAMETER_NAME = "ecconfig";
         private const string DEFAULT_ECCONFIG_FILE = "ecom.config";
         private static bool useECConfigFile = false;
+        private static Dictionary<string, string> m_runtimeSettings = new Dictionary<string, string>();
 
         private ConfigurationRoot()
         {
@@ -222,7 +223,8 @@ namespace RENRALIO.ECSystem.Configuration
         /// Gets the value of an app setting held in the appSettings portion of the ECOM config file
         /// given by the ecconfig command line parameter, app setting, default file or environment variable.
         ///
-        /// If no setting is found there, uses the app setting in the standard .NET config file. 
+        /// If no setting is found there, uses a value set by SetAppSetting, then the app setting in
+        /// the standard .NET config file.
         /// </summary>
         public static string GetAppSetting(string name)
         {
@@ -254,6 +256,14 @@ namespace RENRALIO.ECSystem.Configuration
                     {
                         retVal = attr.Value;
                     }
+                }
+            }
+
+            if (retVal == null) 
+            {
+                lock (m_runtimeSettings)
+                {
+                    m_runtimeSettings.TryGetValue(name, out retVal);
                 }
             }
 
@@ -338,13 +348,13 @@ namespace RENRALIO.ECSystem.Configuration
             }
 
 
-            // A key that is missing from the ecconfig file is set in the runtime .NET appSettings
-            // collection instead of being added to the file.
+            // A key that is missing from the ecconfig file is kept in an in-memory settings table
+            // instead of being added to the file.
             if (!valueFound)
             {
-                lock (ConfigurationManager.AppSettings)
+                lock (m_runtimeSettings)
                 {
-                    ConfigurationManager.AppSettings[name] = value;                
+                    m_runtimeSettings[name] = value;
                 }
             }
 
@@ -484,6 +494,12 @@ namespace RENRALIO.ECSystem.Configuration
 
                 if (m_appSettings != null)
                 {
+                    if (m_root == null)
+                    {
+                        XmlDocument emptyDoc = new XmlDocument();
+                        emptyDoc.LoadXml("<?xml version=\"1.0\"?><ECConfiguration><Extensions></Extensions></ECConfiguration>");
+                        m_root = emptyDoc.DocumentElement;
+                    }
                     useECConfigFile = true;
                     return true;
                 }
@@ -529,7 +545,16 @@ namespace RENRALIO.ECSystem.Configuration
             {
                 // Look for new parameters (-,/ or --) and a
                 // possible enclosed value (=,:)
-                parts = splitter.Split(txt,3);
+                // A pending parameter takes a following argument that does not start with a dash
+                // or slash as its whole value, so a drive-letter path is not split.
+                if (parameter != null && !txt.StartsWith("-", StringComparison.Ordinal) && !txt.StartsWith("/", StringComparison.Ordinal))
+                {
+                    parts = new string[] { txt };
+                }
+                else
+                {
+                    parts = splitter.Split(txt,3);
+                }
 
                 // The first occurrence of a parameter wins; later duplicates are ignored.
                 switch(parts.Length)

@@ -54,6 +54,10 @@ namespace RENRALIO.Tests.ECSystem
                 ConfigurationRoot.SetAppSetting("TestArray", original);
             }
 
+            // A key that ecom.config does not hold is kept in memory as well.
+            ConfigurationRoot.SetAppSetting("SetAtRunTime", "4,5");
+            Assert.Equal(new[] { 4, 5 }, ConfigurationRoot.GetAppSettingArray("SetAtRunTime"));
+
             // The file on disk is left as it was.
             XmlDocument file = new XmlDocument();
             file.Load(ConfigurationRoot.ResolvePath("ecom.config"));
