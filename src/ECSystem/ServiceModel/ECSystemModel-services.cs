@@ -726,7 +726,8 @@ namespace RENRALIO.ECSystem.ServiceModel
     {
         /// <summary>
         /// Holds one entry per subscribed client channel. Entries are added by Subscribe and
-        /// removed by Unsubscribe or when the client's channel closes.
+        /// removed by Unsubscribe, when the client's channel closes or faults, or when a relay to it
+        /// fails on its channel.
         /// </summary>
         private List<IEventHookTriggerCallback> m_callbackList = new List<IEventHookTriggerCallback>();
         public EventsService() { }
@@ -742,14 +743,15 @@ namespace RENRALIO.ECSystem.ServiceModel
             // operation, where OperationContext.Current is set.
             IEventHookTriggerCallback callback = OperationContext.Current.GetCallbackChannel<IEventHookTriggerCallback>();
             // Contains relies on the callback proxy's equality, so a client that calls Subscribe
-            // twice is stored once. The Closing handler is also attached only on the first
-            // subscription, so it is not registered twice.
+            // twice is stored once. The Closing and Faulted handlers are also attached only on the first
+            // subscription, so they are not registered twice.
             if (!m_callbackList.Contains(callback))
             {
                 m_callbackList.Add(callback);
                 // The handler is hooked to the caller's incoming channel, so a client that closes
                 // its connection without calling Unsubscribe is still removed from the list.
                 OperationContext.Current.Channel.Closing += new EventHandler(ClientChannelClosing);
+                OperationContext.Current.Channel.Faulted += new EventHandler(ClientChannelClosing);
             }
         }
 
@@ -771,7 +773,7 @@ namespace RENRALIO.ECSystem.ServiceModel
         /// <param name="e"></param>
         private void ClientChannelClosing(object sender, EventArgs e)
         {
-            // The channel that raised Closing arrives as sender and is cast to the callback type.
+            // The channel that raised Closing or Faulted arrives as sender and is cast to the callback type.
             // That cast throws if the channel does not implement the callback contract.
             m_callbackList.Remove((IEventHookTriggerCallback) sender);
         }
@@ -806,11 +808,23 @@ namespace RENRALIO.ECSystem.ServiceModel
                     // subscriber.
                     Action<IEventHookTriggerCallback> action = (IEventHookTriggerCallback callback) =>
                     {
-                        callback.EventHookTrigger(application, hookCode, args);
+                        try
+                        {
+                            callback.EventHookTrigger(application, hookCode, args);
+                        }
+                        catch (CommunicationException)
+                        {
+                            m_callbackList.Remove(callback);
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                            m_callbackList.Remove(callback);
+                        }
                     };
-                    // Subscribers are called one at a time in the order they subscribed. An
-                    // exception from one callback stops the relay for the callbacks after it.
-                    m_callbackList.ForEach(action);
+                    // Subscribers are called one at a time in the order they subscribed, over a
+                    // copy of the list. A subscriber whose channel can no longer be used is
+                    // removed, and the relay goes on to the callbacks after it.
+                    new List<IEventHookTriggerCallback>(m_callbackList).ForEach(action);
                     break;
             }
             // True is returned for every hook code, whether or not anything was relayed.

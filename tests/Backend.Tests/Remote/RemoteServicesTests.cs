@@ -60,13 +60,21 @@ namespace RENRALIO.Tests.Remote
         public void SessionEventsRaisedInTheServerReachTheSubscribedClient()
         {
             using (ExampleHostProcess server = Serve())
-            using (ExampleHostProcess client = Client())
             {
-                client.WaitForLine("Subscribed");
+                // A subscriber that ends without closing its channel does not stop the relay to
+                // the subscribers after it.
+                using (ExampleHostProcess ended = Client())
+                {
+                    ended.WaitForLine("Subscribed");
+                }
+                using (ExampleHostProcess client = Client())
+                {
+                    client.WaitForLine("Subscribed");
 
-                server.WriteLine("relayed to the client");
+                    server.WriteLine("relayed to the client");
 
-                Assert.Equal("Session event: relayed to the client", client.WaitForLine("Session event: "));
+                    Assert.Equal("Session event: relayed to the client", client.WaitForLine("Session event: "));
+                }
             }
         }
 
