@@ -61,12 +61,21 @@ namespace RENRALIO.ECSystem.ServiceModel
     public void Subscribe()
     {
 
+      if (m_proxy == null)
+      {
+        m_proxy = new EventsServiceProxy(new InstanceContext(this));
+      }
       m_proxy.Subscribe();
     }
 
     public void Unsubscribe()
     {
 
+      // A disposed proxy closed its session, which ended the subscription on the server.
+      if (m_proxy == null)
+      {
+        return;
+      }
       m_proxy.Unsubscribe();
     }
 
@@ -103,7 +112,8 @@ namespace RENRALIO.ECSystem.ServiceModel
       // Do cleanup here
       if (disposing && m_proxy != null)
       {
-        ((IDisposable)m_proxy).Dispose();
+        m_proxy.CloseChannel();
+        m_proxy = null;
       }
     }
 
