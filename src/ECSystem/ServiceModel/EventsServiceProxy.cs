@@ -99,6 +99,10 @@ namespace RENRALIO.ECSystem.ServiceModel
           // waiting for the other side.
           Abort();
         }
+        catch (TimeoutException)
+        {
+          Abort();
+        }
       }
       else
       {
