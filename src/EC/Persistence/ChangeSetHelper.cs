@@ -94,65 +94,65 @@ namespace RENRALIO.EC.Persistence
 		{
 			// The key uses InstanceIdBeforeChange, so every record for one object must carry the
 			// same pre-change id or its records will not merge.
-			IECKey iECKey = new PolicyBasedECKey(connection, ((IECNamed)changeRecord.ClassOfInstance.Schema).Name, ((IECNamed)(object)changeRecord.ClassOfInstance).Name, changeRecord.InstanceIdBeforeChange);
+			IECKey key = new PolicyBasedECKey(connection, changeRecord.ClassOfInstance.Schema.Name, ((IECNamed)changeRecord.ClassOfInstance).Name, changeRecord.InstanceIdBeforeChange);
 			switch (changeRecord.InstanceChangeType)
 			{
 			case ChangeSetElementState.New:
 			{
-				T value3;
-				if (!mergedRecordsDictionary.TryGetValue(iECKey, out value3))
+				T existingRecord;
+				if (!mergedRecordsDictionary.TryGetValue(key, out existingRecord))
 				{
-					mergedRecordsDictionary.Add(iECKey, changeRecord);
+					mergedRecordsDictionary.Add(key, changeRecord);
 				}
-				else if (ChangeSetElementState.Deleted == value3.InstanceChangeType)
+				else if (ChangeSetElementState.Deleted == existingRecord.InstanceChangeType)
 				{
 					// A delete followed by a re-create of the same id nets out to a modification
 					// of the existing object, rebuilt from the new record's data.
-					mergedRecordsDictionary[iECKey] = GetChangeRecordWithNewState(changeRecord, ChangeSetElementState.Modified);
+					mergedRecordsDictionary[key] = GetChangeRecordWithNewState(changeRecord, ChangeSetElementState.Modified);
 				}
 				else
 				{
 					if (Log.isSeverityEnabled(SEVERITY.WARNING))
 					{
-						Log.warning("InstanceChangeRecordHelper.MergeChangeRecords: we should not get an event for new instance after modified or new event. Previous record: " + value3.ToString());
+						Log.warning("InstanceChangeRecordHelper.MergeChangeRecords: we should not get an event for new instance after modified or new event. Previous record: " + existingRecord.ToString());
 					}
 					// New after New or Modified is logged and the later record wins, dropping the
 					// earlier state.
-					mergedRecordsDictionary[iECKey] = changeRecord;
+					mergedRecordsDictionary[key] = changeRecord;
 				}
 				break;
 			}
 			case ChangeSetElementState.Modified:
 			{
-				T value2;
-				if (!mergedRecordsDictionary.TryGetValue(iECKey, out value2))
+				T existingRecord;
+				if (!mergedRecordsDictionary.TryGetValue(key, out existingRecord))
 				{
-					mergedRecordsDictionary.Add(iECKey, changeRecord);
+					mergedRecordsDictionary.Add(key, changeRecord);
 				}
-				else if (ChangeSetElementState.Modified == value2.InstanceChangeType)
+				else if (ChangeSetElementState.Modified == existingRecord.InstanceChangeType)
 				{
-					mergedRecordsDictionary[iECKey] = changeRecord;
+					mergedRecordsDictionary[key] = changeRecord;
 				}
-				else if (ChangeSetElementState.New == value2.InstanceChangeType)
+				else if (ChangeSetElementState.New == existingRecord.InstanceChangeType)
 				{
 					// A modification of an object created earlier in the same batch is still a
 					// creation as far as the repository is concerned, so the state stays New while
 					// the data comes from the later record.
-					mergedRecordsDictionary[iECKey] = GetChangeRecordWithNewState(changeRecord, ChangeSetElementState.New);
+					mergedRecordsDictionary[key] = GetChangeRecordWithNewState(changeRecord, ChangeSetElementState.New);
 				}
 				else
 				{
 					// Modified after Deleted is logged and the later record replaces the delete.
-					mergedRecordsDictionary[iECKey] = changeRecord;
+					mergedRecordsDictionary[key] = changeRecord;
 					if (Log.isSeverityEnabled(SEVERITY.WARNING))
 					{
-						Log.warning("InstanceChangeRecordHelper.MergeChangeRecords: we should not get an event for modified instance after delete event. Previous record: " + value2.ToString());
+						Log.warning("InstanceChangeRecordHelper.MergeChangeRecords: we should not get an event for modified instance after delete event. Previous record: " + existingRecord.ToString());
 					}
 				}
 				break;
 			}
 			case ChangeSetElementState.Deleted:
-				mergedRecordsDictionary[iECKey] = changeRecord;
+				mergedRecordsDictionary[key] = changeRecord;
 				break;
 			}
 		}
@@ -165,37 +165,37 @@ namespace RENRALIO.EC.Persistence
 		/// </summary>
 		private static T GetChangeRecordWithNewState<T>(T changeRecord, ChangeSetElementState newState) where T : InstanceChangeRecord
 		{
-			T val;
+			T newRecord;
 			// Checked on the type argument, so a RelationshipChangeRecord passed as T =
 			// InstanceChangeRecord takes the plain instance path.
 			if (typeof(T) == typeof(RelationshipChangeRecord))
 			{
 				if (ChangeSetElementState.Deleted == newState || ChangeSetElementState.Modified == newState || changeRecord.InstanceAfterChange == null)
 				{
-					RelationshipChangeRecord obj = (RelationshipChangeRecord)(object)changeRecord;
-					val = new RelationshipChangeRecord(newState, obj.ClassOfInstance as ICCLRelationshipClass, obj.InstanceIdBeforeChange, obj.SourceInstanceIdBeforeChange, obj.SourceClassBeforeChange, obj.TargetInstanceIdBeforeChange, obj.TargetClassBeforeChange) as T;
+					RelationshipChangeRecord relationshipRecord = (RelationshipChangeRecord)(object)changeRecord;
+					newRecord = new RelationshipChangeRecord(newState, relationshipRecord.ClassOfInstance as ICCLRelationshipClass, relationshipRecord.InstanceIdBeforeChange, relationshipRecord.SourceInstanceIdBeforeChange, relationshipRecord.SourceClassBeforeChange, relationshipRecord.TargetInstanceIdBeforeChange, relationshipRecord.TargetClassBeforeChange) as T;
 				}
 				else
 				{
-					val = new RelationshipChangeRecord(newState, changeRecord.InstanceAfterChange as ICCLRelationshipInstance) as T;
+					newRecord = new RelationshipChangeRecord(newState, changeRecord.InstanceAfterChange as ICCLRelationshipInstance) as T;
 				}
 			}
 			else if (ChangeSetElementState.Deleted == newState || changeRecord.InstanceAfterChange == null)
 			{
-				val = new InstanceChangeRecord(newState, changeRecord.ClassOfInstance, changeRecord.InstanceIdBeforeChange) as T;
+				newRecord = new InstanceChangeRecord(newState, changeRecord.ClassOfInstance, changeRecord.InstanceIdBeforeChange) as T;
 			}
 			else
 			{
-				val = new InstanceChangeRecord(newState, changeRecord.InstanceIdBeforeChange, changeRecord.InstanceAfterChange) as T;
+				newRecord = new InstanceChangeRecord(newState, changeRecord.InstanceIdBeforeChange, changeRecord.InstanceAfterChange) as T;
 			}
 			// Resource change type and extended data are copied so the merged record keeps the
 			// caller's extra data; duplicate keys would throw inside Add.
-			val.ResourceChangeType = changeRecord.ResourceChangeType;
+			newRecord.ResourceChangeType = changeRecord.ResourceChangeType;
 			foreach (string key in changeRecord.ExtendedData.Keys)
 			{
-				val.ExtendedDataValueSetter.Add(key, changeRecord.ExtendedData[key]);
+				newRecord.ExtendedDataValueSetter.Add(key, changeRecord.ExtendedData[key]);
 			}
-			return val;
+			return newRecord;
 		}
 	}
 	public abstract class PersistenceService : ECService<PersistenceServicePolicy, Plugin.PersistenceProvider>, ICCFWorkLocater
@@ -219,7 +219,7 @@ namespace RENRALIO.EC.Persistence
 		public virtual ICollection<QueryResults> ExecuteQueries(RepositoryConnection connection, IEnumerable<ECQuery> queries, ECQuerySettings querySettings)
 		{
 			// Providers that support batched queries must override this; the base always throws.
-			throw ThrowingPolicy.Apply((Exception)new NotImplementedException("PersistenceService.ExecuteQueries"));
+			throw ThrowingPolicy.Apply(new NotImplementedException("PersistenceService.ExecuteQueries"));
 		}
 
 		public virtual void CommitChangeSet(RepositoryConnection connection, ChangeSet changeSet, string comments, WriteModifiers writeModifiers, IList<ECOperation> preCommitSequence, IList<ECOperation> postCommitSequence, BatchExecutionController<ICCLInstance> batchExecutionController)
@@ -240,9 +240,9 @@ namespace RENRALIO.EC.Persistence
 		public virtual void ExecuteOperations(RepositoryConnection connection, IList<ICCLInstance> container, IList<ECOperation> operationSequence, string comments = null, LoadModifiers loadModifiers = LoadModifiers.None, WriteModifiers writeModifiers = WriteModifiers.None, BatchExecutionController<ICCLInstance> batchExecutionController = null, Collections.IExtendedParameters extendedParameters = null)
 		{
 			// The list is wrapped for the paged overload and disposed once that call returns.
-			using (PageableContainer<ICCLInstance> container2 = new PageableContainer<ICCLInstance>(connection, container))
+			using (PageableContainer<ICCLInstance> pageableContainer = new PageableContainer<ICCLInstance>(connection, container))
 			{
-				ExecuteOperations(connection, container2, comments, operationSequence, loadModifiers, writeModifiers, batchExecutionController, extendedParameters);
+				ExecuteOperations(connection, pageableContainer, comments, operationSequence, loadModifiers, writeModifiers, batchExecutionController, extendedParameters);
 			}
 		}
 
@@ -278,31 +278,30 @@ namespace RENRALIO.EC.Persistence
 			}
 			string[] schemaFullNames = GetSchemaFullNames(connection);
 			object schemaContext = GetSchemaContext(connection);
-			List<ICCFWork> list = new List<ICCFWork>();
-			string[] array = schemaFullNames;
-			foreach (string text in array)
+			List<ICCFWork> schemas = new List<ICCFWork>();
+			foreach (string schemaFullName in schemaFullNames)
 			{
-				ICCFWork iCCFWork = CCLObj.CCLObj.LocateSchema(text, SchemaMatchType.Latest, null, schemaContext);
-				if (iCCFWork == null)
+				ICCFWork schema = CCLObj.CCLObj.LocateSchema(schemaFullName, SchemaMatchType.Latest, null, schemaContext);
+				if (schema == null)
 				{
 					continue;
 				}
-				SupplementalSchemaMetaData result = null;
+				SupplementalSchemaMetaData supplementalMetaData = null;
 				if (excludeSupplementalSchemas)
 				{
 					// Only schemas that carry supplemental metadata are dropped; the metadata
 					// itself is not used.
-					if (!SupplementalSchemaMetaData.TryGetFromSchema(iCCFWork, out result))
+					if (!SupplementalSchemaMetaData.TryGetFromSchema(schema, out supplementalMetaData))
 					{
-						list.Add(iCCFWork);
+						schemas.Add(schema);
 					}
 				}
 				else
 				{
-					list.Add(iCCFWork);
+					schemas.Add(schema);
 				}
 			}
-			return list;
+			return schemas;
 		}
 
 		public ICCFWork LocateSchema(RepositoryConnection connection, string schemaName, int versionMajor, int versionMinor, SchemaMatchType matchType)
@@ -358,7 +357,7 @@ namespace RENRALIO.EC.Persistence
 			}
 			if (string.IsNullOrEmpty(schemaName))
 			{
-				throw ThrowingPolicy.Apply((Exception)new ProgrammerException("The schemaName input into LocateSchema is null"));
+				throw ThrowingPolicy.Apply(new ProgrammerException("The schemaName input into LocateSchema is null"));
 			}
 			// The cache is keyed by name alone, so the first requested version sets the
 			// descriptor's version for all later lookups of that name.
@@ -418,10 +417,10 @@ namespace RENRALIO.EC.Persistence
 		/// </summary>
 		public static void AddInsertedSchema(RepositoryConnection connection, string providerId, ICCFWork insertedSchema)
 		{
-			if (connection.ExtendedData.TryGetValueAs<SchemaContext>("RENRALIO.EC.Persistence:schema", out var value))
+			if (connection.ExtendedData.TryGetValueAs<SchemaContext>("RENRALIO.EC.Persistence:schema", out var schemaContext))
 			{
 				SchemaDescriptor schemaDescriptor = new SchemaDescriptor(insertedSchema.FullName, providerId, insertedSchema);
-				value.SchemaMap[schemaDescriptor.Name] = schemaDescriptor;
+				schemaContext.SchemaMap[schemaDescriptor.Name] = schemaDescriptor;
 				RepositoryStandardClassesHelper.ClearCache(connection);
 			}
 		}
