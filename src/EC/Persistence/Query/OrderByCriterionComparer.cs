@@ -74,9 +74,6 @@ namespace RENRALIO.EC.Persistence.Query
         /// <returns>-1 if x &lt; y, 0 if x == y, 1 if x &gt; y based on the sort criteria.</returns>
         public int Compare(ICCLInstance x, ICCLInstance y)
         {
-            ICCLInstance x1 = x;
-            ICCLInstance y1 = y;
-
             // The comparer drives the criterion's own shared cursor, so one criterion must not be
             // iterated elsewhere, or used by two comparers on different threads, while a sort is
             // running.
@@ -85,24 +82,24 @@ namespace RENRALIO.EC.Persistence.Query
             {
                 IECPropertyValue xValue = null;
                 IECPropertyValue yValue = null;
-                object x1Value = null;
-                object y1Value = null;
-                GetInstancePropertyValues(x1, out xValue, out x1Value);
-                GetInstancePropertyValues(y1, out yValue, out y1Value);
+                object xNative = null;
+                object yNative = null;
+                GetInstancePropertyValues(x, out xValue, out xNative);
+                GetInstancePropertyValues(y, out yValue, out yNative);
 
-                IComparable x1Comp = x1Value as IComparable;
-                IComparable y1Comp = y1Value as IComparable;
+                IComparable xComparable = xNative as IComparable;
+                IComparable yComparable = yNative as IComparable;
                 // When neither value is comparable, for example both null, this property counts as
                 // equal and the next item decides.
-                if (x1Comp != null || y1Comp != null)
+                if (xComparable != null || yComparable != null)
                 {
                     // A missing or non-comparable value sorts before a present one when ascending
                     // and after it when descending.
-                    if (x1Comp == null)
+                    if (xComparable == null)
                     {
                         return m_criterion.Current.SortAscending ? -1 : 1;
                     }
-                    if (y1Comp == null)
+                    if (yComparable == null)
                     {
                         return m_criterion.Current.SortAscending ? 1 : -1;
                     }
@@ -113,8 +110,8 @@ namespace RENRALIO.EC.Persistence.Query
                     int cmpResult = ((m_naturalComparer != null) 
                         && (xValue.Type == CCLObj.CCLObj.StringType) 
                         && (yValue.Type == CCLObj.CCLObj.StringType))
-                                    ? m_naturalComparer.Compare(x1Value.ToString(), y1Value.ToString())
-                                    : x1Comp.CompareTo(y1Comp);
+                                    ? m_naturalComparer.Compare(xNative.ToString(), yNative.ToString())
+                                    : xComparable.CompareTo(yComparable);
                     if (cmpResult != 0)
                     {
                         // Negating flips the order for descending; a tie falls through to the next
