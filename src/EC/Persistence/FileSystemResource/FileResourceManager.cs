@@ -224,7 +224,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
         /// <param name="filePath">The absolute path containing the directory and file name</param>
         public static void PurgeBackupsOfFile(string filePath)
         {
-            // BSIGEC-2074: Always purge all backups to begin with. We are assuming that if there are extra
+            // Always purge all backups to begin with. We are assuming that if there are extra
             // backups now they should be purged.
             foreach (string backupFile in FileResourceManager.GetExistingBackupsOfFile(filePath))
             {
@@ -393,7 +393,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
 
             // Once the counter reaches 999, numbering starts again at 1 so it stays at three
             // digits; the loop below then skips numbers that are still in use.
-            if (BaseCount >= MAXTOTALBACKUPS) // BSIGEC-800: Fix index out of range exception
+            if (BaseCount >= MAXTOTALBACKUPS)
             {
                 BaseCount = 0;
             }

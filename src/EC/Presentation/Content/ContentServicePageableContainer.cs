@@ -170,7 +170,7 @@ namespace RENRALIO.EC.Presentation.Content
         {
             base.AttachToRemoteService();
 
-            m_adapter = new ContentGroupToPresentationInstanceAdapter(this); // bugzilla 20711 updated adapter to get the correct repository connection if available.
+            m_adapter = new ContentGroupToPresentationInstanceAdapter(this); // the adapter gets the correct repository connection if available.
         }
 
         /// <summary>
@@ -428,7 +428,7 @@ namespace RENRALIO.EC.Presentation.Content
         
             if(ServiceClient != null)
             {
-                // bugzilla 20481: If the container retrieval was initiated to check this, make sure the page loads to check the count.
+                // If the container retrieval was initiated to check this, make sure the page loads to check the count.
                 if (Count > 0)
                     ServiceClient.GotoPage(CurrentPage);
 
@@ -510,9 +510,9 @@ namespace RENRALIO.EC.Presentation.Content
                 }
             }
         
-            // bugzilla 19078: an empty container gets an empty result table with the field columns only.
+            // An empty container gets an empty result table with the field columns only.
             if (retval == null)
-                PopulateResultSet(ref retval, useFormattedValues); // bugzilla 19078: flag to override since headers are used only here, and not for editing
+                PopulateResultSet(ref retval, useFormattedValues); // flag to override since headers are used only here, and not for editing
         
             return retval;
         }
@@ -625,7 +625,7 @@ namespace RENRALIO.EC.Presentation.Content
                 column = new DataColumn(fieldInfo.Name);
                 column.Caption = fieldInfo.Label;
 
-                // bugzilla 19078: ignore the type when getting formated values because we want them as strings
+                // ignore the type when getting formated values because we want them as strings
                 if (!ignoreFieldType)
                     column.DataType = fieldInfo.Type;
 
