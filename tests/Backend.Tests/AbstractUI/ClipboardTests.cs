@@ -6,7 +6,7 @@ using Xunit;
 namespace RENRALIO.Tests.AbstractUI
 {
     /// <summary>
-    /// A5: cut, copy and paste are handed to the clipboard extensions the host registered.
+    /// Cut, copy and paste are handed to the clipboard extensions the host registered.
     /// </summary>
     public class ClipboardTests
     {

@@ -15,7 +15,7 @@ using Xunit;
 namespace RENRALIO.Tests.AbstractUI
 {
     /// <summary>
-    /// A2: commands run by id through the command executor: the host's executors (registered)
+    /// Commands run by id through the command executor: the host's executors (registered)
     /// first, then the shared ones, among them the stand-in plug-in's lock command, which locks
     /// the instances selected in the selection control its parameters carry.
     /// </summary>

@@ -7,7 +7,7 @@ using Xunit;
 namespace RENRALIO.Tests.AbstractUI
 {
     /// <summary>
-    /// A1: the command manager gathers the commands of the host's extensions and the shared ones
+    /// The command manager gathers the commands of the host's extensions and the shared ones
     /// (SharedCommands, listed through ecom.config) for an item, a selection and a column.
     /// </summary>
     public class CommandMenuTests

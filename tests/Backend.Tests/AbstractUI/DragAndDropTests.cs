@@ -9,7 +9,7 @@ using Xunit;
 namespace RENRALIO.Tests.AbstractUI
 {
     /// <summary>
-    /// A6: drags and drops reach the drag-and-drop executors and the drop targets, the shared
+    /// Drags and drops reach the drag-and-drop executors and the drop targets, the shared
     /// ones (through ecom.config) and the ones the host registered.
     /// </summary>
     public class DragAndDropTests

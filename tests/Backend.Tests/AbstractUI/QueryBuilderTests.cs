@@ -16,7 +16,7 @@ using Xunit;
 namespace RENRALIO.Tests.AbstractUI
 {
     /// <summary>
-    /// A3: the query builder on a connection to a copy of the sample repository, with the custom
+    /// The query builder on a connection to a copy of the sample repository, with the custom
     /// criteria the stand-in plug-in shares through ecom.config. The builder sets the wait
     /// cursor: run under xvfb-run.
     /// </summary>

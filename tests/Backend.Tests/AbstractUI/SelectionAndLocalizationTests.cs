@@ -5,7 +5,7 @@ using Xunit;
 namespace RENRALIO.Tests.AbstractUI
 {
     /// <summary>
-    /// A7: the selection a view hands to its extensions, and localized strings answered by the
+    /// The selection a view hands to its extensions, and localized strings answered by the
     /// shared AUILocalizationExtension implementations (the library's own and the test-own ones
     /// through ecom.config).
     /// </summary>

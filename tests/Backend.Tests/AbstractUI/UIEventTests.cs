@@ -14,7 +14,7 @@ using Xunit;
 namespace RENRALIO.Tests.AbstractUI
 {
     /// <summary>
-    /// A4: the AUIEvent family raised and handled through the EventHookManager.
+    /// The AUIEvent family raised and handled through the EventHookManager.
     /// </summary>
     public class UIEventTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace RENRALIO.Tests.ECSystem
 {
     /// <summary>
-    /// S1: ConfigurationRoot, reading the ecom.config in the application folder.
+    /// ConfigurationRoot, reading the ecom.config in the application folder.
     /// </summary>
     public class ConfigurationTests
     {

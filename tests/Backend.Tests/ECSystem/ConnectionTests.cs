@@ -15,7 +15,7 @@ using Xunit;
 namespace RENRALIO.Tests.ECSystem
 {
     /// <summary>
-    /// S5: sessions open, list, inspect and close connections to repository folders through the
+    /// Sessions open, list, inspect and close connections to repository folders through the
     /// repository connection service of the factory, which hands each call to the stand-in's
     /// connection provider.
     /// </summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace RENRALIO.Tests.ECSystem
 {
     /// <summary>
-    /// S3: EventHookManager hooks, flags and delayed hooks, and ECEvent.Trigger. Every test uses an
+    /// EventHookManager hooks, flags and delayed hooks, and ECEvent.Trigger. Every test uses an
     /// application type of its own, so the hooks of other tests are never called.
     /// </summary>
     public class EventHookTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace RENRALIO.Tests.ECSystem
 {
     /// <summary>
-    /// S2: the ExtensionDirectory, initialized implicitly from the ecom.config beside the tests.
+    /// The ExtensionDirectory, initialized implicitly from the ecom.config beside the tests.
     /// </summary>
     public class ExtensionDirectoryTests
     {

@@ -16,7 +16,7 @@ using Xunit;
 namespace RENRALIO.Tests.ECSystem
 {
     /// <summary>
-    /// S7: PageableContainer with its data suppliers, and PageableContainerService, through which a
+    /// PageableContainer with its data suppliers, and PageableContainerService, through which a
     /// session pages a registered container.
     /// </summary>
     public class PageableContainerTests

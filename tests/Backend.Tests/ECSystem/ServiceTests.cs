@@ -15,7 +15,7 @@ using Xunit;
 namespace RENRALIO.Tests.ECSystem
 {
     /// <summary>
-    /// S4: the services the factories hand out gather their providers from the directory, keep
+    /// The services the factories hand out gather their providers from the directory, keep
     /// them in order, filter them per call and merge the providers' policies over the service's
     /// default policy. The private services are built with the stand-in's persistence provider
     /// and the tests' own providers, whose priorities ecom.config gives (ProviderPriorities).

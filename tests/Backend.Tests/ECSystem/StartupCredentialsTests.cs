@@ -7,7 +7,7 @@ using Xunit;
 namespace RENRALIO.Tests.ECSystem
 {
     /// <summary>
-    /// S6: the StartupCredentials section of ecom.config.
+    /// The StartupCredentials section of ecom.config.
     /// </summary>
     public class StartupCredentialsTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace RENRALIO.Tests.FileResources
 {
     /// <summary>
-    /// F5: a locked document's local file checked in, kept or undone, and the local file purged,
+    /// A locked document's local file checked in, kept or undone, and the local file purged,
     /// through FileOperationHelper and the stand-in plug-in.
     /// </summary>
     public class CheckInTests : FileResourceTestBase

@@ -7,7 +7,7 @@ using Xunit;
 namespace RENRALIO.Tests.FileResources
 {
     /// <summary>
-    /// F4: documents copied, moved and deleted through FileOperationHelper and the stand-in
+    /// Documents copied, moved and deleted through FileOperationHelper and the stand-in
     /// plug-in; a document's place is the folder its parent relationship names.
     /// </summary>
     public class CopyMoveDeleteTests : FileResourceTestBase

@@ -10,7 +10,7 @@ using Xunit;
 namespace RENRALIO.Tests.FileResources
 {
     /// <summary>
-    /// F1: a document's file retrieved into the connection's working directory through
+    /// A document's file retrieved into the connection's working directory through
     /// FileOperationHelper, the persistence service and the stand-in plug-in's retrieval
     /// controller: the transfer decision, the conflicts with their choices, the backups and the
     /// transfer events.

@@ -7,7 +7,7 @@ using Xunit;
 namespace RENRALIO.Tests.FileResources
 {
     /// <summary>
-    /// F6: folders created, found, updated and deleted through FolderOperationHelper and the
+    /// Folders created, found, updated and deleted through FolderOperationHelper and the
     /// stand-in plug-in, which lays a folder out in the working directory under its parents.
     /// </summary>
     public class FolderTests : FileResourceTestBase

@@ -8,7 +8,7 @@ using Xunit;
 namespace RENRALIO.Tests.FileResources
 {
     /// <summary>
-    /// F3: a local file inserted as a new document of a folder, the document's file exported
+    /// A local file inserted as a new document of a folder, the document's file exported
     /// elsewhere, and FileExists, through FileOperationHelper and the stand-in plug-in.
     /// </summary>
     public class InsertAndExportTests : FileResourceTestBase

@@ -9,7 +9,7 @@ using Xunit;
 namespace RENRALIO.Tests.FileResources
 {
     /// <summary>
-    /// F7: the connection's local cache kept by FileResourceManager, FolderResourceManager and
+    /// The connection's local cache kept by FileResourceManager, FolderResourceManager and
     /// manifest.xml: local and repository changes, the synchronized mark and a local file back to
     /// the key of its document.
     /// </summary>

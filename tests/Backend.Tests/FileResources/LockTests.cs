@@ -7,7 +7,7 @@ using Xunit;
 namespace RENRALIO.Tests.FileResources
 {
     /// <summary>
-    /// F2: a document locked, seen locked and locked with its file retrieved, through
+    /// A document locked, seen locked and locked with its file retrieved, through
     /// FileOperationHelper and the stand-in plug-in, whose locks belong to the connection's user.
     /// </summary>
     public class LockTests : FileResourceTestBase

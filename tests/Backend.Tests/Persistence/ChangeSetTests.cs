@@ -18,7 +18,7 @@ using Xunit;
 namespace RENRALIO.Tests.Persistence
 {
     /// <summary>
-    /// P4: a ChangeSet records the new, changed and deleted instances and relationships of
+    /// A ChangeSet records the new, changed and deleted instances and relationships of
     /// instances a host loaded, reverts to its baseline, survives its XML round trip, and
     /// CommitChangeSet stores it so that a later query sees the change.
     /// </summary>

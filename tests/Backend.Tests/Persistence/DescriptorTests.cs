@@ -10,7 +10,7 @@ using Xunit;
 namespace RENRALIO.Tests.Persistence
 {
     /// <summary>
-    /// P10: the descriptors the load modifiers of a query or an operation put on the instances
+    /// The descriptors the load modifiers of a query or an operation put on the instances
     /// they return: file-backed, folder-backed, lock, change-tracked and permanent moniker.
     /// </summary>
     public class DescriptorTests

@@ -14,7 +14,7 @@ using Xunit;
 namespace RENRALIO.Tests.Persistence
 {
     /// <summary>
-    /// P11: the file hashes that tell whether a retrieved file changed locally (FileHashGenerator,
+    /// The file hashes that tell whether a retrieved file changed locally (FileHashGenerator,
     /// reached through the file resource manager and the manifest of the working directory: a
     /// named algorithm, or MD4 when the manifest names an empty one or "MD4"), and SharedDocument.
     /// </summary>

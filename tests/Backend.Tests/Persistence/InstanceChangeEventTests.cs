@@ -12,7 +12,7 @@ using Xunit;
 namespace RENRALIO.Tests.Persistence
 {
     /// <summary>
-    /// P8: instance change events. A commit raises, for a connection whose
+    /// Instance change events. A commit raises, for a connection whose
     /// InstanceChangeEventOptions ask for them, a preview and a changing event per changed
     /// instance and one changed event with the records of the whole commit; the
     /// InstanceChangeEventManager a provider drives records the changes and raises the events as

@@ -16,7 +16,7 @@ using Xunit;
 namespace RENRALIO.Tests.Persistence
 {
     /// <summary>
-    /// P5: the operations of RENRALIO.EC.Persistence.Operations run through
+    /// The operations of RENRALIO.EC.Persistence.Operations run through
     /// PersistenceService.ExecuteOperations; each one's effect shows in a later query or in the
     /// descriptors of the instance. A failing element is reported through the batch execution
     /// controller.

@@ -10,7 +10,7 @@ using Xunit;
 namespace RENRALIO.Tests.Persistence
 {
     /// <summary>
-    /// P7: the persistence service answers what its providers support per provider, repository,
+    /// The persistence service answers what its providers support per provider, repository,
     /// connection, class and instance; the stand-in backs documents by files and folders by
     /// folders, and supports neither for other classes.
     /// </summary>

@@ -16,7 +16,7 @@ using Xunit;
 namespace RENRALIO.Tests.Persistence
 {
     /// <summary>
-    /// P2: queries built with QueryHelper and the criteria classes, written to XML and read back
+    /// Queries built with QueryHelper and the criteria classes, written to XML and read back
     /// in the schema context of the connection (as a host reads a query it stored or received),
     /// are the same query and give the same results.
     /// </summary>

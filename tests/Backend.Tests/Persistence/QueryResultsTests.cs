@@ -12,7 +12,7 @@ using Xunit;
 namespace RENRALIO.Tests.Persistence
 {
     /// <summary>
-    /// P3: the QueryResults a query gives: paging, traversal of the results and their related
+    /// The QueryResults a query gives: paging, traversal of the results and their related
     /// instances, DataSet export, dump and the removal of duplicate related instances.
     /// </summary>
     public class QueryResultsTests

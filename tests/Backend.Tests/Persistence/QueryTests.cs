@@ -11,7 +11,7 @@ using Xunit;
 namespace RENRALIO.Tests.Persistence
 {
     /// <summary>
-    /// P1: the persistence service runs queries across its providers and emulates sorting, the
+    /// The persistence service runs queries across its providers and emulates sorting, the
     /// result range offset and the maximum number of results where a provider's policy lacks them.
     /// The stand-in sorts and cuts but does not skip; the tests' own providers claim what each test
     /// gives them.

@@ -14,7 +14,7 @@ using Xunit;
 namespace RENRALIO.Tests.Persistence
 {
     /// <summary>
-    /// P6: the schemas of a repository are listed, located (the persistence service being the
+    /// The schemas of a repository are listed, located (the persistence service being the
     /// schema locater of CCLObj for a connection), checked for support, imported and updated
     /// through the persistence service; its cache of a connection's schemas is cleared when the
     /// connection is opened, refreshed or closed.

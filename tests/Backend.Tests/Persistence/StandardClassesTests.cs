@@ -10,7 +10,7 @@ using CCLObjRoot = RENRALIO.CCLObj.CCLObj;
 namespace RENRALIO.Tests.Persistence
 {
     /// <summary>
-    /// P9: the standard classes a repository names in its schemas (RepositoryStandardClassesHelper
+    /// The standard classes a repository names in its schemas (RepositoryStandardClassesHelper
     /// and its cache on the connection) and the standard properties the custom attributes of a
     /// class map (StandardPropertiesHelper, File/FolderPropertiesHelper and the user and user
     /// group descriptors).

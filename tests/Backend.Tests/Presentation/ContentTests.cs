@@ -15,7 +15,7 @@ using Xunit;
 namespace RENRALIO.Tests.Presentation
 {
     /// <summary>
-    /// C1: the content service lists what a selection shows, from the stand-in plug-in's content
+    /// The content service lists what a selection shows, from the stand-in plug-in's content
     /// provider, in the content groups of its view: editable rows committed through the
     /// persistence service, data sets, updates; and the root contents from the navigation service.
     /// </summary>

@@ -18,7 +18,7 @@ using Xunit;
 namespace RENRALIO.Tests.Presentation
 {
     /// <summary>
-    /// I1: the image service gives the images of the classes of a repository from the stand-in
+    /// The image service gives the images of the classes of a repository from the stand-in
     /// plug-in's image provider, falls back to the default image provider and the built-in images,
     /// and gives the lock overlay; an invalid image key moniker.
     /// </summary>

@@ -13,7 +13,7 @@ using Xunit;
 namespace RENRALIO.Tests.Presentation
 {
     /// <summary>
-    /// N1: the navigation service walks the tree of a repository that the stand-in plug-in's
+    /// The navigation service walks the tree of a repository that the stand-in plug-in's
     /// navigation provider gives: root nodes, children, parents, nodes from keys and monikers,
     /// display paths, updates and the presentation options.
     /// </summary>

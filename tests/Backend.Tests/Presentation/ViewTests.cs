@@ -13,7 +13,7 @@ using Xunit;
 namespace RENRALIO.Tests.Presentation
 {
     /// <summary>
-    /// V1: the view service gives the root view and, from the stand-in plug-in's view provider, a
+    /// The view service gives the root view and, from the stand-in plug-in's view provider, a
     /// content group per class of the contents of a selection with fields from the class's
     /// properties; and the field helpers a provider builds views with.
     /// </summary>

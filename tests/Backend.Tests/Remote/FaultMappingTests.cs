@@ -8,7 +8,7 @@ using Xunit;
 namespace RENRALIO.Tests.Remote
 {
     /// <summary>
-    /// W1: the fault a hosted service's ErrorHandlerBehavior makes of an exception is turned back
+    /// The fault a hosted service's ErrorHandlerBehavior makes of an exception is turned back
     /// into that exception on the client by FaultExceptionClientInspector.
     /// </summary>
     public class FaultMappingTests

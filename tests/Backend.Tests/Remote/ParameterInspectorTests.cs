@@ -5,7 +5,7 @@ using Xunit;
 namespace RENRALIO.Tests.Remote
 {
     /// <summary>
-    /// W1: the client parameter inspector of the contracts sends a connection as the bare identity
+    /// The client parameter inspector of the contracts sends a connection as the bare identity
     /// the host recovers its own connection from.
     /// </summary>
     public class ParameterInspectorTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace RENRALIO.Tests.Remote
 {
     /// <summary>
-    /// W1-W3: the example host serves a copy of the sample repository in one process ("serve",
+    /// The example host serves a copy of the sample repository in one process ("serve",
     /// ExtensionDirectory.StartWcfServiceHosting on the endpoints of its App.config) and uses it
     /// from another ("client", whose client.ecom.config makes the factories hand out the proxies).
     /// </summary>
