@@ -321,7 +321,7 @@ namespace RENRALIO.ECSystem
 		{
 			// The default policy is read again on every call instead of being cached, so a derived
 			// class may return a different instance each time.
-			ECPolicy servicePolicy = (ECPolicy)DefaultPolicy;
+			ECPolicy servicePolicy = DefaultPolicy;
 			if (servicePolicy == null)
 			{
 				throw ThrowingPolicy.Apply(new ProgrammerException("An ECServices default policy can not be null."));
@@ -348,7 +348,7 @@ namespace RENRALIO.ECSystem
 		
 		private void ValidateDefaultPolicy()
 		{
-			ECPolicy defaultPolicy = (ECPolicy)DefaultPolicy;
+			ECPolicy defaultPolicy = DefaultPolicy;
 			if (defaultPolicy == null)
 			{
 				throw ThrowingPolicy.Apply(new ProgrammerException("An ECService's default policy can not be null."));

@@ -99,7 +99,7 @@ namespace RENRALIO.EC.Persistence
         /// <returns>A populated FilePropertiesDescriptor.</returns>
         internal static FilePropertiesDescriptor GetStandardProperties(ICCLan ccLan)
         {
-            CCLInstance customAttribute = ((ECCustomAttributeContainer)ccLan).GetCustomAttributes(CustomAttributeCCLName, CustomAttributeFileProperties);
+            CCLInstance customAttribute = ccLan.GetCustomAttributes(CustomAttributeCCLName, CustomAttributeFileProperties);
             if (null == customAttribute)
             {
                 return null;

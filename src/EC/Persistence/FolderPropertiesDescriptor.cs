@@ -74,7 +74,7 @@ namespace RENRALIO.EC.Persistence
         /// <returns>A populated FolderPropertiesDescriptor</returns>
         internal static FolderPropertiesDescriptor GetStandardProperties(ICCLan ccLan)
         {
-            CCLInstance customAttribute = ((ECCustomAttributeContainer)ccLan).GetCustomAttributes(CustomAttributeCCLName, CustomAttributeFolderProperties);
+            CCLInstance customAttribute = ccLan.GetCustomAttributes(CustomAttributeCCLName, CustomAttributeFolderProperties);
             if (null == customAttribute)
             {
                 return null;

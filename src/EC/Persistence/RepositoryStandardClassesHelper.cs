@@ -184,7 +184,7 @@ namespace RENRALIO.EC.Persistence
         /// </summary>
         public static bool IsExtendedPropertyRelationship(ICCLan relationshipClass)
         {
-            CCLInstance[] customAttributes = ((ECCustomAttributeContainer)relationshipClass).GetCustomAttributes();
+            CCLInstance[] customAttributes = relationshipClass.GetCustomAttributes();
             if (null != customAttributes)
             {
                 foreach (CCLInstance customAttribute in customAttributes)

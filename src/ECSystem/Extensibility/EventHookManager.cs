@@ -418,7 +418,7 @@ namespace RENRALIO.ECSystem.Extensibility
             }
 
             // IgnoreReturnCode always returns 0, whatever the hooks reported.
-            return (((int)flags) == 0 ? 0: result);
+            return (flags == 0 ? 0: result);
         }
 
         /// <summary>

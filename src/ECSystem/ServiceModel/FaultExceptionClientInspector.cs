@@ -38,7 +38,7 @@ namespace RENRALIO.ECSystem.ServiceModel
                     // GetDetail throws when the detail is not an ExceptionSerializationInfo. In
                     // that case ei stays null and a plain Exception carrying the fault reason is
                     // thrown instead.
-                    ei = (ExceptionSerializationInfo)fault.GetDetail<ExceptionSerializationInfo>();
+                    ei = fault.GetDetail<ExceptionSerializationInfo>();
                 }
                 catch
                 {

@@ -161,7 +161,7 @@ namespace RENRALIO.EC.Persistence.Operations  {
         /// The cast picks the (string, Exception) overload, so the message is null and ErrorCode
         /// stays null.
         /// </summary>
-        public ResourceException(Exception innerException) : base ((string) null, innerException) {}
+        public ResourceException(Exception innerException) : base (null, innerException) {}
 
         #region Serialization
         /// <summary>

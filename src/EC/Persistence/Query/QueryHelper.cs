@@ -510,7 +510,7 @@ namespace RENRALIO.EC.Persistence.Query
         /// <param name="relatedClassAccessor">[RelationshipClass]:[0/1]:[RelatedClass]</param>
         public static void SelectRelatedProperties(ECQuery query, string relatedClassAccessor, params string[] propertyAccessors)
         {
-            SelectRelatedProperties(query, (object)null, relatedClassAccessor, propertyAccessors);
+            SelectRelatedProperties(query, null, relatedClassAccessor, propertyAccessors);
         }
 
         /// <summary>
@@ -744,7 +744,7 @@ namespace RENRALIO.EC.Persistence.Query
             string relatedClass,
             params string[] propertyAccessors)
         {
-            SelectRelatedProperties(query, (object)null, relationshipClass, relationshipDirection, relatedClass, propertyAccessors);
+            SelectRelatedProperties(query, null, relationshipClass, relationshipDirection, relatedClass, propertyAccessors);
         }
 
         /// <summary>

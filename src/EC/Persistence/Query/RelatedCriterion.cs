@@ -251,7 +251,7 @@ namespace RENRALIO.EC.Persistence.Query
         {
             StringBuilder sb = new StringBuilder();
 
-            sb.Append(((object)this.RelatedClassSpecifier).ToString() + "(");
+            sb.Append(this.RelatedClassSpecifier.ToString() + "(");
             sb.Append(this.RelatedWhereCriteria.ToString());
             sb.Append(")");
 

@@ -103,7 +103,7 @@ namespace RENRALIO.EC.Persistence.ServiceModel
                 WorkingDirectory wd = WorkingDirectory.GetFrom((IReadAndRemoveNamedValues<object>) extlist);
                 // Assumes the first argument is a connection that implements IExtendable; a null
                 // or other argument fails here.
-                WorkingDirectory.SetIn((IExtendable) connection, wd);
+                WorkingDirectory.SetIn(connection, wd);
             }
 
             inputs[0] = connection;

@@ -316,7 +316,7 @@ namespace RENRALIO.EC.Presentation.Image
                 PersistenceServiceFactory.GetService().GetSchemaContext(connection);
 
             ICCLan ccLan =
-                RENRALIO.CCLObj.CCLObj.LocateSchema(schemaName, SchemaMatchType.ExactMatch, (ICCFWork)null, schemaContext)[className];
+                RENRALIO.CCLObj.CCLObj.LocateSchema(schemaName, SchemaMatchType.ExactMatch, null, schemaContext)[className];
 
             // Whatever the lookup gave is passed on unchanged, so the providers may receive the
             // ccLan it produced, and the built-in key is still the result if none of them answers.

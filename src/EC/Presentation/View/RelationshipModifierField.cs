@@ -132,7 +132,7 @@ namespace RENRALIO.EC.Presentation.View
                 relatableInstancesQuery, 
                 displayStringPropertyName, bRequired);
             ICCLInstance result = s_standardValuesClass.CreateInstance(data);
-            ((IAddAndSetNamedValues<object>)result.ExtendedDataValueSetter)["InstanceData"] = data;
+            result.ExtendedDataValueSetter["InstanceData"] = data;
 
             return result;
         }

@@ -48,7 +48,7 @@ namespace NORLANIA.EC.Persistence
             fileInfo = new FileInfo(filename);
 			// Bytes after the skipped header are what get hashed; the header is read and discarded
 			// in GetMd4Hash.
-			long adjustedSize = (long)fileInfo.Length - ignoreHeaderSize;
+			long adjustedSize = fileInfo.Length - ignoreHeaderSize;
             headerSize = ignoreHeaderSize;
             // Bits still needed to reach the next 512-bit boundary; padding must bring the length
             // to 448 mod 512, leaving 64 bits for the length.
