@@ -251,9 +251,7 @@ namespace RENRALIO.EC.Persistence
             }
 
             // invoke the event and get the resulting changes the caller has configured
-            InstanceChangePreviewEventArguments changeArguments = this.TriggerChangeEventPreview(ChangeClassification.Do, changeRecord, null);
-
-            return changeArguments;
+            return this.TriggerChangeEventPreview(ChangeClassification.Do, changeRecord, null);
         }
 
         /// <summary>
@@ -315,9 +313,7 @@ namespace RENRALIO.EC.Persistence
             }
 
             // invoke the event and get the resulting changes the caller has configured
-            InstanceChangingEventArguments changingArguments = this.TriggerChangingEvent(ChangeClassification.Do, changeRecord, null, previousInstance);
-
-            return changingArguments;
+            return this.TriggerChangingEvent(ChangeClassification.Do, changeRecord, null, previousInstance);
         }
 
         /// <summary>
@@ -384,9 +380,7 @@ namespace RENRALIO.EC.Persistence
             }
 
             // invoke the event and get the resulting changes the caller has configured
-            InstanceChangingEventArguments changingArguments = this.TriggerChangingEvent(ChangeClassification.Do, null, changedRecord, previousRelationshipInstance);
-
-            return changingArguments;
+            return this.TriggerChangingEvent(ChangeClassification.Do, null, changedRecord, previousRelationshipInstance);
         }
 
         /// <summary>
@@ -423,9 +417,7 @@ namespace RENRALIO.EC.Persistence
             }
 
             // invoke the event and get the resulting changes the caller has configured
-            InstanceChangePreviewEventArguments changeArguments = this.TriggerChangeEventPreview(ChangeClassification.Do, null, changeRecord);
-
-            return changeArguments;
+            return this.TriggerChangeEventPreview(ChangeClassification.Do, null, changeRecord);
         }
 
         /// <summary>

@@ -128,9 +128,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
                 return null;
             }
 
-            FolderMetaData folderInfo = GetFolderMetaData(singleFolderNode);
-
-            return folderInfo;
+            return GetFolderMetaData(singleFolderNode);
         }
 
 
@@ -453,9 +451,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
                 return null;
             }
 
-            FileMetaData fileInfo = GetFileMetaData(singleDocumentNode);
-
-            return fileInfo;
+            return GetFileMetaData(singleDocumentNode);
         }
 
 

@@ -110,8 +110,7 @@ namespace RENRALIO.EC.Persistence.Query
 
             // The classes are added in the order given. The query is not polymorphic unless
             // SetPolymorphic is called afterwards.
-            var retQuery = new ECQuery(searchClasses) { SelectClause = { SelectAllProperties  = selectAllProperties} };
-            return retQuery;
+            return new ECQuery(searchClasses) { SelectClause = { SelectAllProperties  = selectAllProperties} };
         }
 
         /// <summary>

@@ -127,8 +127,7 @@ namespace RENRALIO.EC.Presentation.Image
             else
                 {
                 withoutStates = imageId.Substring(0, stateStartIndex);
-                string[] arStates = imageId.Substring(stateStartIndex + 1).Split('+');
-                return arStates;
+                return imageId.Substring(stateStartIndex + 1).Split('+');
                 }
             }
 
