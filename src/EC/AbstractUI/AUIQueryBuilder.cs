@@ -2045,7 +2045,7 @@ namespace RENRALIO.EC.AbstractUI
                         queryPart1 += "<a tip=\"";
                         queryPart1 += SecurityElement.Escape(itemsTooltip);
                         queryPart1 += "\" id=\"";
-                        queryPart1 += "-2";
+                        queryPart1 += ITEMS_HYPERLINK_ID;
                         queryPart1 += "\">";
                         queryPart1 += Resources.LocalizedStrings.GetString("Items");
                         queryPart1 += "</a>";
@@ -2063,9 +2063,8 @@ namespace RENRALIO.EC.AbstractUI
 
                 if (includeHtml)
                 {
-                    // The "-1" and "-3" ids match PROPERTIES_HYPERLINK_ID and
-                    // ORDERBY_HYPERLINK_ID, which are used to identify the clicked link.
-                    queryPart1 += " " + FormatHTML(selectProperties, "-1", Resources.LocalizedStrings.GetString("SelectedProperties"));
+                    // The link ids identify the clicked link.
+                    queryPart1 += " " + FormatHTML(selectProperties, PROPERTIES_HYPERLINK_ID, Resources.LocalizedStrings.GetString("SelectedProperties"));
                 }
                 else if (getFullQuery == true)
                 {
@@ -2086,7 +2085,7 @@ namespace RENRALIO.EC.AbstractUI
 
                 if (includeHtml)
                 {
-                    queryPart1 += " " + FormatHTML(orderby, "-3", Resources.LocalizedStrings.GetString("SortBy"));
+                    queryPart1 += " " + FormatHTML(orderby, ORDERBY_HYPERLINK_ID, Resources.LocalizedStrings.GetString("SortBy"));
                 }
                 else if (getFullQuery && 0 < m_auiQuery.OrderBy.Count)
                 {
