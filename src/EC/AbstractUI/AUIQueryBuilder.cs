@@ -982,9 +982,9 @@ namespace RENRALIO.EC.AbstractUI
                 // and set the logical operator before and after.
                 if (firstWhereCriterionIndex >= firstWhereCriteria.Count)
                 {
-                    int index2 = firstWhereCriteria.Add(whereCriteria);
-                    if (0 < index2)
-                        firstWhereCriteria.SetLogicalOperatorBefore(index2, logicalOperatorBefore);
+                    int addedIndex = firstWhereCriteria.Add(whereCriteria);
+                    if (0 < addedIndex)
+                        firstWhereCriteria.SetLogicalOperatorBefore(addedIndex, logicalOperatorBefore);
                 }
                 else
                 {
@@ -1726,10 +1726,10 @@ namespace RENRALIO.EC.AbstractUI
                 {
                     if (whereCriteria[index] is WhereCriteria)
                     {
-                        WhereCriteria whereCriteria2 = FindParentWhereCriterion(whereCriteria[index] as WhereCriteria, whereCriterion);
-                        if (null != whereCriteria2)
+                        WhereCriteria parentWhereCriteria = FindParentWhereCriterion(whereCriteria[index] as WhereCriteria, whereCriterion);
+                        if (null != parentWhereCriteria)
                         {
-                            return whereCriteria2;
+                            return parentWhereCriteria;
                         }
                     }
                 }

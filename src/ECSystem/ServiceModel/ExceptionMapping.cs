@@ -278,7 +278,7 @@ namespace RENRALIO.ECSystem.ServiceModel
         public object BeforeCall(string operationName, object[] inputs)
         {
             ICollection<ICCFWork> toSend = null;
-            object cident = null;
+            object correlationState = null;
             for (int i = 0; i < inputs.Length; i++)
             {
                 // This should only ever be called once with the one version of the
@@ -289,7 +289,7 @@ namespace RENRALIO.ECSystem.ServiceModel
                 {
                     // The untouched original collection is what AfterCall maps results onto. If
                     // several collection arguments appear, the last one wins.
-                    cident = toSend; // Record what we're sending so we can validate the results
+                    correlationState = toSend; // Record what we're sending so we can validate the results
                     ICollection<ICCFWork> newSchemas = new List<ICCFWork>();
                     // Build up a replicate so we preserve the chain
                     foreach (ICCFWork schema in toSend)
@@ -306,7 +306,7 @@ namespace RENRALIO.ECSystem.ServiceModel
             }
 
             // Pass back our verification ic where we can
-            return cident;
+            return correlationState;
         }
     }
 

@@ -107,12 +107,12 @@ namespace RENRALIO.ECSystem.ServiceModel
       try
       {
         using (StringReader sr = new StringReader(SerializationString))
-        using (XmlTextReader xw = new XmlTextReader(sr))
+        using (XmlTextReader xr = new XmlTextReader(sr))
         {
           // Without a resolver the reader never fetches external DTDs or entities referenced in
           // the received text.
-          xw.XmlResolver = null;
-          exception = (System.Exception)DynamicXmlSerializer.Deserialize(xw);
+          xr.XmlResolver = null;
+          exception = (System.Exception)DynamicXmlSerializer.Deserialize(xr);
         }
       }
       catch (XmlFormatError)

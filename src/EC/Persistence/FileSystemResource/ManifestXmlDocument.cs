@@ -329,8 +329,8 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
 
                 if (folderMetaData.Key != null)
                 {
-                    System.Text.StringBuilder b3 = new StringBuilder();
-                    System.Xml.XmlTextWriter writer = new XmlTextWriter(new System.IO.StringWriter(b3, CultureInfo.InvariantCulture));
+                    System.Text.StringBuilder keyXml = new StringBuilder();
+                    System.Xml.XmlTextWriter writer = new XmlTextWriter(new System.IO.StringWriter(keyXml, CultureInfo.InvariantCulture));
 
                     folderMetaData.Key.WriteXml(writer);
 
@@ -345,7 +345,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
                     // WriteXml is expected to emit attribute text only; it is wrapped into a
                     // self-closing Key element. Assigning InnerXml reparses all children, so node
                     // references taken earlier no longer point into the tree.
-                    singleFolderNode.InnerXml = singleFolderNode.InnerXml + "<Key " + b3.ToString() + "/>";
+                    singleFolderNode.InnerXml = singleFolderNode.InnerXml + "<Key " + keyXml.ToString() + "/>";
                 }
 
                 // A null provider leaves any stored ProviderID unchanged; it never clears it.
@@ -667,8 +667,8 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
 
                 if (fileMetaData.Key != null)
                 {
-                    System.Text.StringBuilder b3 = new StringBuilder();
-                    System.Xml.XmlTextWriter writer = new XmlTextWriter(new System.IO.StringWriter(b3, CultureInfo.InvariantCulture));
+                    System.Text.StringBuilder keyXml = new StringBuilder();
+                    System.Xml.XmlTextWriter writer = new XmlTextWriter(new System.IO.StringWriter(keyXml, CultureInfo.InvariantCulture));
 
                     fileMetaData.Key.WriteXml(writer);
 
@@ -678,7 +678,7 @@ namespace RENRALIO.EC.Persistence.FileSystemResource
                         oldKeyNode.ParentNode.RemoveChild(oldKeyNode);
                     }
 
-                    singleDocumentNode.InnerXml = singleDocumentNode.InnerXml + "<Key " + b3.ToString() + "/>";
+                    singleDocumentNode.InnerXml = singleDocumentNode.InnerXml + "<Key " + keyXml.ToString() + "/>";
                 }
 
                 string plugin = fileMetaData.PluginID;
