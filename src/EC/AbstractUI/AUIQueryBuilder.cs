@@ -875,11 +875,11 @@ namespace RENRALIO.EC.AbstractUI
       
             // A fresh custom criterion wraps the same WhereCriterion, bound to the first search
             // class. This means at least one search class must be set.
-            ICustomCriterion customCriterion2 = CreateCustomCriterion(m_auiQuery.SearchClasses[0].Class, customCriterion.WhereCriterion);
+            ICustomCriterion movedCriterion = CreateCustomCriterion(m_auiQuery.SearchClasses[0].Class, customCriterion.WhereCriterion);
             
             // The insert happens before the removal so that endIndex, computed from the tree
             // before the move, still points at the intended sibling.
-            InsertCriterion(endWhereCriteria, endIndex, customCriterion2, logicalOperator, insertBefore);
+            InsertCriterion(endWhereCriteria, endIndex, movedCriterion, logicalOperator, insertBefore);
             // The criterion is now held twice, so the original is removed by its position in its
             // own group, one further on when the insert landed at or before it in that group. An
             // emptied group goes; false is passed so that a move never re-filters the classes of a
@@ -895,7 +895,7 @@ namespace RENRALIO.EC.AbstractUI
             
             // The new display index is read only after UpdateSummaryDescription has rebuilt the
             // summary array.
-            return m_summaryArray.IndexOf(customCriterion2.WhereCriterion);
+            return m_summaryArray.IndexOf(movedCriterion.WhereCriterion);
         }
 
         /// <summary>
