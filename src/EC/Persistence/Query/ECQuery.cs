@@ -7,7 +7,6 @@ namespace RENRALIO.EC.Persistence.Query
     using System.Xml.Schema;
     using System.Xml.Serialization;
 
-    using RENRALIO.CCLObj;
     using RENRALIO.CCLObj.Schema;
     using RENRALIO.Collections;
     using RENRALIO.Exceptions;
@@ -474,18 +473,7 @@ namespace RENRALIO.EC.Persistence.Query
                 throw ThrowingPolicy.Apply(new XmlFormatError(XmlElementSearchClass + " must contain the " + XmlAttributeCCLName + ", " + XmlAttributeClassName + " and " + XmlAttributeIsPolymorphic + " attributes", reader));
             }
 
-            ICCFWork ccfSchema = CCLObj.LocateSchema(cclName, SchemaMatchType.MajorAndMinor, null, schemaContext);
-            if (ccfSchema == null)
-            {
-                throw ThrowingPolicy.Apply(new CCLObjException.SchemaNotFound(cclName));
-            }
-
-            ICCLan ccLan = ccfSchema[ccLanName];
-            if (ccLan == null)
-            {
-                throw ThrowingPolicy.Apply(new CCLObjException.ClassNotFound(ccLanName));
-            }
-
+            ICCLan ccLan = QueryDeserializationSchemaContext.LocateClass(cclName, ccLanName, schemaContext);
             reader.Skip();
             return new SearchClass(ccLan, XmlConvert.ToBoolean(isPolymorphic));
         }

@@ -192,18 +192,7 @@ namespace RENRALIO.EC.Persistence.Query
                 throw ThrowingPolicy.Apply(new XmlFormatError(elementName + " must contain the " + XmlAttributeCCLName + ", " + XmlAttributeClassName + " and " + XmlAttributePropertyName + " attributes", reader));
             }
 
-            ICCFWork ccfSchema = CCLObj.LocateSchema(cclName, SchemaMatchType.MajorAndMinor, null, schemaContext);
-            if (ccfSchema == null)
-            {
-                throw ThrowingPolicy.Apply(new CCLObjException.SchemaNotFound(cclName));
-            }
-
-            ICCLan ccLan = ccfSchema[ccLanName];
-            if (ccLan == null)
-            {
-                throw ThrowingPolicy.Apply(new CCLObjException.ClassNotFound(ccLanName));
-            }
-
+            ICCLan ccLan = QueryDeserializationSchemaContext.LocateClass(cclName, ccLanName, schemaContext);
             IECProperty property = ccLan[propertyName];
             if (property == null)
             {

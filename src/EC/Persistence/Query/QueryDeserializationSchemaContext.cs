@@ -3,6 +3,7 @@ namespace RENRALIO.EC.Persistence.Query
     using RENRALIO.CCLObj;
     using RENRALIO.CCLObj.Schema;
     using RENRALIO.Collections;
+    using RENRALIO.Exceptions;
 
     /// <summary>
     /// The schema context in which the schemas named in query XML are located while a query is read
@@ -47,6 +48,32 @@ namespace RENRALIO.EC.Persistence.Query
             }
 
             return new QueryDeserializationSchemaContext(storedContext);
+        }
+
+        /// <summary>
+        /// Returns the class that query XML names by the full name of its schema and its own name,
+        /// locating the schema, at the major and minor version of that name, in the schema context.
+        /// Throws <see cref="CCLObjException.SchemaNotFound"/> or
+        /// <see cref="CCLObjException.ClassNotFound"/> when either is missing.
+        /// </summary>
+        /// <param name="schemaFullName">The full name of the schema.</param>
+        /// <param name="className">The name of the class in that schema.</param>
+        /// <param name="schemaContext">The context returned by <see cref="ResolveSchemaContext"/>; may be null.</param>
+        internal static ICCLan LocateClass(string schemaFullName, string className, QueryDeserializationSchemaContext schemaContext)
+        {
+            ICCFWork schema = CCLObj.LocateSchema(schemaFullName, SchemaMatchType.MajorAndMinor, null, schemaContext);
+            if (schema == null)
+            {
+                throw ThrowingPolicy.Apply(new CCLObjException.SchemaNotFound(schemaFullName));
+            }
+
+            ICCLan ccLan = schema[className];
+            if (ccLan == null)
+            {
+                throw ThrowingPolicy.Apply(new CCLObjException.ClassNotFound(className));
+            }
+
+            return ccLan;
         }
 
         /// <summary>

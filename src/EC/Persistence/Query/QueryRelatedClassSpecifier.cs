@@ -72,7 +72,7 @@ namespace RENRALIO.EC.Persistence.Query
         /// <param name="relatedDirection">The direction in which the relationship is followed.</param>
         /// <param name="relatedClassName">The name of the related class.</param>
         public QueryRelatedClassSpecifier(ICCFWork defaultSchema, object schemaContext, string relationshipClassName, RelatedInstanceDirection relatedDirection, string relatedClassName)
-            : base(ResolveRelationshipClass(relationshipClassName, schemaContext, defaultSchema), relatedDirection, ResolveClass(relatedClassName, schemaContext, defaultSchema))
+            : base(ResolveRelationshipClass(relationshipClassName, schemaContext, defaultSchema), relatedDirection, CCLObj.ResolveClass(relatedClassName, schemaContext, defaultSchema))
         {
         }
 
@@ -190,38 +190,12 @@ namespace RENRALIO.EC.Persistence.Query
         /// </summary>
         private static ICCLan ReadClass(XmlReader reader, string schemaAttribute, string classAttribute, QueryDeserializationSchemaContext schemaContext)
         {
-            string schemaName = GetRequiredAttribute(reader, schemaAttribute);
-            string className = GetRequiredAttribute(reader, classAttribute);
-
-            ICCFWork schema = CCLObj.LocateSchema(schemaName, SchemaMatchType.MajorAndMinor, null, schemaContext);
-            if (schema == null)
-            {
-                throw ThrowingPolicy.Apply(new CCLObjException.SchemaNotFound(schemaName));
-            }
-
-            ICCLan ccLan = schema[className];
-            if (ccLan == null)
-            {
-                throw ThrowingPolicy.Apply(new CCLObjException.ClassNotFound(className));
-            }
-
-            return ccLan;
-        }
-
-        private static ICCLan ResolveClass(string className, object schemaContext, ICCFWork defaultSchema)
-        {
-            ICCLan ccLan = CCLObj.ResolveClass(className, schemaContext, defaultSchema);
-            if (ccLan == null)
-            {
-                throw ThrowingPolicy.Apply(new CCLObjException.ClassNotFound(className));
-            }
-
-            return ccLan;
+            return QueryDeserializationSchemaContext.LocateClass(GetRequiredAttribute(reader, schemaAttribute), GetRequiredAttribute(reader, classAttribute), schemaContext);
         }
 
         private static ICCLRelationshipClass ResolveRelationshipClass(string className, object schemaContext, ICCFWork defaultSchema)
         {
-            ICCLRelationshipClass relationshipClass = ResolveClass(className, schemaContext, defaultSchema) as ICCLRelationshipClass;
+            ICCLRelationshipClass relationshipClass = CCLObj.ResolveClass(className, schemaContext, defaultSchema) as ICCLRelationshipClass;
             if (relationshipClass == null)
             {
                 throw ThrowingPolicy.Apply(new CCLObjException.ClassNotFound(className));

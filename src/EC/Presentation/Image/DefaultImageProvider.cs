@@ -6,7 +6,6 @@ using RENRALIO.EC.Plugin;
 using RENRALIO.ECSystem;
 using RENRALIO.ECSystem.Repository;
 using RENRALIO.ECSystem.Session;
-using System.Reflection;
 using RENRALIO.Collections;
 
 namespace RENRALIO.EC.Presentation.Image
