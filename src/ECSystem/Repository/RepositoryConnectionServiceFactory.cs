@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using RENRALIO.EC.Plugin;
-using RENRALIO.ECSystem;
 using RENRALIO.ECSystem.Extensibility;
 using RENRALIO.Exceptions;
 

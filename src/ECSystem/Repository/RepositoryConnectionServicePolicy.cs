@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using RENRALIO.ECSystem;
 
 namespace RENRALIO.ECSystem.Repository
 {
