@@ -78,6 +78,18 @@ namespace StandInRepository
         }
 
         /// <summary>
+        /// Returns a copy of the instance with its class, id and primitive values, which its holder
+        /// may change without changing the instance.
+        /// </summary>
+        internal static ICCLInstance Copy(ICCLInstance instance)
+        {
+            ICCLInstance copy = instance.ClassDefinition.CreateInstance();
+            copy.InstanceId = instance.InstanceId;
+            CopyAll(instance, copy);
+            return copy;
+        }
+
+        /// <summary>
         /// Copies every primitive value of the source to the target, where the target's class has
         /// the property.
         /// </summary>

@@ -454,7 +454,7 @@ namespace StandInRepository
             }
 
             List<StoredInstance> deleted = new List<StoredInstance>();
-            AddWithContents(Find(instance), deleted);
+            AddWithContents(new RepositoryHierarchy(m_connection, m_store), Find(instance), deleted);
             foreach (StoredInstance stored in deleted)
             {
                 CheckNotLockedByOther(stored);
@@ -468,25 +468,18 @@ namespace StandInRepository
         /// <summary>
         /// Adds the instance and, for a folder, the folders and documents under it.
         /// </summary>
-        private void AddWithContents(StoredInstance stored, List<StoredInstance> instances)
+        private static void AddWithContents(RepositoryHierarchy hierarchy, StoredInstance stored, List<StoredInstance> instances)
         {
             if (instances.Contains(stored))
             {
                 return;
             }
             instances.Add(stored);
-            if (!InstanceDescriptors.IsFolder(m_connection, stored))
+            if (hierarchy.IsFolder(stored))
             {
-                return;
-            }
-            ICCLRelationshipClass folderParent = RepositoryStandardClassesHelper.FolderParentRelationshipClass(m_connection);
-            ICCLRelationshipClass documentParent = RepositoryStandardClassesHelper.DocumentParentRelationshipClass(m_connection);
-            foreach (StoredInstance candidate in m_store.Instances)
-            {
-                if (InstanceDescriptors.GetParent(m_store, candidate, folderParent) == stored
-                    || InstanceDescriptors.GetParent(m_store, candidate, documentParent) == stored)
+                foreach (StoredInstance child in hierarchy.GetChildren(stored))
                 {
-                    AddWithContents(candidate, instances);
+                    AddWithContents(hierarchy, child, instances);
                 }
             }
         }
@@ -893,7 +886,7 @@ namespace StandInRepository
                 return;
             }
 
-            ICCLInstance previous = state == ChangeSetElementState.Deleted ? instance : stored == null ? null : Copy(stored);
+            ICCLInstance previous = state == ChangeSetElementState.Deleted ? instance : stored == null ? null : InstanceValues.Copy(stored);
             ICCLInstance changed = state == ChangeSetElementState.Deleted ? null : instance;
             if (relationship != null)
             {
@@ -911,17 +904,6 @@ namespace StandInRepository
             m_events.OnInstanceChanging(previous, changed, state);
             write();
             m_events.OnInstanceChanged(instance, stored == null ? null : GetDifferences(original, stored), state);
-        }
-
-        /// <summary>
-        /// Returns a copy of the id and the values of a stored instance.
-        /// </summary>
-        private static ICCLInstance Copy(ICCLInstance stored)
-        {
-            ICCLInstance copy = stored.ClassDefinition.CreateInstance();
-            copy.InstanceId = stored.InstanceId;
-            InstanceValues.CopyAll(stored, copy);
-            return copy;
         }
 
         /// <summary>

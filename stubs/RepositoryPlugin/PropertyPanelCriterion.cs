@@ -1,7 +1,6 @@
 // Part of the stand-in repository plug-in: the query builder's criterion on a property of the searched class.
 using System;
 using System.Globalization;
-using RENRALIO.CCLObj.Schema;
 using RENRALIO.EC.AbstractUI;
 using RENRALIO.EC.Persistence.Query;
 using RENRALIO.ECSystem.Extensibility;
@@ -18,49 +17,25 @@ namespace StandInRepository
     /// </summary>
     [ECExtension]
     [Serializable]
-    public class PropertyPanelCriterion : ICustomCriterion
+    public class PropertyPanelCriterion : StandInCustomCriterion
     {
-        [NonSerialized]
-        private ICCLan m_class;
-
-        [NonSerialized]
-        private WhereCriterion m_whereCriterion;
-
         /// <summary>
         /// Gets the name the query builder asks for when it meets an expression.
         /// </summary>
-        public string Name
+        public override string Name
         {
             get { return "RENRALIO.EC.Controls.PropertyPanelCriterion"; }
-        }
-
-        /// <summary>
-        /// Gets or sets the searched class.
-        /// </summary>
-        public ICCLan Class
-        {
-            get { return m_class; }
-            set { m_class = value; }
-        }
-
-        /// <summary>
-        /// Gets or sets the expression of the criterion.
-        /// </summary>
-        public WhereCriterion WhereCriterion
-        {
-            get { return m_whereCriterion; }
-            set { m_whereCriterion = value; }
         }
 
         /// <summary>
         /// Gets the text of the expression: the property's label, the operator's name and the
         /// right side, if the operator has one.
         /// </summary>
-        public string NaturalLanguage
+        public override string NaturalLanguage
         {
             get
             {
-                Expression expression = (Expression)m_whereCriterion;
+                Expression expression = (Expression)WhereCriterion;
                 string text = expression.LeftSideProperty.DisplayLabel + " " + AUIQueryBuilder.RelationalOperatorToString(expression.Operator) + " ";
 
                 FilterExpression filterExpression = expression as FilterExpression;
@@ -83,14 +58,6 @@ namespace StandInRepository
                 }
                 return text;
             }
-        }
-
-        /// <summary>
-        /// Adds the expression to the criteria of the query.
-        /// </summary>
-        public void OnUpdateQuery(WhereCriteria whereCriteria, WhereCriterion whereCriterion)
-        {
-            whereCriteria.Add(whereCriterion);
         }
     }
 }

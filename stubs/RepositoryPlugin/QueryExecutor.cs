@@ -129,18 +129,15 @@ namespace StandInRepository
         /// </summary>
         private static ICCLInstance CopySelected(ICCLInstance stored, AbstractSelectCriteria select)
         {
+            if (select != null && select.SelectAllProperties)
+            {
+                return InstanceValues.Copy(stored);
+            }
             ICCLInstance copy = stored.ClassDefinition.CreateInstance();
             copy.InstanceId = stored.InstanceId;
             if (select != null)
             {
-                if (select.SelectAllProperties)
-                {
-                    InstanceValues.CopyAll(stored, copy);
-                }
-                else
-                {
-                    InstanceValues.CopyProperties(stored, copy, select.SelectedProperties.Select(property => property.Name));
-                }
+                InstanceValues.CopyProperties(stored, copy, select.SelectedProperties.Select(property => property.Name));
             }
             return copy;
         }

@@ -17,49 +17,25 @@ namespace StandInRepository
     /// </summary>
     [ECExtension]
     [Serializable]
-    public class RelationshipCustomCriterion : ICustomCriterion
+    public class RelationshipCustomCriterion : StandInCustomCriterion
     {
-        [NonSerialized]
-        private ICCLan m_class;
-
-        [NonSerialized]
-        private WhereCriterion m_whereCriterion;
-
         /// <summary>
         /// Gets the name the query builder asks for when it meets a related criterion.
         /// </summary>
-        public string Name
+        public override string Name
         {
             get { return "RENRALIO.EC.Controls.RelationshipCustomCriterion"; }
-        }
-
-        /// <summary>
-        /// Gets or sets the searched class.
-        /// </summary>
-        public ICCLan Class
-        {
-            get { return m_class; }
-            set { m_class = value; }
-        }
-
-        /// <summary>
-        /// Gets or sets the related criterion.
-        /// </summary>
-        public WhereCriterion WhereCriterion
-        {
-            get { return m_whereCriterion; }
-            set { m_whereCriterion = value; }
         }
 
         /// <summary>
         /// Gets the text of the related criterion: the role label, the related class and, in a
         /// group, the text of the related criteria if there are any.
         /// </summary>
-        public string NaturalLanguage
+        public override string NaturalLanguage
         {
             get
             {
-                RelatedCriterion relatedCriterion = (RelatedCriterion)m_whereCriterion;
+                RelatedCriterion relatedCriterion = (RelatedCriterion)WhereCriterion;
                 QueryRelatedClassSpecifier specifier = relatedCriterion.RelatedClassSpecifier;
                 string text = CCLRelationshipClass.GetRoleLabel(specifier.RelationshipClass, specifier.RelatedDirection) + " " + specifier.RelatedClass.DisplayLabel + " ";
                 if (relatedCriterion.RelatedWhereCriteria.Count > 0)
@@ -70,14 +46,6 @@ namespace StandInRepository
                 }
                 return text;
             }
-        }
-
-        /// <summary>
-        /// Adds the related criterion to the criteria of the query.
-        /// </summary>
-        public void OnUpdateQuery(WhereCriteria whereCriteria, WhereCriterion whereCriterion)
-        {
-            whereCriteria.Add(whereCriterion);
         }
     }
 }

@@ -28,7 +28,10 @@ namespace StandInRepository
 
         #region Constructors
 
-        private RepositoryHierarchy(RepositoryConnection connection, RepositoryStore store)
+        /// <summary>
+        /// Creates the hierarchy of the repository a connection of this plug-in carries.
+        /// </summary>
+        internal RepositoryHierarchy(RepositoryConnection connection, RepositoryStore store)
         {
             m_connection = connection;
             m_store = store;
@@ -169,18 +172,6 @@ namespace StandInRepository
             string nameProperty = folderProperties != null ? folderProperties.FolderName : fileProperties != null ? fileProperties.FileName : null;
             IECPropertyValue name = nameProperty == null ? null : stored.Instance.GetPropertyValue(nameProperty);
             return name == null || name.IsNull ? InstanceLabel.Get(stored.Instance) : name.StringValue;
-        }
-
-        /// <summary>
-        /// Returns a copy of a stored instance with its class, id and all its values, which its
-        /// holder may change without changing the repository.
-        /// </summary>
-        internal static ICCLInstance Copy(StoredInstance stored)
-        {
-            ICCLInstance copy = stored.Instance.ClassDefinition.CreateInstance();
-            copy.InstanceId = stored.Id;
-            InstanceValues.CopyAll(stored.Instance, copy);
-            return copy;
         }
 
         #endregion

@@ -139,7 +139,7 @@ namespace StandInRepository
             {
                 if (IsInGroup(stored, contentGroup))
                 {
-                    elements.Add(RepositoryHierarchy.Copy(stored));
+                    elements.Add(InstanceValues.Copy(stored.Instance));
                 }
             }
             if (elements.Count > 0)

@@ -301,7 +301,7 @@ namespace StandInRepository
                     hasChildren = hasChildren || IsShown(hierarchy, child, showNonContainers);
                 }
             }
-            NavNode node = NavigationNodeCreationHelper.CreateInstanceNavigationNode(RepositoryHierarchy.Copy(stored), hasChildren);
+            NavNode node = NavigationNodeCreationHelper.CreateInstanceNavigationNode(InstanceValues.Copy(stored.Instance), hasChildren);
             node.Label = RepositoryHierarchy.GetLabel(stored);
             node.Connection = connection;
             return node;
