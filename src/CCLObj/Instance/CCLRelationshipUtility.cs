@@ -71,7 +71,7 @@ namespace RENRALIO.CCLObj.Instance
             specifiers = ResolveSteps(steps, contextClass.Schema, schemaContext);
 
             ICCLan propertyClass = (specifiers.Count == 0) ? contextClass : specifiers[specifiers.Count - 1].RelatedClass;
-            property = FindProperty(propertyClass, propertyAccessor);
+            property = String.IsNullOrEmpty(propertyAccessor) ? null : CCLanHelper.FindProperty(propertyClass, propertyAccessor);
         }
 
         /// <summary>
@@ -131,59 +131,17 @@ namespace RENRALIO.CCLObj.Instance
             List<RelatedClassSpecifier> specifiers = new List<RelatedClassSpecifier>(steps.Count);
             foreach (AccessorStep step in steps)
             {
-                ICCLRelationshipClass relationshipClass = ResolveClass(step.RelationshipClassName, schemaContext, schema) as ICCLRelationshipClass;
+                ICCLRelationshipClass relationshipClass = CCLObj.ResolveClass(step.RelationshipClassName, schemaContext, schema) as ICCLRelationshipClass;
                 if (relationshipClass == null)
                 {
                     throw ThrowingPolicy.Apply(new CCLObjException.ClassNotFound(step.RelationshipClassName));
                 }
 
-                ICCLan relatedClass = ResolveClass(step.RelatedClassName, schemaContext, schema);
+                ICCLan relatedClass = CCLObj.ResolveClass(step.RelatedClassName, schemaContext, schema);
                 specifiers.Add(new RelatedClassSpecifier(relationshipClass, step.Direction, relatedClass));
                 schema = relatedClass.Schema;
             }
             return specifiers;
-        }
-
-        private static ICCLan ResolveClass(string className, object schemaContext, ICCFWork schema)
-        {
-            ICCLan ccLan = CCLObj.ResolveClass(className, schemaContext, schema);
-            if (ccLan == null)
-            {
-                throw ThrowingPolicy.Apply(new CCLObjException.ClassNotFound(className));
-            }
-            return ccLan;
-        }
-
-        /// <summary>
-        /// Finds the property an access string names in a class, following struct members; array
-        /// indexes are skipped.
-        /// </summary>
-        private static IECProperty FindProperty(ICCLan ccLan, string accessString)
-        {
-            if (String.IsNullOrEmpty(accessString))
-            {
-                return null;
-            }
-
-            IECProperty property = null;
-            foreach (string part in accessString.Split('.'))
-            {
-                if (ccLan == null)
-                {
-                    return null;
-                }
-
-                int bracket = part.IndexOf('[');
-                property = ccLan[(bracket < 0) ? part : part.Substring(0, bracket)];
-                if (property == null)
-                {
-                    return null;
-                }
-
-                IECArrayType arrayType = property.Type as IECArrayType;
-                ccLan = ((arrayType == null) ? property.Type : arrayType.ElementType) as ICCLan;
-            }
-            return property;
         }
 
         #endregion

@@ -117,9 +117,19 @@ namespace RENRALIO.CCLObj.Schema
                 return relatedProperty;
             }
 
+            return FindProperty(ccLan, accessor);
+        }
+
+        /// <summary>
+        /// Returns the property an access string names on the class, or null: the names separated
+        /// by '.' lead through struct properties, an array index ("[n]") after a name being
+        /// ignored.
+        /// </summary>
+        internal static IECProperty FindProperty(ICCLan ccLan, string accessString)
+        {
             IECProperty property = null;
             ICCLan current = ccLan;
-            foreach (string part in accessor.Split('.'))
+            foreach (string part in accessString.Split('.'))
             {
                 if (current == null)
                 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Xml;
 using System.Xml.Linq;
 using RENRALIO.CCLObj.Instance;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
+using RENRALIO.CCLObj.Standards;
 
 namespace RENRALIO.CCLObj.UI
 {
@@ -232,8 +233,7 @@ namespace RENRALIO.CCLObj.UI
         /// </summary>
         private static string GetName(ICCLInstance extendedType)
         {
-            IECPropertyValue value = extendedType.GetPropertyValue(NAME_PROPERTY);
-            return value == null || value.IsNull ? null : value.StringValue;
+            return StandardClassesHelper.GetString(extendedType, NAME_PROPERTY);
         }
 
         /// <summary>
