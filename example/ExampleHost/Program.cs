@@ -19,7 +19,7 @@ namespace ExampleHost
     public static class Program
     {
         /// <summary>The plug-in id of the stand-in repository plug-in that ecom.config lists.</summary>
-        private const string PLUGIN_ID = "StandInRepository";
+        internal const string PLUGIN_ID = "StandInRepository";
 
         /// <summary>
         /// Usage: ExampleHost.exe [repository folder] [class name [property value]]. The folder

@@ -28,9 +28,6 @@ namespace ExampleHost
     /// </summary>
     public static class RemoteModes
     {
-        /// <summary>The plug-in id of the stand-in repository plug-in.</summary>
-        private const string PLUGIN_ID = "StandInRepository";
-
         /// <summary>The hook code of the session events <see cref="EventsService"/> relays.</summary>
         private const int RELAYED_SESSION_EVENT = 2;
 
@@ -117,7 +114,7 @@ namespace ExampleHost
             EventHookManager.RegisterEventHook(new SessionEventPrinter());
             IEventsServiceContract events = (IEventsServiceContract)ExtensionDirectory.GetSharedImplementationsOf(Type.GetType("RENRALIO.ECSystem.ServiceModel.EventsServiceClient, RENRALIO.Backend")).GetValue(0);
             events.Subscribe();
-            new ServerNoticeClient(told).IsProviderRegistered(PLUGIN_ID);
+            new ServerNoticeClient(told).IsProviderRegistered(Program.PLUGIN_ID);
             Console.WriteLine("Subscribed to session events");
 
             int result = 0;
@@ -127,18 +124,18 @@ namespace ExampleHost
                 string folder = Path.GetFullPath(repositoryFolder);
                 try
                 {
-                    connections.Open(session, PLUGIN_ID, Path.Combine(folder, "no-repository"), null, null);
+                    connections.Open(session, Program.PLUGIN_ID, Path.Combine(folder, "no-repository"), null, null);
                 }
                 catch (Exception e)
                 {
                     Console.WriteLine("Fault: " + e.GetType().FullName + ": " + e.Message);
                 }
 
-                RepositoryConnection connection = connections.Open(session, PLUGIN_ID, folder, null, null);
+                RepositoryConnection connection = connections.Open(session, Program.PLUGIN_ID, folder, null, null);
                 Console.WriteLine("Opened " + connection.DisplayLabel);
 
                 // The results stay on the server and come over page by page.
-                ICCFWork schema = persistence.LocateSchema(connection, PLUGIN_ID, 1, 0, SchemaMatchType.LatestReadCompatible);
+                ICCFWork schema = persistence.LocateSchema(connection, Program.PLUGIN_ID, 1, 0, SchemaMatchType.LatestReadCompatible);
                 ICCLInstance readme;
                 using (QueryResults documents = persistence.ExecuteQuery(connection, QueryHelper.CreateQuery(schema, false, true, "Document"), new ECQuerySettings(2, LoadModifiers.None, null)))
                 {
@@ -160,7 +157,7 @@ namespace ExampleHost
                 ECView view = views.GetView(connection, null, null, null, null);
                 Console.WriteLine("View: " + string.Join(", ", view.ContentGroups.Select(group => group.Name)));
 
-                ContentGroup folders = view.ContentGroups.First(group => group.Name == PLUGIN_ID + ":Folder");
+                ContentGroup folders = view.ContentGroups.First(group => group.Name == Program.PLUGIN_ID + ":Folder");
                 using (ContentServicePageableContainer rows = contents.GetContents(connection, folders, null, 10))
                 {
                     Console.WriteLine("Contents: " + string.Join(", ", rows.ElementsInAllPages.Select(row => ((ICCLInstance)row.Element)["Name"].StringValue)));

@@ -1,5 +1,4 @@
 // Stand-in for the maker's RENRALIO.General library: NaturalStringComparer (own code, written from its callers).
-using System;
 using System.Collections.Generic;
 
 namespace RENRALIO.General

@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using RENRALIO.CCLObj.Instance;
-using RENRALIO.CCLObj.Schema;
 using RENRALIO.Collections;
 using RENRALIO.EC.AbstractUI;
 using RENRALIO.EC.Persistence;
-using RENRALIO.EC.Persistence.Query;
 using RENRALIO.EC.Presentation.Navigation;
 using RENRALIO.ECSystem.Extensibility;
 using RENRALIO.ECSystem.Repository;
+using RENRALIO.Tests.Persistence;
 using Xunit;
 
 namespace RENRALIO.Tests.AbstractUI
@@ -44,13 +42,13 @@ namespace RENRALIO.Tests.AbstractUI
                 Assert.True(m_executor.RegisterExtension(host));
                 try
                 {
-                    IExtendedParameters parameters = Selecting(Load(repository.Connection, "e-p101", LoadModifiers.None));
+                    IExtendedParameters parameters = Selecting(RepositoryQueries.Load(repository.Connection, "Equipment", "e-p101", LoadModifiers.None));
 
                     Assert.True(m_executor.ExecuteCommand(repository.Connection, LockCommand, parameters));
                     Assert.False(m_executor.ExecuteCommand(repository.Connection, "Unknown.Command", parameters));
 
                     Assert.Equal(new[] { LockCommand, "Unknown.Command" }, host.Calls);
-                    LockDescriptor lockDescriptor = LockDescriptorAccessor.GetFrom(Load(repository.Connection, "e-p101", LoadModifiers.IncludeLockDescriptor));
+                    LockDescriptor lockDescriptor = LockDescriptorAccessor.GetFrom(RepositoryQueries.Load(repository.Connection, "Equipment", "e-p101", LoadModifiers.IncludeLockDescriptor));
                     Assert.Equal(LockState.ExclusiveLock, lockDescriptor.CurrentState);
                     Assert.True(lockDescriptor.ActiveUserHoldsLock);
                 }
@@ -78,7 +76,7 @@ namespace RENRALIO.Tests.AbstractUI
                 m_executor.RegisterExtension(connectionless);
                 try
                 {
-                    IExtendedParameters parameters = Selecting(Load(repository.Connection, "e-p102", LoadModifiers.None));
+                    IExtendedParameters parameters = Selecting(RepositoryQueries.Load(repository.Connection, "Equipment", "e-p102", LoadModifiers.None));
 
                     Assert.True(m_executor.ExecuteCommand(repository.Connection, LockCommand, parameters));
                     Assert.Equal(new[] { LockCommand }, takesLock.Calls);
@@ -92,7 +90,7 @@ namespace RENRALIO.Tests.AbstractUI
                     Assert.False(m_executor.ExecuteCommand(LockCommand, parameters));
                     Assert.Throws<ArgumentNullException>(() => m_executor.ExecuteCommand(null, LockCommand, parameters));
 
-                    LockDescriptor lockDescriptor = LockDescriptorAccessor.GetFrom(Load(repository.Connection, "e-p102", LoadModifiers.IncludeLockDescriptor));
+                    LockDescriptor lockDescriptor = LockDescriptorAccessor.GetFrom(RepositoryQueries.Load(repository.Connection, "Equipment", "e-p102", LoadModifiers.IncludeLockDescriptor));
                     Assert.Equal(LockState.NoLock, lockDescriptor.CurrentState);
                 }
                 finally
@@ -112,17 +110,6 @@ namespace RENRALIO.Tests.AbstractUI
             NamedValueAccessor<IAUISelectionControl, IAUISelectionControl>.SetIn(parameters,
                 new AUISelectionControlAdapter(new AUIDisplayItem[] { new NavNode(instance) }));
             return parameters;
-        }
-
-        private static ICCLInstance Load(RepositoryConnection connection, string instanceId, LoadModifiers loadModifiers)
-        {
-            PersistenceService service = PersistenceServiceFactory.GetService();
-            ECQuery query = QueryHelper.CreateQuery(service.LocateSchema(connection, "StandInRepository", 1, 0, SchemaMatchType.Latest), true, true, "Equipment");
-            query.WhereClause.Add(new CCLInstanceIdExpression(new[] { instanceId }));
-            using (QueryResults results = service.ExecuteQuery(connection, query, new ECQuerySettings(loadModifiers)))
-            {
-                return results.Single();
-            }
         }
 
         /// <summary>

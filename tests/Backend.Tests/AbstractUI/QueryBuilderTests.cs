@@ -1,16 +1,12 @@
-using System.IO;
 using System.Linq;
-using System.Text;
-using System.Xml;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
-using RENRALIO.Collections;
 using RENRALIO.EC.AbstractUI;
 using RENRALIO.EC.Persistence;
 using RENRALIO.EC.Persistence.Query;
 using RENRALIO.ECSystem.Extensibility;
 using RENRALIO.ECSystem.Repository;
-using RENRALIO.Serialization;
+using RENRALIO.Tests.Persistence;
 using Xunit;
 
 namespace RENRALIO.Tests.AbstractUI
@@ -41,7 +37,7 @@ namespace RENRALIO.Tests.AbstractUI
         {
             using (TestRepository repository = new TestRepository())
             {
-                ICCLan equipment = Schema(repository.Connection)["Equipment"];
+                ICCLan equipment = RepositoryQueries.Schema(repository.Connection)["Equipment"];
                 AUIQueryBuilder builder = new AUIQueryBuilder(repository.Connection);
                 builder.Classes = new[] { equipment };
                 builder.IsPolymorphic = true;
@@ -73,7 +69,7 @@ namespace RENRALIO.Tests.AbstractUI
         {
             using (TestRepository repository = new TestRepository())
             {
-                ICCFWork schema = Schema(repository.Connection);
+                ICCFWork schema = RepositoryQueries.Schema(repository.Connection);
                 ICCLan equipment = schema["Equipment"];
                 ECQuery query = QueryHelper.CreateQuery(schema, "Document");
                 query.WhereClause.Add(new RelatedCriterion(
@@ -151,7 +147,7 @@ namespace RENRALIO.Tests.AbstractUI
         /// </summary>
         private static AUIQueryBuilder FourTagCriteria(RepositoryConnection connection)
         {
-            ICCLan equipment = Schema(connection)["Equipment"];
+            ICCLan equipment = RepositoryQueries.Schema(connection)["Equipment"];
             AUIQueryBuilder builder = new AUIQueryBuilder(connection);
             builder.Classes = new[] { equipment };
             foreach (string tag in new[] { "A", "B", "C", "D" })
@@ -161,11 +157,6 @@ namespace RENRALIO.Tests.AbstractUI
             builder.SetLogicalOperator(1, LogicalOperator.OR);
             builder.SetLogicalOperator(3, LogicalOperator.OR);
             return builder;
-        }
-
-        private static ICCFWork Schema(RepositoryConnection connection)
-        {
-            return PersistenceServiceFactory.GetService().LocateSchema(connection, "StandInRepository", 1, 0, SchemaMatchType.Latest);
         }
 
         /// <summary>
@@ -202,17 +193,7 @@ namespace RENRALIO.Tests.AbstractUI
         /// </summary>
         private static ECQuery ThroughXml(RepositoryConnection connection, ECQuery query)
         {
-            StringBuilder xml = new StringBuilder();
-            using (XmlWriter writer = XmlWriter.Create(xml))
-            {
-                DynamicXmlSerializer.Serialize(writer, query);
-            }
-            IExtendedParameters parameters = ExtendedParameters.Create();
-            NamedValueAccessor<QueryDeserializationSchemaContext, object>.SetIn(parameters, PersistenceServiceFactory.GetService().GetSchemaContext(connection));
-            using (XmlReader reader = XmlReader.Create(new StringReader(xml.ToString())))
-            {
-                return (ECQuery)DynamicXmlSerializer.Deserialize(reader, parameters);
-            }
+            return (ECQuery)XmlRoundTrip.Through(query, XmlRoundTrip.InSchemaContext<QueryDeserializationSchemaContext>(connection));
         }
     }
 }

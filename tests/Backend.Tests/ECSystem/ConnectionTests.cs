@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
-using System.Xml;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.ECSystem;
 using RENRALIO.ECSystem.Extensibility;
 using RENRALIO.ECSystem.Repository;
 using RENRALIO.ECSystem.Session;
-using RENRALIO.Serialization;
 using Xunit;
 
 namespace RENRALIO.Tests.ECSystem
@@ -70,20 +67,20 @@ namespace RENRALIO.Tests.ECSystem
         {
             using (TestRepository repository = new TestRepository())
             {
-                Assert.Same(repository.Connection, RoundTrip(repository.Connection));
-                Assert.Same(repository.Session, RoundTrip(repository.Session));
+                Assert.Same(repository.Connection, XmlRoundTrip.Through(repository.Connection));
+                Assert.Same(repository.Session, XmlRoundTrip.Through(repository.Session));
 
                 // A session this process does not hold comes back as a new live session of its id.
                 string newId = Guid.NewGuid().ToString();
-                ECSession unknown = (ECSession)Deserialize(Serialize(repository.Session).Replace(repository.Session.ID, newId));
+                ECSession unknown = (ECSession)XmlRoundTrip.Read(XmlRoundTrip.Write(repository.Session).Replace(repository.Session.ID, newId));
                 Assert.Equal(newId, unknown.ID);
                 Assert.Same(unknown, SessionManager.GetSession(newId));
 
                 // A connection its session no longer holds stays the copy read, in the live session.
                 RepositoryConnection closed = Service.Open(repository.Session, PluginId, repository.Folder, null, null);
-                string closedXml = Serialize(closed);
+                string closedXml = XmlRoundTrip.Write(closed);
                 Service.Close(closed, null);
-                RepositoryConnection copy = (RepositoryConnection)Deserialize(closedXml);
+                RepositoryConnection copy = (RepositoryConnection)XmlRoundTrip.Read(closedXml);
                 Assert.NotSame(closed, copy);
                 Assert.Equal(closed.ConnectionID, copy.ConnectionID);
                 Assert.Same(repository.Session, copy.Session);
@@ -113,29 +110,6 @@ namespace RENRALIO.Tests.ECSystem
 
                 Assert.Equal(PluginId, created.ECPluginID);
                 Assert.Equal(Path.GetFullPath(folder), created.Location);
-            }
-        }
-
-        private static object RoundTrip(object obj)
-        {
-            return Deserialize(Serialize(obj));
-        }
-
-        private static string Serialize(object obj)
-        {
-            StringBuilder xml = new StringBuilder();
-            using (XmlWriter writer = XmlWriter.Create(xml))
-            {
-                DynamicXmlSerializer.Serialize(writer, obj);
-            }
-            return xml.ToString();
-        }
-
-        private static object Deserialize(string xml)
-        {
-            using (XmlReader reader = XmlReader.Create(new StringReader(xml)))
-            {
-                return DynamicXmlSerializer.Deserialize(reader);
             }
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using RENRALIO.CCLObj;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
 using RENRALIO.EC.Persistence;

@@ -1,18 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text;
-using System.Xml;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
-using RENRALIO.Collections;
 using RENRALIO.EC.Persistence;
 using RENRALIO.EC.Persistence.Operations;
 using RENRALIO.EC.Persistence.Query;
 using RENRALIO.ECSystem.Operations;
 using RENRALIO.ECSystem.Repository;
-using RENRALIO.Serialization;
 using Xunit;
 
 namespace RENRALIO.Tests.Persistence
@@ -234,18 +229,7 @@ namespace RENRALIO.Tests.Persistence
         /// </summary>
         private static ChangeSet RoundTrip(RepositoryConnection connection, ChangeSet changeSet)
         {
-            StringBuilder xml = new StringBuilder();
-            using (XmlWriter writer = XmlWriter.Create(xml))
-            {
-                DynamicXmlSerializer.Serialize(writer, changeSet);
-            }
-
-            IExtendedParameters parameters = ExtendedParameters.Create();
-            NamedValueAccessor<SchemaContextAccessor, object>.SetIn(parameters, RepositoryQueries.Service.GetSchemaContext(connection));
-            using (XmlReader reader = XmlReader.Create(new StringReader(xml.ToString())))
-            {
-                return (ChangeSet)DynamicXmlSerializer.Deserialize(reader, parameters);
-            }
+            return (ChangeSet)XmlRoundTrip.Through(changeSet, XmlRoundTrip.InSchemaContext<SchemaContextAccessor>(connection));
         }
     }
 }

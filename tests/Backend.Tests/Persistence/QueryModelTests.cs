@@ -1,16 +1,11 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text;
-using System.Xml;
 using RENRALIO.CCLObj;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
-using RENRALIO.Collections;
 using RENRALIO.EC.Persistence.Query;
 using RENRALIO.ECSystem.Repository;
 using RENRALIO.Exceptions;
-using RENRALIO.Serialization;
 using Xunit;
 
 namespace RENRALIO.Tests.Persistence
@@ -140,18 +135,7 @@ namespace RENRALIO.Tests.Persistence
         /// </summary>
         private static ECQuery RoundTrip(RepositoryConnection connection, ECQuery query)
         {
-            StringBuilder xml = new StringBuilder();
-            using (XmlWriter writer = XmlWriter.Create(xml))
-            {
-                DynamicXmlSerializer.Serialize(writer, query);
-            }
-
-            IExtendedParameters parameters = ExtendedParameters.Create();
-            NamedValueAccessor<QueryDeserializationSchemaContext, object>.SetIn(parameters, RepositoryQueries.Service.GetSchemaContext(connection));
-            using (XmlReader reader = XmlReader.Create(new StringReader(xml.ToString())))
-            {
-                return (ECQuery)DynamicXmlSerializer.Deserialize(reader, parameters);
-            }
+            return (ECQuery)XmlRoundTrip.Through(query, XmlRoundTrip.InSchemaContext<QueryDeserializationSchemaContext>(connection));
         }
     }
 }

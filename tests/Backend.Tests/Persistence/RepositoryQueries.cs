@@ -1,15 +1,10 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text;
-using System.Xml;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
-using RENRALIO.Collections;
 using RENRALIO.EC.Persistence;
 using RENRALIO.EC.Persistence.Query;
 using RENRALIO.ECSystem.Repository;
-using RENRALIO.Serialization;
 
 namespace RENRALIO.Tests.Persistence
 {
@@ -54,12 +49,18 @@ namespace RENRALIO.Tests.Persistence
             return Run(connection, query).Select(instance => instance.InstanceId).ToList();
         }
 
-        /// <summary>Loads the instance of the id, or returns null when the repository holds none.</summary>
-        public static ICCLInstance Load(RepositoryConnection connection, string className, string instanceId, LoadModifiers loadModifiers = LoadModifiers.None)
+        /// <summary>A polymorphic query of the instance of the id selecting all its values.</summary>
+        public static ECQuery ById(RepositoryConnection connection, string className, string instanceId)
         {
             ECQuery query = Query(connection, className);
             query.WhereClause.Add(new CCLInstanceIdExpression(new[] { instanceId }));
-            return Run(connection, query, loadModifiers).SingleOrDefault();
+            return query;
+        }
+
+        /// <summary>Loads the instance of the id, or returns null when the repository holds none.</summary>
+        public static ICCLInstance Load(RepositoryConnection connection, string className, string instanceId, LoadModifiers loadModifiers = LoadModifiers.None)
+        {
+            return Run(connection, ById(connection, className, instanceId), loadModifiers).SingleOrDefault();
         }
 
         /// <summary>The string value of a property, or null when it is null or missing.</summary>
@@ -75,18 +76,7 @@ namespace RENRALIO.Tests.Persistence
         /// </summary>
         public static ICCFWork CopySchema(RepositoryConnection connection, ICCFWork schema)
         {
-            StringBuilder xml = new StringBuilder();
-            using (XmlWriter writer = XmlWriter.Create(xml))
-            {
-                DynamicXmlSerializer.Serialize(writer, schema);
-            }
-
-            IExtendedParameters parameters = ExtendedParameters.Create();
-            NamedValueAccessor<SchemaContextAccessor, object>.SetIn(parameters, Service.GetSchemaContext(connection));
-            using (XmlReader reader = XmlReader.Create(new StringReader(xml.ToString())))
-            {
-                return (ICCFWork)DynamicXmlSerializer.Deserialize(reader, parameters);
-            }
+            return (ICCFWork)XmlRoundTrip.Through(schema, XmlRoundTrip.InSchemaContext<SchemaContextAccessor>(connection));
         }
     }
 }

@@ -10,6 +10,7 @@ using RENRALIO.EC.Presentation.Navigation;
 using RENRALIO.EC.Presentation.View;
 using RENRALIO.ECSystem.Operations;
 using RENRALIO.ECSystem.Repository;
+using RENRALIO.Tests.Persistence;
 using Xunit;
 
 namespace RENRALIO.Tests.Presentation
@@ -46,7 +47,7 @@ namespace RENRALIO.Tests.Presentation
                     service.CommitChanges(rows, "rename", WriteModifiers.None, null, null, new BatchExecutionController<ICCLInstance>(false), null);
                 }
 
-                Assert.Equal("Alpha renamed", PresentationSupport.Load(connection, "Folder", "f-alpha")["Name"].StringValue);
+                Assert.Equal("Alpha renamed", RepositoryQueries.Load(connection, "Folder", "f-alpha")["Name"].StringValue);
                 using (ContentServicePageableContainer rows = service.GetContents(connection, folders, selection, 10))
                 {
                     Assert.Equal("Alpha renamed", rows.GetElementAsCCLInstance(0)["Name"].StringValue);
@@ -174,7 +175,7 @@ namespace RENRALIO.Tests.Presentation
 
         private static Dictionary<IECKey, InstanceChangeRecord> Changed(RepositoryConnection connection, string className, string instanceId)
         {
-            ICCLInstance instance = PresentationSupport.Load(connection, className, instanceId);
+            ICCLInstance instance = RepositoryQueries.Load(connection, className, instanceId);
             return new Dictionary<IECKey, InstanceChangeRecord> { { new ECKey(instance), new InstanceChangeRecord(ChangeSetElementState.Modified, instanceId, instance) } };
         }
     }

@@ -13,6 +13,7 @@ using RENRALIO.ECSystem;
 using RENRALIO.ECSystem.Operations;
 using RENRALIO.ECSystem.Repository;
 using RENRALIO.ECSystem.Session;
+using RENRALIO.Tests.Persistence;
 using Xunit;
 
 namespace RENRALIO.Tests.Presentation
@@ -67,7 +68,7 @@ namespace RENRALIO.Tests.Presentation
                 ECImage pumpClass = service.GetImage(connection, new ImageKey("CCLanImage://StandInRepository:Pump", new Size(24, 24)));
                 Assert.True(pumpClass.IsDefault);
                 Assert.Equal(new Size(24, 24), pumpClass.Image.Size);
-                Assert.Equal("DefaultSchemaImage", service.GetImage(connection, new ImageKey(ImageKey.CreateCCFWorkImageMoniker(PresentationSupport.Schema(connection)))).SuggestedFileName);
+                Assert.Equal("DefaultSchemaImage", service.GetImage(connection, new ImageKey(ImageKey.CreateCCFWorkImageMoniker(RepositoryQueries.Schema(connection)))).SuggestedFileName);
                 Assert.Equal("SearchResultsImage", service.GetImage(connection, new ImageKey(ImageKey.CreateSearchResultsImageMoniker())).SuggestedFileName);
 
                 // The image service's own class image key gets the built-in icons, small below a width of 24.
@@ -92,7 +93,7 @@ namespace RENRALIO.Tests.Presentation
                 NavNode readme = NavigationServiceFactory.GetService().GetNodeByMoniker(connection, "StandInRepository:d-readme");
                 Assert.Null(service.GetOverlayImage(connection, readme, null));
 
-                PersistenceServiceFactory.GetService().ExecuteOperations(connection, PresentationSupport.ById(connection, "Document", "d-readme"), null, OperationSequenceHelper.CreateSequence(PersistenceOperation.ObtainLock),
+                PersistenceServiceFactory.GetService().ExecuteOperations(connection, RepositoryQueries.ById(connection, "Document", "d-readme"), null, OperationSequenceHelper.CreateSequence(PersistenceOperation.ObtainLock),
                     LoadModifiers.None, WriteModifiers.None, new BatchExecutionController<ICCLInstance>(false), null);
 
                 ECImage overlay = service.GetOverlayImage(connection, readme, null);

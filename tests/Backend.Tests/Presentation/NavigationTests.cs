@@ -8,6 +8,7 @@ using RENRALIO.EC.Presentation;
 using RENRALIO.EC.Presentation.Navigation;
 using RENRALIO.ECSystem;
 using RENRALIO.ECSystem.Repository;
+using RENRALIO.Tests.Persistence;
 using Xunit;
 
 namespace RENRALIO.Tests.Presentation
@@ -153,7 +154,7 @@ namespace RENRALIO.Tests.Presentation
                     new Dictionary<IECKey, InstanceChangeRecord>(), noRelationships, showingDocuments));
 
                 PresentationSupport.SetValue(connection, "Folder", "f-alpha", "Name", "Zeta");
-                ICCLInstance renamedAlpha = PresentationSupport.Load(connection, "Folder", "f-alpha");
+                ICCLInstance renamedAlpha = RepositoryQueries.Load(connection, "Folder", "f-alpha");
                 Dictionary<IECKey, InstanceChangeRecord> renamed = new Dictionary<IECKey, InstanceChangeRecord>
                 {
                     { new ECKey(renamedAlpha), new InstanceChangeRecord(ChangeSetElementState.Modified, "f-alpha", renamedAlpha) }

@@ -8,6 +8,7 @@ using RENRALIO.EC.Presentation;
 using RENRALIO.EC.Presentation.Navigation;
 using RENRALIO.EC.Presentation.View;
 using RENRALIO.ECSystem.Repository;
+using RENRALIO.Tests.Persistence;
 using Xunit;
 
 namespace RENRALIO.Tests.Presentation
@@ -81,7 +82,7 @@ namespace RENRALIO.Tests.Presentation
         {
             using (TestRepository repository = new TestRepository())
             {
-                ICCFWork schema = PresentationSupport.Schema(repository.Connection);
+                ICCFWork schema = RepositoryQueries.Schema(repository.Connection);
                 // Fields of all queries: one per property name, the first class's.
                 ContentGroup group = new ContentGroup();
                 group.Queries = new List<ECQuery> { QueryHelper.CreateQuery(schema, false, true, "Folder"), QueryHelper.CreateQuery(schema, false, true, "Document") };
@@ -112,7 +113,7 @@ namespace RENRALIO.Tests.Presentation
 
                 FieldDisplayInfo custom = FieldDisplayInfo.CreateCustomField("TagAndRating", "Tag and rating",
                     (field, instance) => instance["Tag"].StringValue + "/" + instance["Rating"].StringValue);
-                Assert.Equal("P-101/5", custom.GetCustomFieldValue(PresentationSupport.Load(repository.Connection, "Pump", "e-p101")));
+                Assert.Equal("P-101/5", custom.GetCustomFieldValue(RepositoryQueries.Load(repository.Connection, "Pump", "e-p101")));
             }
         }
 
@@ -124,7 +125,7 @@ namespace RENRALIO.Tests.Presentation
                 RepositoryConnection connection = repository.Connection;
                 ICCLan pump = PresentationSupport.Class(connection, "Pump");
                 FieldDisplayInfo rating = new FieldDisplayInfo(pump["Rating"]);
-                ECQuery query = QueryHelper.CreateQuery(PresentationSupport.Schema(connection), true, false, "Equipment");
+                ECQuery query = QueryHelper.CreateQuery(RepositoryQueries.Schema(connection), true, false, "Equipment");
                 QueryHelper.SelectProperties(query, "Rating", "Tag");
 
                 ValueListsModifier.SetValueList(connection, rating, query);
@@ -145,7 +146,7 @@ namespace RENRALIO.Tests.Presentation
             using (TestRepository repository = new TestRepository())
             {
                 RepositoryConnection connection = repository.Connection;
-                ECQuery query = QueryHelper.CreateQuery(PresentationSupport.Schema(connection), false, true, "Pump");
+                ECQuery query = QueryHelper.CreateQuery(RepositoryQueries.Schema(connection), false, true, "Pump");
 
                 FieldDisplayInfo optional = new FieldDisplayInfo("Describes", "Describes", true, false, "DocumentDescribesEquipment.Tag",
                     PresentationConstants.ACCESSORSYNTAX_ECEXPRESSION, typeof(int));
