@@ -179,9 +179,10 @@ namespace RENRALIO.EC.Persistence
                             // and owning provider, and is looked up later by name.
                             var test = new SchemaDescriptor(name, providerID, null);
                             // A schema name may come from only one provider per connection. A
-                            // duplicate throws and leaves nothing cached for this connection, so
-                            // the next call tries again.
-                            if (context.SchemaMap.Contains(test.Name))
+                            // duplicate from another provider throws and leaves nothing cached for
+                            // this connection, so the next call tries again. Of the versions that
+                            // one provider lists, the last one listed stays in the map.
+                            if (context.SchemaMap.Contains(test.Name) && ((SchemaDescriptor)context.SchemaMap[test.Name]).ProviderID != providerID)
                                 throw ThrowingPolicy.Apply(
                                     new ProgrammerException(
                                         "Two providers are exposing the same schema for the current connection.  This behavior is not supported." +

@@ -1,3 +1,5 @@
+using System.IO;
+using System.Xml;
 using RENRALIO.CCLObj.Instance;
 using RENRALIO.CCLObj.Schema;
 using RENRALIO.Collections;
@@ -73,6 +75,18 @@ namespace RENRALIO.Tests.Persistence
                 RepositoryConnection reopened = connections.Open(repository.Session, PluginId, repository.Folder, null, null);
                 Assert.NotNull(Service.LocateSchema(reopened, "Inventory", 1, 0, SchemaMatchType.Latest)["Spare"]);
                 Assert.NotNull(Service.LocateSchema(reopened, "StandInRepository", 1, 0, SchemaMatchType.Latest)["Equipment"]["Notes"]);
+                connections.Close(reopened, null);
+
+                // A repository that holds two versions of a schema lists and locates the last one.
+                XmlDocument schemas = new XmlDocument();
+                schemas.Load(Path.Combine(repository.Folder, "schema.xml"));
+                XmlElement newer = (XmlElement)schemas.DocumentElement.SelectSingleNode("CCFWork[@name='StandInRepository']").CloneNode(true);
+                newer.SetAttribute("versionMinor", "1");
+                schemas.DocumentElement.AppendChild(newer);
+                schemas.Save(Path.Combine(repository.Folder, "schema.xml"));
+                reopened = connections.Open(repository.Session, PluginId, repository.Folder, null, null);
+                Assert.Contains("StandInRepository.01.01", Service.GetSchemaFullNames(reopened));
+                Assert.NotNull(Service.LocateSchema(reopened, "StandInRepository", 1, 1, SchemaMatchType.FullVersion));
                 connections.Close(reopened, null);
             }
         }
