@@ -115,6 +115,22 @@ namespace RENRALIO.Tests.Persistence
         }
 
         [Fact]
+        public void ARelatedCriterionWritesItsRelationshipFilterToECSqlBesideItsRelatedFilter()
+        {
+            using (TestRepository repository = new TestRepository())
+            {
+                ICCFWork schema = RepositoryQueries.Schema(repository.Connection);
+                QueryRelatedClassSpecifier inFolder = new QueryRelatedClassSpecifier((ICCLRelationshipClass)schema["DocumentInFolder"], RelatedInstanceDirection.Forward, schema["Folder"]);
+                WhereCriteria folders = new WhereCriteria(new PropertyExpression(RelationalOperator.EQ, schema["Folder"]["Name"], "Alpha"));
+                WhereCriteria links = new WhereCriteria(new CCLInstanceIdExpression(new[] { "r-1" }));
+                Dictionary<string, string> aliases = new Dictionary<string, string>();
+
+                Assert.Equal(folders.ToECSql(schema["Folder"], aliases) + "AND " + links.ToECSql(inFolder.RelationshipClass, aliases),
+                    new RelatedCriterion(inFolder, folders, links).ToECSql(schema["Document"], aliases));
+            }
+        }
+
+        [Fact]
         public void QueryHelperRefusesNamesTheSearchClassesDoNotHave()
         {
             using (TestRepository repository = new TestRepository())

@@ -263,8 +263,12 @@ namespace RENRALIO.EC.Persistence.Query
         /// </summary>
         public override string ToECSql(ICCLan ccLan, Dictionary<string, string> classToAliasMap)
         {
-            // Just treat this as a nested criterion against the right class
-            return this.RelatedWhereCriteria.ToECSql(this.RelatedClassSpecifier.RelatedClass, classToAliasMap);
+            // Just treat this as a nested criterion against the right class; a relationship filter
+            // is a nested criterion against the relationship class that must hold as well.
+            string ecSql = this.RelatedWhereCriteria.ToECSql(this.RelatedClassSpecifier.RelatedClass, classToAliasMap);
+            if (null != m_relationshipWhereCriteria && 0 != m_relationshipWhereCriteria.Count)
+                ecSql = (null == ecSql ? "" : ecSql + LogicalOperator.AND + " ") + m_relationshipWhereCriteria.ToECSql(this.RelatedClassSpecifier.RelationshipClass, classToAliasMap);
+            return ecSql;
         }
 
         /// <summary>
