@@ -161,6 +161,27 @@ namespace RENRALIO.Tests.Presentation
             }
         }
 
+        [Fact]
+        public void AnInstanceListAskedForAgainReportsAnEditOnceAndNoneAfterDisposal()
+        {
+            using (TestRepository repository = new TestRepository())
+            {
+                ICCLInstance alpha = RepositoryQueries.Load(repository.Connection, "Folder", "f-alpha");
+                ContentServicePageableContainer rows = new ContentServicePageableContainer(repository.Connection, 1, 10, new object[] { new CCLInstanceList { alpha } }, null);
+                int modified = 0;
+                rows.ContainerModified += (container, value) => modified++;
+
+                rows.GetElementAsCCLInstanceList(0);
+                rows.GetElementAsCCLInstanceList(0);
+                alpha["Name"].StringValue = "Alpha renamed";
+                Assert.Equal(1, modified);
+
+                rows.Dispose();
+                alpha["Name"].StringValue = "Alpha again";
+                Assert.Equal(1, modified);
+            }
+        }
+
         /// <summary>The content group of the class in the view of the selection.</summary>
         internal static ContentGroup Group(RepositoryConnection connection, IAUISelectionControl selection, string className)
         {

@@ -76,6 +76,18 @@ namespace RENRALIO.EC.Presentation.Content
                 ContainerChangesReverted(this);
         }
 
+        private void InstancePropertyValueChanged(object sender, ECPropertyValueChangedEventArgs args)
+        {
+            if(args != null && args.PropertyValue != null)
+                RaiseContainerModified(args.PropertyValue);
+        }
+
+        private void InstanceArrayCountChanged(object sender, ECArrayCountChangedEventArgs args)
+        {
+            if (args != null && args.Array != null)
+                RaiseContainerModified(args.Array);
+        }
+
         /// <summary>
         /// Baseline tracking is switched on before any change set can be created, since
         /// GetPersistenceChangeSet reads the flag once at creation.
@@ -143,8 +155,9 @@ namespace RENRALIO.EC.Presentation.Content
         }
 
         /// <summary>
-        /// Unhooks the change set handlers before disposing it so a late commit or revert cannot
-        /// raise container events on a disposed container.
+        /// Unhooks the change set handlers and the instance handlers before disposing the change
+        /// set so a late commit, revert or edit cannot raise container events on a disposed
+        /// container.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -157,6 +170,11 @@ namespace RENRALIO.EC.Presentation.Content
                 {
                     m_changeSet.ChangeSetCommitted -= ChangeSetComitted;
                     m_changeSet.ChangeSetReverted -= ChangeSetReverted;
+                    foreach(ICCLInstance instance in m_changeSet)
+                    {
+                        instance.ECPropertyValueChanged -= InstancePropertyValueChanged;
+                        instance.ECArrayCountChanged -= InstanceArrayCountChanged;
+                    }
 
                     m_changeSet.Dispose();
                 }
@@ -251,8 +269,7 @@ namespace RENRALIO.EC.Presentation.Content
 
         /// <summary>
         /// Every instance in the list joins the change set and gets handlers that raise
-        /// ContainerModified; calling this again for the same index adds the handlers again, so
-        /// each edit is then reported once per call.
+        /// ContainerModified, once however often the list is asked for.
         /// </summary>
         public CCLInstanceList GetElementAsCCLInstanceList(int index)
         {
@@ -271,17 +288,12 @@ namespace RENRALIO.EC.Presentation.Content
                 {
                     AddToChangeSet(li);
 
-                    li.ECPropertyValueChanged += delegate(object sender, ECPropertyValueChangedEventArgs args)
-                    {
-                        if(args != null && args.PropertyValue != null)
-                            RaiseContainerModified(args.PropertyValue);
-                    };
+                    // Removed first, so a list asked for again does not report each edit twice.
+                    li.ECPropertyValueChanged -= InstancePropertyValueChanged;
+                    li.ECPropertyValueChanged += InstancePropertyValueChanged;
 
-                    li.ECArrayCountChanged += delegate(object sender, ECArrayCountChangedEventArgs args)
-                    {
-                        if (args != null && args.Array != null)
-                            RaiseContainerModified(args.Array);
-                    };
+                    li.ECArrayCountChanged -= InstanceArrayCountChanged;
+                    li.ECArrayCountChanged += InstanceArrayCountChanged;
                 }
             }
             return list;
@@ -314,17 +326,12 @@ namespace RENRALIO.EC.Presentation.Content
                     lightweightList.Add(m_adapter.GetElementAsCCLInstance(new ContentServiceElement(li, null, null)));
                     AddToChangeSet(li);
 
-                    li.ECPropertyValueChanged += delegate(object sender, ECPropertyValueChangedEventArgs args)
-                    {
-                        if(args != null && args.PropertyValue != null)
-                            RaiseContainerModified(args.PropertyValue);
-                    };
+                    // Removed first, so a list asked for again does not report each edit twice.
+                    li.ECPropertyValueChanged -= InstancePropertyValueChanged;
+                    li.ECPropertyValueChanged += InstancePropertyValueChanged;
 
-                    li.ECArrayCountChanged += delegate(object sender, ECArrayCountChangedEventArgs args)
-                    {
-                        if (args != null && args.Array != null)
-                            RaiseContainerModified(args.Array);
-                    };
+                    li.ECArrayCountChanged -= InstanceArrayCountChanged;
+                    li.ECArrayCountChanged += InstanceArrayCountChanged;
                 }
             }
 
